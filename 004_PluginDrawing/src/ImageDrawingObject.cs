@@ -1,0 +1,127 @@
+namespace PluginDrawing
+{
+    using System.Drawing;
+    using Rendering;
+
+    public class ImageDrawingObject : DrawingObject
+    {
+        volatile bool _isDisposed = false;
+
+        public Bitmap Bitmap { get; set; }
+
+        public ITexture Texture { get; set; }
+
+        // Constructor
+
+        public ImageDrawingObject(string filename)
+            : base()
+        {
+            Bitmap      = new Bitmap(filename);
+            Location    = new PointF(0, 0);
+            Size        = Bitmap.Size;
+            Color       = Color.White;
+            NeedUpdate  = true;
+            Alpha       = 1.0f;
+            Filter      = FilterMode.None;
+        }
+
+        #region Overrides
+
+        protected override void Dispose(bool disposing)
+        {
+        	_isDisposed = true;
+            if (Texture != null)
+            {
+                Texture.Free();
+                Texture = null;
+            }
+            if (Bitmap != null)
+            {
+                Bitmap.Dispose();
+                Bitmap = null;
+            }
+        }
+
+        public override DrawingObject UpdateResource(IRenderer r)
+        {
+            if (NeedUpdate)
+            {
+                Texture = r.CreateTexture(Bitmap, false);
+                NeedUpdate = false;
+            }
+
+            return this;
+        }
+
+        #endregion
+
+        public override SizeF Scaling
+        {
+            get { return new SizeF(Size.Width / Texture.Size.Width, Size.Height / Texture.Size.Height); }
+        }
+
+        public override void Draw(IRenderer r, bool selected)
+        {
+            if (_isDisposed) { return;}
+            PointF s = WindowPointFromDataPoint(new PointF(Location.X , Location.Y));
+            var scaling = new SizeF(Size.Width / Texture.Size.Width, Size.Height / Texture.Size.Height);
+            float zoom; 
+
+            r.Color = Color;
+            r.Alpha = Color.A / 255.0F;
+            zoom = UnsafeContext.LiveViewZoomfactor;
+            scaling = Scaling;
+            r.Scaling = new SizeF(zoom * scaling.Width, zoom * scaling.Height);
+            r.Rotation = 0;
+            r.Filter = Filter;
+            r.Alpha = Alpha;
+            r.DrawTexture(Texture, s.X, s.Y);
+            r.Origin =UnsafeContext.LiveViewOrigin;
+            if (r is PluginInterface.GDIRenderer ) { return; }
+            if (selected)
+            {
+                r.Rotation = 0;
+                r.Scaling = new SizeF(1.0F, 1.0F);
+                r.Color = Color.Red;
+                r.Alpha = 1.0F;
+                float x3 = s.X;
+                float y3 = s.Y;
+                float w3 = Size.Width * zoom;
+                float h3 = Size.Height * zoom;
+                r.DrawLine(x3, y3, x3 + w3, y3);
+                r.DrawLine(x3, y3 + h3, x3 + w3, y3 + h3);
+                r.DrawLine(x3, y3, x3, y3 + h3);
+                r.DrawLine(x3 + w3, y3, x3 + w3, y3 + h3);
+            }
+           
+        }
+         private PointF WindowPointFromDataPoint(PointF p)
+        {
+            float zoom = UnsafeContext.LiveViewZoomfactor;
+            Size videoSize = DataSize;
+            float videoWidth = videoSize.Width;
+            float videoHeight = videoSize.Height;
+            RectangleF r = new RectangleF(0, 0, UnsafeContext.LiveViewSize.Width, UnsafeContext.LiveViewSize.Height);
+            float x = zoom * p.X + r.Width / 2f - videoWidth * zoom / 2f;
+            float y = zoom * p.Y + r.Height / 2f - videoHeight * zoom / 2f;
+            return new PointF(x, y);
+        }
+         public Size DataSize
+        {
+            get
+            {
+                if (UnsafeContext.Device != null && UnsafeContext.Device.DeviceValid)
+                {
+                    Size videoSize = UnsafeContext.Device.VideoFormatCurrrent;
+                    int angle = (int)UnsafeContext.LiveViewAngle;
+                    if (angle == 0 || angle == 180)
+                        return new Size(videoSize.Width, videoSize.Height);
+                    else
+                        return new Size(videoSize.Height, videoSize.Width);
+                }
+                else
+                    return new Size(256, 256);
+            }
+        }
+    }
+}

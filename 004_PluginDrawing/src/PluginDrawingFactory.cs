@@ -1,0 +1,19 @@
+using PluginInterface;
+using BRARERIX.Imaging;
+using RendererBase;
+using System.Drawing.Design;
+ namespace PluginDrawing
+{
+    /// <summary>
+    /// Registers this factory under the Drawing plugin entry.
+    /// </summary>
+    [PluginExport(PluginEntry.Drawing)]
+    public class PluginDrawingFactory : PluginFactory<PluginDrawing>
+    {
+        public PluginDrawingFactory():base("Drawing")
+        {
+        }
+        
+    }
+
+}
