@@ -112,7 +112,7 @@ namespace PluginAviCapture
 		
 		private void Context_LiveViewRenderOverlay(object sender, RenderOverlayEventArgs e)
 		{
-			e.Renderer.Filter = FilterMode.Bilinear;
+			e.Renderer.Filter = FilterMode.Linear;
 			e.Renderer.Blending = BlendMode.Alpha;
 			e.Renderer.Color = Color.White;
 			e.Renderer.Alpha = 0.66f;

@@ -235,7 +235,7 @@ namespace PluginMeasurement
 
         private Rendering.FilterMode _filter;
         /// <summary>
-        /// Only Point, Medium and Linear are mapped. Other values store _filter but leave _gfx as
+        /// Only Point, None and Linear are mapped. Other values store _filter but leave _gfx as
         /// it is.
         /// </summary>
         public Rendering.FilterMode Filter
@@ -252,7 +252,7 @@ namespace PluginMeasurement
                             _gfx.CompositingQuality = CompositingQuality.HighSpeed;
                             _gfx.InterpolationMode = InterpolationMode.NearestNeighbor;
                             break;
-                        case Rendering.FilterMode.Medium:
+                        case Rendering.FilterMode.None:
                             _gfx.CompositingQuality = CompositingQuality.Default;
                             _gfx.InterpolationMode = InterpolationMode.NearestNeighbor;
                             break;

@@ -636,7 +636,7 @@ namespace PluginMeasurement
         #region gadget rendering
         public static void DrawGadgetBackground(MyGadget g, IRenderer renderer)
         {
-            renderer.Blending = BlendMode.Normal;
+            renderer.Blending = BlendMode.Alpha;
             renderer.Scaling = new SizeF(1f, 1f);
             renderer.Rotation = 0f;
 

@@ -1208,8 +1208,8 @@ namespace PluginMeasurement
             }
 
             // Configure default rendering settings
-            e.Renderer.Filter = Rendering.FilterMode.MinifyLinearMagnifyTriangle;
-            e.Renderer.Blending = Rendering.BlendMode.Normal;
+            e.Renderer.Filter = Rendering.FilterMode.Linear;
+            e.Renderer.Blending = Rendering.BlendMode.Alpha;
             e.Renderer.Color = Color.White;
             e.Renderer.Alpha = 1.0f;
             e.Renderer.Scaling = new SizeF(1, 1);
@@ -1327,7 +1327,7 @@ namespace PluginMeasurement
                 lock (_snapToEdgeLock)
                 {
                     e.Renderer.LineWidth = 1;
-                    e.Renderer.Blending = Rendering.BlendMode.Normal;
+                    e.Renderer.Blending = Rendering.BlendMode.Alpha;
                     e.Renderer.Color = Color.Red;
                     e.Renderer.Alpha = 0.575f;
 

@@ -479,7 +479,7 @@ namespace ScrollZoomWindow
                     // with -1.5 horizontally and 1.5 vertically.
                     float zoomFactor = HFlip ? ZoomFactor * -1 : ZoomFactor;
                     float zoomFactory = VFlip ? ZoomFactor * -1 : ZoomFactor;
-                    _renderer.Blending = BlendMode.Override;
+                    _renderer.Blending = BlendMode.Overwrite;
                     // Below 2x zoom pixels are sampled nearest-neighbour, and from 2x up they are
                     // smoothed linearly.
                     _renderer.Filter = ZoomFactor < 2 ? FilterMode.Point : FilterMode.Linear;
@@ -494,7 +494,7 @@ namespace ScrollZoomWindow
 
                     // call overlay event.
                     _renderer.Filter = FilterMode.Point;
-                    _renderer.Blending = BlendMode.Blend;
+                    _renderer.Blending = BlendMode.Alpha;
 
                     _renderer.Color = Color.White;
                     _renderer.Alpha = 1.0f;
@@ -527,7 +527,7 @@ namespace ScrollZoomWindow
         /// </summary>
         private void RenderRulers()
         {
-            _renderer.Blending = BlendMode.Override;
+            _renderer.Blending = BlendMode.Overwrite;
             _renderer.Filter = FilterMode.Point;
             _renderer.Alpha = 1.0f;
 

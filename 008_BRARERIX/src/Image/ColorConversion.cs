@@ -222,6 +222,15 @@ namespace BRARERIX.Image
             CopyByLines(dest.Ptr, dest.Stride, src.Ptr, src.Stride, dest.Height, dest.Width * ColorInfo.GetBitsPerPixel(type) / 8);
         }
 
+        /// <summary>
+        /// Copy a number of lines between two buffers; a negative stride walks the lines upwards.
+        /// </summary>
+        internal unsafe static void CopyByLines(void* dest, int destStride, void* src, int srcStride, int lines, int bytesPerLine)
+        {
+            for (int y = 0; y < lines; y++)
+                BRARERIX.Helper.Native.Copy((byte*)dest + (long)y * destStride, (byte*)src + (long)y * srcStride, bytesPerLine);
+        }
+
         #endregion
 
      

@@ -76,7 +76,7 @@ namespace BRARERIX.Image
     /// <summary>
     /// This class provides some routines to access addition information about <see cref="BRARERIX.Image.ImageType"/> instances.
     /// </summary>
-    public static class ColorInfo
+    public static partial class ColorInfo
     {
         /// <summary>
         /// Get all implemented img types.
@@ -116,29 +116,6 @@ namespace BRARERIX.Image
                     throw new NotImplementedException(String.Format("No implementation for ImageType {0}", t));
             }
         }
-        /// <summary>
-        /// Convert a <see cref="BRARERIX.Image.ImageType"/> to a <see cref="System.Drawing.Imaging.PixelFormat"/> if available.
-        /// </summary>
-        /// <param name="type">source image type</param>
-        /// <returns>Associated <see cref="System.Drawing.Imaging.PixelFormat"/> or <see cref="System.Drawing.Imaging.PixelFormat.Undefined"/> if conversion is not possible</returns>
-        public static System.Drawing.Imaging.PixelFormat ConvertToPixelFormat(ImageType type)
-        {
-            switch(type)
-            {
-                // Grey 8-bit maps to an indexed format, so a Bitmap built from it also needs a
-                // greyscale palette to display as grey.
-                case ImageType.Y800:    return System.Drawing.Imaging.PixelFormat.Format8bppIndexed;
-                case ImageType.Y16:     return System.Drawing.Imaging.PixelFormat.Format16bppGrayScale;
-                case ImageType.RGB24:   return System.Drawing.Imaging.PixelFormat.Format24bppRgb;
-                case ImageType.RGB32:   return System.Drawing.Imaging.PixelFormat.Format32bppRgb;
-                // RGB64 maps to a format with alpha, while RGB32 maps to the no-alpha format.
-                case ImageType.RGB64:   return System.Drawing.Imaging.PixelFormat.Format64bppArgb;
-
-                case ImageType.YUV16planar:
-                default:                return System.Drawing.Imaging.PixelFormat.Undefined;
-            }
-        }
-
         /// <summary>
         /// Convert a <see cref="System.Drawing.Imaging.PixelFormat"/> to <see cref="BRARERIX.Image.ImageType"/>.
         /// </summary>

@@ -1,0 +1,14 @@
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+	public class UtilTests
+	{
+		[Fact]
+		public void XmlConfigRoundTrip()
+		{
+			var file = Path.GetTempFileName();
+		}
+	}
+}
