@@ -68,8 +68,9 @@ namespace Util
 
                 WriteLogLine("--- Session Started ---");
                 WriteLogLine("OSVersion: " + System.Environment.OSVersion.ToString());
-                // Not caught: a WMI failure propagates out of Init after the log is already marked
-                // initialized.
+                // A WMI failure (Mono has no WMI) is logged, not thrown: the log is already initialized.
+                try
+                {
                 ManagementObjectSearcher myVideoObject = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
                 foreach (ManagementObject obj in myVideoObject.Get())
                 {
@@ -93,6 +94,11 @@ namespace Util
                             WriteLogLine("deviceID: " + deviceID.Value.ToString());
                         }
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    WriteLogLine("Video controller query failed: " + ex.Message);
                 }
             }
         }
