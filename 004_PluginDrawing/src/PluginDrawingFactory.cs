@@ -7,7 +7,7 @@ using System.Drawing.Design;
     /// <summary>
     /// Registers this factory under the Drawing plugin entry.
     /// </summary>
-    [PluginExport(PluginEntry.Drawing)]
+    [PluginExport(PluginType.Drawing)]
     public class PluginDrawingFactory : PluginFactory<PluginDrawing>
     {
         public PluginDrawingFactory():base("Drawing")

@@ -149,6 +149,23 @@ namespace PluginInterface
 	}
 
 	/// <summary>
+	/// Priority indexes of the plugin kinds, passed to PluginExportAttribute. Measurement uses 0.
+	/// </summary>
+	public static class PluginType
+	{
+		public const int Drawing = 1;
+		public const int Video = 2;
+	}
+
+	/// <summary>
+	/// Marks a public plugin property that Plugin registers as a shared value.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Property)]
+	public class ExternalValueAttribute : Attribute
+	{
+	}
+
+	/// <summary>
 	/// Holds a shared value together with its type.
 	/// </summary>
 	public class ExternalValueContainer

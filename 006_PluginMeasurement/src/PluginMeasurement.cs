@@ -1835,7 +1835,7 @@ namespace PluginMeasurement
             button.Image = new Bitmap(this.GetType(), image);
             button.AutoCheckOnClick = true;
             button.Tag = tooltype;
-            button.ButtonImagePosition = PluginInterface.ImagePosition.ImageBelowText;
+            button.ButtonImagePosition = PluginInterface.ImagePosition.Bottom;
             _toolButtons.Add(button);
 
             return button;
@@ -1870,19 +1870,19 @@ namespace PluginMeasurement
 
             _cmdLoadObjects = Context.AddMenuButton(MENU.Tab, MENU.GroupView, "Load Objects");
             _cmdLoadObjects.Image = new Bitmap(this.GetType(), "images.load.png");
-            _cmdLoadObjects.ButtonImagePosition = PluginInterface.ImagePosition.ImageAboveText;
+            _cmdLoadObjects.ButtonImagePosition = PluginInterface.ImagePosition.Top;
             _cmdLoadObjects.Text = "Load Objects";
             _cmdLoadObjects.Click += _cmdLoadObjects_Click;
 
             _cmdSaveObjects = Context.AddMenuButton(MENU.Tab, MENU.GroupView, "Save Objects");
             _cmdSaveObjects.Image = new Bitmap(this.GetType(), "images.save.png");
-            _cmdSaveObjects.ButtonImagePosition = PluginInterface.ImagePosition.ImageAboveText;
+            _cmdSaveObjects.ButtonImagePosition = PluginInterface.ImagePosition.Top;
             _cmdSaveObjects.Text = "Save Objects";
             _cmdSaveObjects.Click += _cmdSaveObjects_Click;
             
             _cmdClearObjects = Context.AddMenuButton(MENU.Tab, MENU.GroupView, "Delete Objects");
             _cmdClearObjects.Image = new Bitmap(this.GetType(), "images.delete.png");
-            _cmdClearObjects.ButtonImagePosition = PluginInterface.ImagePosition.ImageAboveText;
+            _cmdClearObjects.ButtonImagePosition = PluginInterface.ImagePosition.Top;
             _cmdClearObjects.Text = "Delete Objects";
             _cmdClearObjects.Click += _cmdClearObjects_Click;
 
@@ -1892,19 +1892,19 @@ namespace PluginMeasurement
             
             _cmdAppearance = Context.AddMenuButton(MENU.Tab, MENU.GroupConfig, "Appearance");
             _cmdAppearance.Image = new Bitmap(this.GetType(), "images.appearance2.png");
-            _cmdAppearance.ButtonImagePosition = PluginInterface.ImagePosition.ImageAboveText;
+            _cmdAppearance.ButtonImagePosition = PluginInterface.ImagePosition.Top;
             _cmdAppearance.Text = "Appearance";
             _cmdAppearance.Click += _cmdAppearance_Click;
 
             _cmdShowDialog = Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Measured Values");
             _cmdShowDialog.Image = new Bitmap(this.GetType(), "images.table2.png");
-            _cmdShowDialog.ButtonImagePosition = PluginInterface.ImagePosition.ImageAboveText;
+            _cmdShowDialog.ButtonImagePosition = PluginInterface.ImagePosition.Top;
             _cmdShowDialog.Text = "Measured Values";
             _cmdShowDialog.Click += _cmdShowDialog_Click;
             
             _cmdExportCSV = Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Export .CSV");
             _cmdExportCSV.Image = new Bitmap(this.GetType(), "images.csv.png");
-            _cmdExportCSV.ButtonImagePosition = PluginInterface.ImagePosition.ImageAboveText;
+            _cmdExportCSV.ButtonImagePosition = PluginInterface.ImagePosition.Top;
             _cmdExportCSV.Text = "Export .CSV";
             _cmdExportCSV.Click += _cmdExportCSV_Click;
 
@@ -1942,7 +1942,7 @@ namespace PluginMeasurement
             
             _cmdConfigurations = Context.AddMenuButton(MENU.Tab, MENU.GroupConfig, "Configuration");
             _cmdConfigurations.Image = new Bitmap(this.GetType(), "images.settings.png");
-            _cmdConfigurations.ButtonImagePosition = PluginInterface.ImagePosition.ImageBelowText;
+            _cmdConfigurations.ButtonImagePosition = PluginInterface.ImagePosition.Bottom;
             _cmdConfigurations.Text = "Configuration";
             _cmdConfigurations.Click += _cmdConfigurations_Click;
 

@@ -1,7 +1,7 @@
 using Rendering;
 
 
-namespace PluginMeasurement
+namespace PluginInterface
 {
     using System.Drawing;
     using System.Windows.Forms;

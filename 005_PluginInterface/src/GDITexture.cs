@@ -1,4 +1,4 @@
-namespace PluginMeasurement
+namespace PluginInterface
 {
     using System;
     using System.Drawing;

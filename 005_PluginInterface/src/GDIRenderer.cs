@@ -1,11 +1,10 @@
-using UnitsNet.Units;
 
 using Rendering;
 
 #pragma warning disable 0169
 #pragma warning disable 0108
 
-namespace PluginMeasurement
+namespace PluginInterface
 {
     using System;
     using System.Drawing;
@@ -18,7 +17,7 @@ namespace PluginMeasurement
     /// A GDI+ renderer that draws into a Bitmap. Every use of the Graphics object goes through
     /// _gfxlock.
     /// </summary>
-    internal class GDIRenderer : IRenderer, IDisposable
+    public class GDIRenderer : IRenderer, IDisposable
     {
         private Bitmap _buffer;
         private Graphics _gfx;
