@@ -36,12 +36,12 @@ namespace Util
 
             using(Graphics g = Graphics.FromImage(r))
             {
-                // The destination is drawn with the y axis flipped and the origin moved to the
+                // The destination frame has the y axis flipped and the origin moved to the
                 // center of the new bitmap, so the parallelogram below is placed around (0,0).
+                // It is applied to the points, not as a world transform (libgdiplus draws those
+                // black or shifted).
                 System.Drawing.Drawing2D.Matrix mat = new System.Drawing.Drawing2D.Matrix(1,0,0,-1,0,0);
                 mat.Translate( r.Width / 2, r.Height / 2, MatrixOrder.Append);
-
-                g.Transform = mat;
 
                 float scale_x = vFlip ? 1 : -1;
                 float scale_y = hFlip ? -1 : 1;
@@ -67,6 +67,7 @@ namespace Util
                 // Height) become the top corners.
                 path.AddPolygon(new Point[] { new Point(0, img.Height), new Point(img.Width, img.Height), new Point(0, 0) });
                 path.Transform(mat2);
+                path.Transform(mat);
 
                 PointF[] pts = path.PathPoints;
 
