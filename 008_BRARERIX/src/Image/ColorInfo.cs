@@ -1,5 +1,6 @@
 /*
- * * Maps ImageType to GDI+ pixel formats (the rest of ColorInfo is in ImageDefines.cs), and defines img_descriptor, the flat record
+ * Maps ImageType to GDI+ pixel formats (the rest of ColorInfo is in ImageDefines.cs), and defines
+ * img_descriptor, the flat record
  * that ImageData fills in with pointer, dimensions, pitch, byte length and type code. Only RGB24
  * and RGB32 have GDI+ counterparts. Every other value maps to PixelFormat.Undefined or
  * ImageType.Undefined, which ImageDescriptor checks to choose how to draw into its buffer.
