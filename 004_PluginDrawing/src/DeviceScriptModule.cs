@@ -52,10 +52,9 @@ namespace PluginDrawing
             _saveImageCancel = new CancellationTokenSource();
             _saveImageThread = new Thread(SaveImageThreadFunc);
             _saveImageThread.Name = "saveImageThread";
-            _saveImageThread.Start();
-            // Set after Start, so the worker can reach its loop test while this is still false. If
-            // so, it exits at once without serving any request.
+            // Set before Start, so the worker never meets its loop test while this is still false.
             _saveImageThreadRunning = true;
+            _saveImageThread.Start();
         }
 
         // stop image saving thread

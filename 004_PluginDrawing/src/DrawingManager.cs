@@ -72,7 +72,7 @@ namespace PluginDrawing
 
         public static void OnRestoreFromRelativeLocation()
         {
-            Size size = UnsafeContext.Device.VideoFormatCurrrent;
+            Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent;
 
             foreach (DrawingObject da in _objects)
             {
@@ -85,7 +85,7 @@ namespace PluginDrawing
         public static void OnStoreRelavicePositions()
         {
         	overlayEnabled = false;
-            Size size = UnsafeContext.Device.VideoFormatCurrrent ;
+            Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent ;
             
             foreach (DrawingObject da in _objects)
             {
@@ -109,7 +109,7 @@ namespace PluginDrawing
         {
             lock (lockObj)
             {
-                PointF q = UnsafeContext.DataPointFromWindowPoint(p);
+                PointF q = PluginDrawing.UnsafeContext.DataPointFromWindowPoint(p);
                 RectangleF pRect = new RectangleF(q.X, q.Y, 1, 1);
                 int hitDrawingObjId = -1;
                 for (int i = _objects.Count - 1; i >= 0; i--)

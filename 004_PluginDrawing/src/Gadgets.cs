@@ -208,7 +208,7 @@ namespace PluginDrawing
             (Ctrl as Form).MaximizeBox = ((style & WINDOW_MAXIMIZE) != 0);
             (Ctrl as Form).FormBorderStyle = (style & WINDOW_TOOL) != 0 ? (style & WINDOW_RESIZABLE) != 0 ? FormBorderStyle.SizableToolWindow : FormBorderStyle.FixedToolWindow
                                                              : (style & WINDOW_RESIZABLE) != 0 ? FormBorderStyle.Sizable : FormBorderStyle.FixedDialog;
-           (Ctrl as Form).Show(UnsafeContext.MainForm);
+           (Ctrl as Form).Show(PluginDrawing.UnsafeContext.MainForm);
         }
 
         protected const int WINDOW_RESIZABLE = 0x00000002;

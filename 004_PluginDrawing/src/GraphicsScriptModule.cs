@@ -6,7 +6,6 @@ using Rendering;
 using System.Drawing.Imaging;
 
 using System.Windows.Forms;
-using Logging;
 using BRARERIX.Image;
 
 namespace PluginDrawing
@@ -454,7 +453,7 @@ namespace PluginDrawing
 
                     switch (ImageData.Type)
                     {
-                        case ImageType.rgb24:
+                        case ImageType.RGB24:
                             {
                                 // rgb24 and y800 rows are addressed top-down. The other formats
                                 // use row height - y - 1, so they are treated as bottom-up.
@@ -463,13 +462,13 @@ namespace PluginDrawing
                                 retval = v;
                                 break;
                             }
-                        case ImageType.rgb32:
+                        case ImageType.RGB32:
                             {
                                 scan0 += stride * (height - y - 1) + (4 * x);
                                 retval = *(scan0 + component);
                                 break;
                             }
-                        case ImageType.rgb48:
+                        case ImageType.RGB64:
                             {
                                 ushort* s = (ushort*)(scan0 + stride * (height - y - 1) + 8 * x);
                                 // 16-bit samples are divided by 256 to scale them to 0..255. For
@@ -477,23 +476,23 @@ namespace PluginDrawing
                                 retval = *(s + component) / 256;
                                 break;
                             }
-                        case ImageType.rgb64:
+                        case ImageType.RGB128:
                             // Unhandled...
                             retval = 0;
                             break;
 
-                        case ImageType.gray16:
+                        case ImageType.Y16:
                             {
                                 ushort* s = (ushort*)(scan0 + stride * (height - y - 1) + 2 * x);
                                 retval = *s / 256;
                                 break;
                             }
-                        case ImageType.gray32:
+                        case ImageType.Y16F:
                             // Unhandled...
                             retval = 0;
                             break;
 
-                        case ImageType.y800:
+                        case ImageType.Y800:
                             {
                                 scan0 += stride * y + x;
                                 retval = *scan0;

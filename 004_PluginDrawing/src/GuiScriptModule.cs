@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using PluginInterface;
 using NLua;
-using ScintillaNET;
 
 namespace PluginDrawing
 {

@@ -69,14 +69,14 @@ namespace PluginDrawing
 
             r.Color = Color;
             r.Alpha = Color.A / 255.0F;
-            zoom = UnsafeContext.LiveViewZoomfactor;
+            zoom = PluginDrawing.UnsafeContext.LiveViewZoomfactor;
             scaling = Scaling;
             r.Scaling = new SizeF(zoom * scaling.Width, zoom * scaling.Height);
             r.Rotation = 0;
             r.Filter = Filter;
             r.Alpha = Alpha;
             r.DrawTexture(Texture, s.X, s.Y);
-            r.Origin =UnsafeContext.LiveViewOrigin;
+            r.Origin =PluginDrawing.UnsafeContext.LiveViewOrigin;
             if (r is PluginInterface.GDIRenderer ) { return; }
             if (selected)
             {
@@ -97,11 +97,11 @@ namespace PluginDrawing
         }
          private PointF WindowPointFromDataPoint(PointF p)
         {
-            float zoom = UnsafeContext.LiveViewZoomfactor;
+            float zoom = PluginDrawing.UnsafeContext.LiveViewZoomfactor;
             Size videoSize = DataSize;
             float videoWidth = videoSize.Width;
             float videoHeight = videoSize.Height;
-            RectangleF r = new RectangleF(0, 0, UnsafeContext.LiveViewSize.Width, UnsafeContext.LiveViewSize.Height);
+            RectangleF r = new RectangleF(0, 0, PluginDrawing.UnsafeContext.LiveViewSize.Width, PluginDrawing.UnsafeContext.LiveViewSize.Height);
             float x = zoom * p.X + r.Width / 2f - videoWidth * zoom / 2f;
             float y = zoom * p.Y + r.Height / 2f - videoHeight * zoom / 2f;
             return new PointF(x, y);
@@ -110,10 +110,10 @@ namespace PluginDrawing
         {
             get
             {
-                if (UnsafeContext.Device != null && UnsafeContext.Device.DeviceValid)
+                if (PluginDrawing.UnsafeContext.Device != null && PluginDrawing.UnsafeContext.Device.DeviceValid)
                 {
-                    Size videoSize = UnsafeContext.Device.VideoFormatCurrrent;
-                    int angle = (int)UnsafeContext.LiveViewAngle;
+                    Size videoSize = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent;
+                    int angle = (int)PluginDrawing.UnsafeContext.LiveViewAngle;
                     if (angle == 0 || angle == 180)
                         return new Size(videoSize.Width, videoSize.Height);
                     else

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using PluginInterface;
 using NLua;
-using ScintillaNET;
 
 namespace PluginDrawing
 {

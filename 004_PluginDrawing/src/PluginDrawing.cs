@@ -96,6 +96,7 @@ namespace PluginDrawing {
 
         public override void OnLoad() {
             Context.LiveViewRenderOverlay += new EventHandler<PluginInterface.RenderOverlayEventArgs>(Context_LiveViewRenderOverlay);
+            Context.DeviceChange += new EventHandler(Context_DeviceChange);
             Context.DeviceChanged += new EventHandler(Context_DeviceChanged);
             
             LiveViewMouseDown += new EventHandler<MouseEventArgs>(Context_LiveViewMouseDown);
@@ -521,6 +522,9 @@ namespace PluginDrawing {
             _cboScripts.ItemClick += new EventHandler(_cboScripts_ItemClick);
             _cboScripts.AutoCheckOnClick = true;
             _cboScripts.MultiSelectEnabled = true;
+
+            Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Import Image").Click += new EventHandler(_cmdPaste_Click);
+            Context.AddMenuButton(MENU.Tab, MENU.GroupConfig, "Properties").Click += new EventHandler(_cmdProperties_Click);
 
         }
 

@@ -1,6 +1,4 @@
 using PluginInterface;
-using BRARERIX.Imaging;
-using RendererBase;
 using System.Drawing.Design;
  namespace PluginDrawing
 {
