@@ -272,7 +272,7 @@ namespace ImageSource
                     var sink = _ic.Sink;
                     _ic.Sink = null;
 
-                    sink.Dispose();
+                    sink?.Dispose();
                     _ic.Dispose();
 
                     _ic = null;
@@ -280,7 +280,6 @@ namespace ImageSource
                     // Forces a full collection and runs pending finalizers, so native camera
                     // resources are released before Dispose returns.
                     GC.Collect();
-                    GC.WaitForFullGCComplete();
                     GC.WaitForPendingFinalizers();
                 }
             }

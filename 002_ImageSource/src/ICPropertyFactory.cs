@@ -142,7 +142,7 @@ namespace ImageSource
         /// Builds the property list for a source; the optional properties are added only when the
         /// device reports them available, and the result is sorted by ID.
         /// </summary>
-        public static List<Property> CreateProperties(ImageSource.ICImageSource source)
+        public static List<Property> CreateProperties(ICImageSource source)
         {
             List<Property> properties = new List<Property>();
 

@@ -36,7 +36,7 @@ namespace ImageSource
         /// </summary>
         private class VideoFormatListInterface : ICPropertyInterface, ListValueInterface
         {
-            ImageSource.ICImageSource _source;
+            ICImageSource _source;
             private string _value;
             private string _default;
             private List<string> _values;
@@ -266,6 +266,7 @@ namespace ImageSource
                     List<BRARERIX.Imaging.VideoFormat> descFormats = new List<BRARERIX.Imaging.VideoFormat>();
                     foreach (var desc in descs)
                     {
+                        descFormats.Clear();
 
                         // When the device offers RGB32, descriptions with the RGB24 and BY8
                         // subtypes are skipped.

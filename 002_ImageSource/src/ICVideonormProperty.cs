@@ -158,7 +158,7 @@ namespace ImageSource
                     _values = _source.IC.VideoNorms.Select<VideoNorm, string>(fps => fps.Name).ToList();
                     // The first reported norm becomes the default; Reset then applies it to the
                     // device right away.
-                    _default = (string)_source.IC.VideoNorms[0];
+                    _default = _source.IC.VideoNorms[0].Name;
                     Reset();
                 }
             }

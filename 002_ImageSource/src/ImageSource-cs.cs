@@ -282,6 +282,7 @@ namespace ImageSource {
         FaceDetection = 37,
         WDR = 38,
         ToneMapping = 39,
+        Unknown = 40,
     }
     public interface PropertyInterface {
         event System.EventHandler<PropertyUpdateEventArgs> PropertyInvalid;

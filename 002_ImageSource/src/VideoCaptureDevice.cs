@@ -698,7 +698,7 @@ namespace ImageSource
                           // Save only those Xml Elements that represent a Property  
                           // having exactly one Interface 
                           from e in p.Elements
-                              where e.ID != PropertyElementID.Button &&
+                              where e.ID != PropertyElementID.OnePush &&
                               !e.Interfaces.Any(i=>i.ID == PropertyInterfaceID.Button)
                           let i = e.Interfaces.First()
                           select
