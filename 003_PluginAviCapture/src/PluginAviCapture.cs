@@ -91,6 +91,7 @@ namespace PluginAviCapture
 		private IMenuButton _cmdCodecProperties;
 		private IMenuListButton _lstCodecs;
 		private IMenuButton _cmdFilename;
+		private IMenuButton _cmdRecordingSettings;
 		private IMenuLabel _lblFilename;
 		private IMenuLabel _lblCodecName;
 
@@ -315,11 +316,10 @@ namespace PluginAviCapture
 
 						using(Graphics g = Graphics.FromImage(_aviBitmap))
 						{
-							//first we transform the graphics to center origin, normally
+							//first we transform to center origin, normally
 							//upper left corner is the origin for the whole image
 							Matrix mtx = new Matrix(1.0f, 0.0f, 0.0f, -1.0f, 0.0f, 0.0f);
 							mtx.Translate(width / 2, height / 2, MatrixOrder.Append);
-							g.Transform = mtx;
 
 							//second we add the center transformation to get the zero
 							//origin for the image
@@ -334,6 +334,9 @@ namespace PluginAviCapture
 							              	new Point(0, 0) });
 
 							gp.Transform(m);
+							//applied to the points, not as g.Transform: libgdiplus draws
+							//DrawImage(points) under a world transform black or shifted
+							gp.Transform(mtx);
 							PointF[] destPoints = gp.PathPoints;
 
 							g.DrawImage(rgbBitmap, destPoints);
@@ -362,8 +365,8 @@ namespace PluginAviCapture
 				//we only block some properties
 				switch(e.PropertyID)
 				{
-				case PropertyID.PixelFormat:
-				case PropertyID.FrameRate:
+				case PropertyID.VideoFormat:
+				case PropertyID.Framerate:
 					break;
 				default:
 					//all other properties can be changed
@@ -608,6 +611,11 @@ namespace PluginAviCapture
 			_cmdStop = this.Context.AddMenuButton(MENU.Tab, MENU.Group, "Stop");
 			_cmdStop.Image = new Bitmap(this.GetType(), "images.stop.png");
 			_cmdStop.Click += this._cmdStop_Click;
+
+			//recording settings button
+			_cmdRecordingSettings = this.Context.AddMenuButton(MENU.Tab, MENU.Dialog, "Recording Settings");
+			_cmdRecordingSettings.Image = new Bitmap(this.GetType(), "images.Settings.png");
+			_cmdRecordingSettings.Click += this._cmdRecordingSettings_Click;
 
 			_cmdStop.Enabled = false;
 			_cmdPause.Enabled = false;
