@@ -262,6 +262,9 @@ namespace PluginDrawing
                 if (_items.Contains(item))
                 {
                     _items.Remove(item);
+                    // The dropped program is closed like one replaced in Update, so its save thread
+                    // and windows end with it.
+                    foreach (var removed in _scriptFiles.Where(script => script.Name == item.FileName)) removed.OnClose();
                     _scriptFiles = _scriptFiles.Where(script => script.Name != item.FileName).ToList();
                 }
             }
