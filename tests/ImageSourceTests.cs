@@ -2,6 +2,10 @@ using System.Linq;
 using ImageSource;
 using Xunit;
 
+// The program's parts share static state (Util.LocalizationManager.Resource is set by each part's
+// code, VideoCaptureDevice keeps one factory list), so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	public class ImageSourceTests
