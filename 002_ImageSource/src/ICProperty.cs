@@ -71,14 +71,15 @@ namespace ImageSource
         }
 
         /// <summary>
-        /// Used for properties that have no device item: the category is fixed to "Virtual", and
-        /// Name and Elements are left for the subclass to set.
+        /// Used for properties that have no device item: the category is fixed to "Virtual", the
+        /// name comes from the ID, and Elements are left for the subclass to set.
         /// </summary>
         public ICProperty(ICImageSource source, PropertyID id, Guid guid)
         {
             Guid = guid;
             Source = source;
             ID = id;
+            Name = ID.ToFriendlyString();
             Category = "Virtual";
         }
 
