@@ -413,7 +413,7 @@ namespace BRARERIX.Graphics
         }
     }
 
-    public class Renderer : IDisposable
+    public partial class Renderer : IDisposable
     {
         private unsafe calberio.Renderer* _renderer;
         private bool _isDisposed;
