@@ -57,25 +57,29 @@ namespace PluginDrawing
 
         public override SizeF Scaling
         {
-            get { return new SizeF(Size.Width / Texture.Size.Width, Size.Height / Texture.Size.Height); }
+            get { return new SizeF(Size.Width / Bitmap.Width, Size.Height / Bitmap.Height); }
         }
 
         public override void Draw(IRenderer r, bool selected)
         {
             if (_isDisposed) { return;}
-            PointF s = WindowPointFromDataPoint(new PointF(Location.X , Location.Y));
-            var scaling = new SizeF(Size.Width / Texture.Size.Width, Size.Height / Texture.Size.Height);
+            // A GDI renderer draws a saved image: data coordinates, and a texture of its own (the
+            // live view's texture belongs to its renderer).
+            bool gdi = r is PluginInterface.GDIRenderer;
+            var texture = gdi ? r.CreateTexture(Bitmap, false) : Texture;
+            PointF s = gdi ? Location : WindowPointFromDataPoint(new PointF(Location.X , Location.Y));
+            var scaling = Scaling;
             float zoom; 
 
             r.Color = Color;
             r.Alpha = Color.A / 255.0F;
-            zoom = PluginDrawing.UnsafeContext.LiveViewZoomfactor;
+            zoom = gdi ? 1 : PluginDrawing.UnsafeContext.LiveViewZoomfactor;
             scaling = Scaling;
             r.Scaling = new SizeF(zoom * scaling.Width, zoom * scaling.Height);
             r.Rotation = 0;
             r.Filter = Filter;
             r.Alpha = Alpha;
-            r.DrawTexture(Texture, s.X, s.Y);
+            r.DrawTexture(texture, s.X, s.Y);
             r.Origin =PluginDrawing.UnsafeContext.LiveViewOrigin;
             if (r is PluginInterface.GDIRenderer ) { return; }
             if (selected)
