@@ -359,13 +359,16 @@ namespace PluginInterface
                     bmp.MakeTransparent(_maskColor);
                 var matrix = new System.Drawing.Drawing2D.Matrix(1, 0, 0, 1, 0, 0);
                 matrix.Translate(x + _origin.X, y + _origin.Y, MatrixOrder.Append);
-                _gfx.Transform = matrix;
+                _gfx.ResetTransform();
 
 
                 Matrix mat = new Matrix();
                 mat.RotateAt(_angle, tex.Handle, MatrixOrder.Append);
                 mat.Translate(-tex.Handle.X, -tex.Handle.Y, MatrixOrder.Append);
                 mat.Scale(_scaleX, _scaleY, MatrixOrder.Append);
+                // The move to (x, y) goes into the points too: libgdiplus ignores a world
+                // transform for DrawImage with points.
+                mat.Multiply(matrix, MatrixOrder.Append);
 
 
                 GraphicsPath p = new GraphicsPath();
