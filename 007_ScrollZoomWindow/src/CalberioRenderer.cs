@@ -84,9 +84,9 @@ namespace ScrollZoomWindow
 
         public ITexture CreateTexture(Bitmap bmp, bool automidhandle)
         {
-            // Only 32bpp ARGB bitmaps keep alpha. Every other pixel format is stored as RGB565.
-            BRARERIX.Graphics.PixelFormat format = (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb) ? BRARERIX.Graphics.PixelFormat.ARGB8888 : BRARERIX.Graphics.PixelFormat.RGB565;
-            CalberioTexture tex = new CalberioTexture(_calberio.CreateTexture(bmp.Width, bmp.Height, format, BRARERIX.Graphics.TextureFlags.AllowRenderTarget));
+            // The wrapper has no 16-bit colour format, so every bitmap is stored as RGB32.
+            BRARERIX.Graphics.PixelFormat format = BRARERIX.Graphics.PixelFormat.RGB32;
+            CalberioTexture tex = new CalberioTexture(_calberio.CreateTexture(bmp.Width, bmp.Height, format, BRARERIX.Graphics.TextureFlags.RENDERTARGET));
             tex.UpdateContent(bmp);
             tex.AutoMidHandle = automidhandle;
             return tex;
@@ -94,7 +94,7 @@ namespace ScrollZoomWindow
 
         public ITexture CreateTexture(int width, int height, bool automidhandle)
         {
-            CalberioTexture tex = new CalberioTexture(_calberio.CreateTexture(width, height, BRARERIX.Graphics.PixelFormat.ARGB8888, BRARERIX.Graphics.TextureFlags.AllowRenderTarget));
+            CalberioTexture tex = new CalberioTexture(_calberio.CreateTexture(width, height, BRARERIX.Graphics.PixelFormat.RGB32, BRARERIX.Graphics.TextureFlags.RENDERTARGET));
             tex.AutoMidHandle = automidhandle;
             return tex;
         }
@@ -102,7 +102,7 @@ namespace ScrollZoomWindow
         public ITexture CreateTexture(int width, int height, eTextureFlags flags)
         {
             // This depends on the same one-step offset between the two flag enums as in Blending.
-            return new CalberioTexture(_calberio.CreateTexture(width, height, BRARERIX.Graphics.PixelFormat.ARGB8888, (BRARERIX.Graphics.TextureFlags)flags + 1));
+            return new CalberioTexture(_calberio.CreateTexture(width, height, BRARERIX.Graphics.PixelFormat.RGB32, (BRARERIX.Graphics.TextureFlags)flags + 1));
         }
 
         public ITexture3D CreateTexture3D(int width, int height, int depth)

@@ -479,10 +479,10 @@ namespace ScrollZoomWindow
                     // with -1.5 horizontally and 1.5 vertically.
                     float zoomFactor = HFlip ? ZoomFactor * -1 : ZoomFactor;
                     float zoomFactory = VFlip ? ZoomFactor * -1 : ZoomFactor;
-                    _renderer.Blending = BlendMode.Overwrite;
+                    _renderer.Blending = Rendering.BlendMode.Overwrite;
                     // Below 2x zoom pixels are sampled nearest-neighbour, and from 2x up they are
                     // smoothed linearly.
-                    _renderer.Filter = ZoomFactor < 2 ? FilterMode.Point : FilterMode.Linear;
+                    _renderer.Filter = ZoomFactor < 2 ? Rendering.FilterMode.Point : Rendering.FilterMode.Linear;
                     _renderer.Alpha = 1.0f;
 
                     _renderer.Color = Color.White;
@@ -493,8 +493,8 @@ namespace ScrollZoomWindow
                     _currentFrame.Render(_renderer, origin.X, origin.Y, Angle, zoomFactor, zoomFactory);
 
                     // call overlay event.
-                    _renderer.Filter = FilterMode.Point;
-                    _renderer.Blending = BlendMode.Alpha;
+                    _renderer.Filter = Rendering.FilterMode.Point;
+                    _renderer.Blending = Rendering.BlendMode.Alpha;
 
                     _renderer.Color = Color.White;
                     _renderer.Alpha = 1.0f;
@@ -527,8 +527,8 @@ namespace ScrollZoomWindow
         /// </summary>
         private void RenderRulers()
         {
-            _renderer.Blending = BlendMode.Overwrite;
-            _renderer.Filter = FilterMode.Point;
+            _renderer.Blending = Rendering.BlendMode.Overwrite;
+            _renderer.Filter = Rendering.FilterMode.Point;
             _renderer.Alpha = 1.0f;
 
             _renderer.Color = Color.FromArgb(241, 243, 248);
