@@ -359,8 +359,6 @@ namespace PluginInterface
                     bmp.MakeTransparent(_maskColor);
                 var matrix = new System.Drawing.Drawing2D.Matrix(1, 0, 0, 1, 0, 0);
                 matrix.Translate(x + _origin.X, y + _origin.Y, MatrixOrder.Append);
-                // The move joins the points' matrix below: libgdiplus drops a world transform in
-                // DrawImage(points).
                 _gfx.ResetTransform();
 
 
@@ -368,6 +366,8 @@ namespace PluginInterface
                 mat.RotateAt(_angle, tex.Handle, MatrixOrder.Append);
                 mat.Translate(-tex.Handle.X, -tex.Handle.Y, MatrixOrder.Append);
                 mat.Scale(_scaleX, _scaleY, MatrixOrder.Append);
+                // The move to (x, y) goes into the points too: libgdiplus ignores a world
+                // transform for DrawImage with points.
                 mat.Multiply(matrix, MatrixOrder.Append);
 
 
