@@ -7,7 +7,7 @@ namespace PluginMeasurement
     {
         public override ToolType ToolType
         {
-            get { return PluginMeasurement.ToolType.Angle; }
+            get { return ToolType.Angle; }
         }
 
         public override BaseMeasurementObject CreateObject(List<PointF> _dropPoints)

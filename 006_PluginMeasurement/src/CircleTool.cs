@@ -9,7 +9,7 @@ namespace PluginMeasurement
     {
         public override ToolType ToolType
         {
-            get { return PluginMeasurement.ToolType.Circle; }
+            get { return ToolType.Circle; }
         }
 
         public override BaseMeasurementObject CreateObject(List<PointF> _dropPoints)

@@ -35,7 +35,7 @@ namespace PluginMeasurement
 			c.Name = "Config" + Configurations.Count.ToString(); 
 			// A DotsPerUnit of -1 marks a new setting that has not been calibrated yet.
 			c.DotsPerUnit = -1;
-			c.Unit = Units.LengthUnit.Foot;
+			c.Unit = UnitsNet.Units.LengthUnit.Foot;
 
 			Configurations.Add(c);
 

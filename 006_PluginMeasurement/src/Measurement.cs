@@ -10,6 +10,7 @@ using GraphicsGui;
 using Rendering;
 using UnitsNet.Units;
 using Util;
+using PluginInterface;
 
 namespace PluginMeasurement
 {

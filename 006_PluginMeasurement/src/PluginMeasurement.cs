@@ -545,7 +545,7 @@ namespace PluginMeasurement
         {
             switch (e.PropertyID)
             {
-                case ImageSource.PropertyID.FrameRate:
+                case ImageSource.PropertyID.Framerate:
                     OnRestoreFromRelativeLocation();
                     break;
 
@@ -558,7 +558,7 @@ namespace PluginMeasurement
         {
             switch (e.PropertyID)
             {
-                case ImageSource.PropertyID.FrameRate:
+                case ImageSource.PropertyID.Framerate:
                     OnStoreRelavicePositions();
                     break;
 
