@@ -8,7 +8,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Windows.Forms;
-using PluginDrawing;
 using Xunit;
 
 namespace Tests
@@ -58,58 +57,98 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The plug-in keeps its script list and path in statics, so one plug-in serves the class.
+	/// Runs the program with the simulated camera, its plug-ins loaded from Plugins/, and works it
+	/// through its controls as a user would. The program keeps its files in
+	/// LocalApplicationData/Viewer, here under a fresh folder for each test.
 	/// </summary>
 	public class DrawingTests : IDisposable
 	{
 		const string Camera = "Simulated Camera (SIM0001)";
-		static readonly string ProgramPath = Path.Combine(Path.GetTempPath(), "drawing-tests");
-		static readonly string ScriptPath = Path.Combine(ProgramPath, "Drawing");
-		FakeHost _host = new FakeHost(typeof(PluginInterface.IPluginContext));
-		PluginDrawing.PluginDrawing _plugin;
+		static readonly string DataHome = Path.Combine(Path.GetTempPath(), "drawing-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+		static readonly string ScriptPath = Path.Combine(DataHome, "Viewer", "Drawing");
+		static int _saved;
+		Viewer.MainForm _form;
 
 		public DrawingTests()
 		{
-			if (Directory.Exists(ProgramPath)) Directory.Delete(ProgramPath, true);
+			if (Directory.Exists(DataHome)) Directory.Delete(DataHome, true);
 			Directory.CreateDirectory(ScriptPath);
-			_host.Values["ProgramPath"] = ProgramPath;
-			_host.Values["LiveViewSize"] = new Size(64, 48);
-			_host.Values["LiveViewZoomfactor"] = 1f;
-			_host.Values["GetExternalValue"] = 96f;
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
 		}
 
 		public void Dispose()
 		{
-			if (_plugin != null) _plugin.OnClose();
+			Close();
 		}
 
-		void Load(params string[] scripts)
+		/// <summary>Starts the program; the scripts are enabled, in this order.</summary>
+		void Start(params string[] scripts)
 		{
 			for (int i = 0; i < scripts.Length; i++)
 				File.WriteAllText(Path.Combine(ScriptPath, "s" + i + ".lua"), scripts[i]);
 			if (scripts.Length > 0)
 				File.WriteAllText(Path.Combine(ScriptPath, "scripts.xml"),
 					"<ArrayOfScriptItem>" + string.Concat(scripts.Select((s, i) => "<ScriptItem><FileName>s" + i + ".lua</FileName><Enabled>true</Enabled></ScriptItem>")) + "</ArrayOfScriptItem>");
-			_plugin = new PluginDrawing.PluginDrawing(_host.Get<PluginInterface.IPluginContext>());
-			_plugin.OnLoad();
+			_form = new Viewer.MainForm(Camera);
+			_form.Show();
+			Wait(1500);
 		}
 
-		/// <summary>The image the program saves: the plug-in's overlay rendered into it.</summary>
-		Bitmap Render()
+		void Close()
 		{
-			var bmp = new Bitmap(64, 48);
-			_plugin.RenderOverlay(bmp);
-			return bmp;
+			if (_form == null) return;
+			_form.Close();
+			_form.Dispose();
+			_form = null;
 		}
 
-		/// <summary>One live view frame: the overlay event the live view raises, then pending UI work.</summary>
-		Bitmap Frame()
+		static void Wait(int ms)
 		{
-			var bmp = new Bitmap(64, 48);
-			using (var r = PluginInterface.GDIRenderer.FromImage(bmp))
-				_host.Raise("LiveViewRenderOverlay", null, new PluginInterface.RenderOverlayEventArgs(r));
-			Application.DoEvents();
-			return bmp;
+			for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10))
+				Application.DoEvents();
+		}
+
+		Control Item(string name)
+		{
+			return _form.Controls.Find(name, true).First();
+		}
+
+		/// <summary>Raises a control's event as the user's click, key or mouse does.</summary>
+		static void On(Control c, string evt, EventArgs e)
+		{
+			typeof(Control).GetMethod("On" + evt, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e });
+			Wait(300);
+		}
+
+		void Mouse(string evt, MouseButtons button, float x, float y)
+		{
+			var p = Point.Round(_form.WindowPointFromDataPoint(new PointF(x, y)));
+			On(_form.LiveView, "Mouse" + evt, new MouseEventArgs(button, 1, p.X, p.Y, 0));
+		}
+
+		/// <summary>Answers the next file dialog with the file, as a user types its name and presses the button.</summary>
+		static void AnswerFileDialog(string file)
+		{
+			var timer = new System.Windows.Forms.Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+				if (dialog == null) return;
+				timer.Dispose();
+				All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+				All(dialog).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+			};
+			timer.Start();
+		}
+
+		/// <summary>Save Image: the shown frame with the plug-ins' overlays.</summary>
+		Bitmap SavedImage()
+		{
+			string file = Path.Combine(DataHome, "saved" + _saved++ + ".png");
+			AnswerFileDialog(file);
+			On(Item("Save Image"), "Click", EventArgs.Empty);
+			using (var saved = new Bitmap(file))
+				return new Bitmap(saved);
 		}
 
 		static T Field<T>(object o, string name)
@@ -130,6 +169,7 @@ namespace Tests
 		static void Click(Form f, string text)
 		{
 			All(f).OfType<Button>().First(b => b.Text == text).PerformClick();
+			Wait(300);
 		}
 
 		static int Argb(Bitmap bmp, int x, int y)
@@ -137,14 +177,19 @@ namespace Tests
 			return bmp.GetPixel(x, y).ToArgb();
 		}
 
-		const string Red = "function OnRender() SetColor(255, 0, 0) DrawFilledRectangle(0, 0, 10, 10) end";
-		const string Blue = "function OnRender() SetColor(0, 0, 255) DrawFilledRectangle(0, 0, 10, 10) end";
+		static string[] Listed(Form editor)
+		{
+			return Field<CheckedListBox>(editor, "_lstScripts").Items.Cast<object>().Select(o => o.ToString()).ToArray();
+		}
+
+		const string Red = "function OnRender() SetColor(255, 0, 0) DrawFilledRectangle(0, 100, 10, 10) end";
+		const string Blue = "function OnRender() SetColor(0, 0, 255) DrawFilledRectangle(0, 100, 10, 10) end";
 
 		[Fact]
 		public void EditorCreatesSavesAppliesMovesAndDeletesScriptsAndShowsErrors()
 		{
-			Load();
-			_host.Child("Edit Scripts").Raise("Click", null, EventArgs.Empty);
+			Start();
+			On(Item("Edit Scripts"), "Click", EventArgs.Empty);
 			var editor = OpenForm("Script Editor");
 			var source = Field<TextBox>(editor, "_txtSource");
 			var error = Field<TextBox>(editor, "_txtError");
@@ -155,77 +200,76 @@ namespace Tests
 			Click(editor, "Save");
 			Assert.Equal(Red, File.ReadAllText(Path.Combine(ScriptPath, "red.lua")));
 			Click(editor, "Apply");
-			using (var bmp = Frame())
-				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 5));
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 105));
 
 			source.Text = "function OnRender( DrawLine(0 end";
 			Click(editor, "Apply");
 			Assert.Contains("red.lua", error.Text);
-			// an error only the live view meets reaches the editor from the render loop
-			source.Text = "function OnRender() if GraphicsWidth() == 64 then NoSuchFunction() end end";
+			// an error that only the live view meets reaches the editor from its render loop
+			source.Text = "function OnRender() if DeviceWidth() > 0 then NoSuchFunction() end end";
 			Click(editor, "Apply");
-			Frame().Dispose();
+			Wait(500);
 			Assert.Contains("NoSuchFunction", error.Text);
 
 			Field<TextBox>(editor, "_txtName").Text = "blue";
 			Click(editor, "New");
 			Click(editor, "Up");
-			Assert.Equal(new[] { "blue.lua", "red.lua" }, LuaScriptManager.Items.Select(i => i.FileName));
+			Assert.Equal(new[] { "blue.lua", "red.lua" }, Listed(editor));
 			Click(editor, "Down");
-			Assert.Equal(new[] { "red.lua", "blue.lua" }, LuaScriptManager.Items.Select(i => i.FileName));
+			Assert.Equal(new[] { "red.lua", "blue.lua" }, Listed(editor));
 			Click(editor, "Delete");
-			Assert.Equal(new[] { "red.lua" }, LuaScriptManager.Items.Select(i => i.FileName));
-			editor.Close();
+			Assert.Equal(new[] { "red.lua" }, Listed(editor));
 		}
 
 		[Fact]
 		public void ScriptDrawsWithGraphicsApi()
 		{
-			Load(@"function OnRender()
-				SetColor(255, 0, 0) DrawFilledRectangle(0, 0, 20, 20)
-				SetColor(0, 0, 255) SetLineWidth(3) DrawLine(0, 40, 63, 40)
-				SetColor(0, 255, 0) DrawFilledRectangle(30, 0, GraphicsWidth() - 30, 10)
-				SetColor(255, 255, 255) DrawText('x', 40, 20)
+			Start(@"function OnRender()
+				SetColor(255, 255, 255) DrawText('text', 300, 300)
+				SetColor(255, 0, 0) DrawFilledRectangle(0, 100, 20, 20)
+				SetColor(0, 0, 255) SetLineWidth(3) DrawLine(0, 140, 63, 140)
+				SetColor(0, 255, 0) DrawFilledRectangle(30, 100, GraphicsWidth() - 30, 10)
 				if MouseDown(1) then SetColor(255, 255, 0) DrawFilledCircle(MouseX() - 2, MouseY() - 2, 4, 4) end
 			end");
-			_plugin.OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, 10, 30, 0));
-			_plugin.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 10, 30, 0));
-			using (var bmp = Frame())
+			var p = Point.Round(_form.WindowPointFromDataPoint(new PointF(200, 200)));
+			On(_form.LiveView, "MouseMove", new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
+			On(_form.LiveView, "MouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+			using (var bmp = SavedImage())
 			{
-				Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Argb(bmp, 10, 10));
-				Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), Argb(bmp, 30, 40));
-				Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), Argb(bmp, 60, 5));
-				Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), Argb(bmp, 10, 30));
-				Assert.Equal(0, bmp.GetPixel(20, 30).A);
+				Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Argb(bmp, 10, 110));
+				Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), Argb(bmp, 30, 140));
+				Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), Argb(bmp, 600, 105));
+				Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), Argb(bmp, p.X, p.Y));
 			}
 		}
 
 		[Fact]
 		public void ScriptsListEnablesScriptsAndOrderSurvivesRestart()
 		{
-			Load(Red, Blue);
-			using (var bmp = Frame())
-				Assert.Equal(Color.Blue.ToArgb(), Argb(bmp, 5, 5));
-			var item = new FakeHost(typeof(PluginInterface.IMenuListItem));
-			item.Values["ToString"] = "s1.lua";
-			item.Values["Checked"] = false;
-			_host.Child("Edit/Scripts").Raise("ItemClick", item.Get<PluginInterface.IMenuListItem>(), EventArgs.Empty);
-			using (var bmp = Frame())
-				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 5));
+			Start(Red, Blue);
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Blue.ToArgb(), Argb(bmp, 5, 105));
+			((Viewer.MenuListButton)Item("Scripts")).ClickItem(1, new Viewer.MenuListItem { Object = "s1.lua", Checked = true });
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 105));
+			On(Item("Edit Scripts"), "Click", EventArgs.Empty);
+			Click(OpenForm("Script Editor"), "Down");
 
-			LuaScriptManager.MoveDown(LuaScriptManager.Items[0]);
-			_plugin.OnClose();
-			Load();
-			Assert.Equal(new[] { "s1.lua", "s0.lua" }, LuaScriptManager.Items.Select(i => i.FileName));
-			Assert.Equal(new[] { false, true }, LuaScriptManager.Items.Select(i => i.Enabled));
-			using (var bmp = Frame())
-				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 5));
+			Close();
+			Start();
+			On(Item("Edit Scripts"), "Click", EventArgs.Empty);
+			var editor = OpenForm("Script Editor");
+			Assert.Equal(new[] { "s1.lua", "s0.lua" }, Listed(editor));
+			Assert.Equal(new[] { 1 }, Field<CheckedListBox>(editor, "_lstScripts").CheckedIndices.Cast<int>());
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 105));
 		}
 
 		[Fact]
 		public void GuiWindowEventsReachTheScript()
 		{
-			Load(@"clicks = 0
+			Start(@"clicks = 0
 			function OnLoad()
 				w = CreateWindow('Script Window', 10, 10, 300, 220, 0, 0)
 				b = CreateButton('Go', 10, 10, 80, 24, w, 0)
@@ -238,64 +282,54 @@ namespace Tests
 				AddValueChanged(n, function() number = NumericUpDownValue(n) end)
 			end
 			function OnRender()
-				SetColor(clicks * 50, (slider or 0) * 10, (number or 0) * 10) DrawFilledRectangle(0, 0, 10, 10)
-				if GadgetText(t) == 'typed' then DrawFilledRectangle(20, 0, 10, 10) end
+				SetColor(clicks * 50, (slider or 0) * 10, (number or 0) * 10) DrawFilledRectangle(0, 100, 10, 10)
+				if GadgetText(t) == 'typed' then DrawFilledRectangle(20, 100, 10, 10) end
 			end");
-			Application.DoEvents();
 			var window = OpenForm("Script Window");
 			Assert.Contains(All(window).OfType<Label>(), l => l.Text == "Label");
 			Click(window, "Go");
 			All(window).OfType<TrackBar>().Single().Value = 4;
 			All(window).OfType<NumericUpDown>().Single().Value = 7;
-			using (var bmp = Frame())
+			Wait(300);
+			using (var bmp = SavedImage())
 			{
-				Assert.Equal(Color.FromArgb(50, 40, 70).ToArgb(), Argb(bmp, 5, 5));
-				Assert.Equal(Color.FromArgb(50, 40, 70).ToArgb(), Argb(bmp, 25, 5));
+				Assert.Equal(Color.FromArgb(50, 40, 70).ToArgb(), Argb(bmp, 5, 105));
+				Assert.Equal(Color.FromArgb(50, 40, 70).ToArgb(), Argb(bmp, 25, 105));
 			}
 		}
 
 		[Fact]
 		public void DeviceApiSavesImageAndReadsDeviceAndLiveView()
 		{
-			using (var dev = new ImageSource.VideoCaptureDevice(Camera))
-			using (var main = new Form())
-			{
-				var handle = main.Handle;
-				Size saved = Size.Empty;
-				_host.Values["Device"] = dev;
-				_host.Values["MainForm"] = main;
-				_host.Values["ShowSaveImageDialog"] = DialogResult.OK;
-				_host.Values["SaveImage"] = new Func<object[], object>(a => { saved = ((Bitmap)a[0]).Size; return null; });
-				_host.Values["LiveViewAngle"] = 90f;
-				_host.Values["LiveViewZoomfactor"] = 2f;
-				_host.Values["LiveViewOrigin"] = new PointF(3, 4);
-				_host.Values["LiveViewHFlip"] = true;
-				Load(@"function OnRender()
-					info = DeviceName() .. '|' .. DeviceVideoFormat() .. '|' .. DeviceWidth() .. 'x' .. DeviceHeight()
-					view = LiveViewAngle() .. '|' .. LiveViewZoomFactor() .. '|' .. LiveViewOriginX() .. '|' .. LiveViewOriginY() .. '|' .. tostring(LiveViewHFlip()) .. '|' .. tostring(LiveViewVFlip()) .. '|' .. LiveViewWidth() .. 'x' .. LiveViewHeight()
-					top = ReadPixel(5, 3, 0) below = ReadPixel(5, 30, 0)
-					SaveState()
-					if not saved then DeviceSaveImageRoi(0, 0, 32, 16) saved = true end
-				end");
-				dev.Start();
-				_host.Raise("DeviceChanged", null, EventArgs.Empty);
-				Thread.Sleep(500);
-				Frame().Dispose();
-				for (int i = 0; i < 500 && saved.IsEmpty; i++) { Application.DoEvents(); Thread.Sleep(10); }
-				dev.Stop();
-				Assert.Equal(new Size(32, 16), saved);
-				var state = File.ReadAllText(Path.Combine(ScriptPath, "s0.lua_state.txt"));
-				Assert.Contains("info:string=" + dev.Name + "|" + dev.VideoFormat + "|640x480", state);
-				Assert.Contains("view:string=90.0|2.0|3.0|4.0|true|false|64x48", state);
-				// the red band along the top has no blue; the grey below has
-				Assert.Contains("top:number=0,", state);
-				Assert.DoesNotContain("below:number=0,", state);
-			}
+			string roi = Path.Combine(DataHome, "roi.png");
+			AnswerFileDialog(roi);
+			Start(@"function OnRender()
+				info = DeviceName() .. '|' .. DeviceVideoFormat() .. '|' .. DeviceWidth() .. 'x' .. DeviceHeight()
+				angle = LiveViewAngle()
+				view = angle .. '|' .. tostring(LiveViewHFlip()) .. '|' .. tostring(LiveViewVFlip()) .. '|' .. LiveViewWidth() .. 'x' .. LiveViewHeight()
+				zoom = LiveViewZoomFactor() .. '|' .. LiveViewOriginX() .. '|' .. LiveViewOriginY()
+				top = ReadPixel(5, 3, 0) below = ReadPixel(5, 30, 0)
+				if angle == 90 and not stored then SaveState() stored = true end
+				if not saved then DeviceSaveImageRoi(0, 0, 32, 16) saved = true end
+			end");
+			On(Item("Flip H"), "Click", EventArgs.Empty);
+			On(Item("Rotate Right"), "Click", EventArgs.Empty);
+			using (var bmp = new Bitmap(roi))
+				Assert.Equal(new Size(32, 16), bmp.Size);
+			var state = File.ReadAllText(Path.Combine(ScriptPath, "s0.lua_state.txt")).Split(',')
+				.ToDictionary(v => v.Substring(0, v.IndexOf('=')), v => v.Substring(v.IndexOf('=') + 1));
+			Assert.Equal(_form.Device.Name + "|" + _form.Device.VideoFormat + "|640x480", state["info:string"]);
+			Assert.Equal("90.0|true|false|" + _form.LiveViewSize.Width + "x" + _form.LiveViewSize.Height, state["view:string"]);
+			var zoom = state["zoom:string"].Split('|').Select(float.Parse).ToArray();
+			Assert.Equal(new[] { _form.LiveViewZoomfactor, _form.LiveViewOrigin.X, _form.LiveViewOrigin.Y }, zoom);
+			// the red band along the top has no blue; the grey below has
+			Assert.Equal("0", state["top:number"]);
+			Assert.NotEqual("0", state["below:number"]);
 		}
-	
+
 		static string RedSquareFile()
 		{
-			string file = Path.Combine(ProgramPath, "square.png");
+			string file = Path.Combine(DataHome, "square.png");
 			using (var bmp = new Bitmap(10, 10))
 			{
 				using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
@@ -304,52 +338,50 @@ namespace Tests
 			return file;
 		}
 
+		/// <summary>Selects the overlay by clicking it and deletes it with the Delete key.</summary>
+		void DeleteOverlayAt(float x, float y)
+		{
+			Mouse("Move", MouseButtons.None, x, y);
+			Mouse("Down", MouseButtons.Left, x, y);
+			Mouse("Up", MouseButtons.Left, x, y);
+			On(_form.LiveView, "KeyDown", new KeyEventArgs(Keys.Delete));
+		}
+
 		[Fact]
 		public void ImportedImageIsSelectedDraggedChangedAndDeleted()
 		{
-			using (var dev = new ImageSource.VideoCaptureDevice(Camera))
-			{
-				_host.Values["Device"] = dev;
-				Load();
-				_host.Raise("DeviceChanged", null, EventArgs.Empty);
-				// what Import Image does with the file its dialog returns
-				var obj = DrawingManager.CreateImageDrawingObj(RedSquareFile());
-				_plugin.OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
-				Frame().Dispose();
-				_plugin.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-				Frame().Dispose();
-				Assert.Same(obj, DrawingManager.SelectedObject);
-				_plugin.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, 25, 15, 0));
-				Frame().Dispose();
-				_plugin.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 25, 15, 0));
-				Assert.Equal(new PointF(20, 10), obj.Location);
+			Start();
+			AnswerFileDialog(RedSquareFile());
+			On(Item("Import Image"), "Click", EventArgs.Empty);
+			Mouse("Move", MouseButtons.None, 5, 5);
+			Mouse("Down", MouseButtons.Left, 5, 5);
+			Mouse("Move", MouseButtons.Left, 25, 105);
+			Mouse("Up", MouseButtons.Left, 25, 105);
 
-				_host.Child("Properties").Raise("Click", null, EventArgs.Empty);
-				var dialog = OpenForm("Properties");
-				Field<NumericUpDown>(dialog, "_numX").Value = 30;
-				Field<NumericUpDown>(dialog, "_numAlpha").Value = 0.5m;
-				Assert.Equal(new PointF(30, 10), obj.Location);
-				Assert.Equal(0.5f, obj.Alpha);
-				dialog.Close();
+			On(Item("Properties"), "Click", EventArgs.Empty);
+			var dialog = OpenForm("Properties");
+			Assert.Equal(new[] { 20m, 100m }, new[] { "_numX", "_numY" }.Select(f => Math.Round(Field<NumericUpDown>(dialog, f).Value)));
+			Field<NumericUpDown>(dialog, "_numX").Value = 300;
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 305, 105));
 
-				_host.Raise("LiveViewKeyDown", null, new KeyEventArgs(Keys.Delete));
-				Assert.Null(DrawingManager.Pick(new Point(35, 15)));
-			}
+			DeleteOverlayAt(305, 105);
+			using (var bmp = SavedImage())
+				Assert.NotEqual(Color.Red.ToArgb(), Argb(bmp, 305, 105));
 		}
 
 		[Fact]
 		public void SavedImageCarriesOverlaysAndScriptDrawings()
 		{
-			Load("function OnRender() SetColor(0, 0, 255) DrawFilledRectangle(40, 20, 10, 10) end");
-			var obj = DrawingManager.CreateImageDrawingObj(RedSquareFile());
-			obj.Location = new PointF(5, 5);
-			using (var bmp = Render())
+			Start("function OnRender() SetColor(0, 0, 255) DrawText('text', 100, 200) DrawFilledRectangle(40, 100, 10, 10) end");
+			AnswerFileDialog(RedSquareFile());
+			On(Item("Import Image"), "Click", EventArgs.Empty);
+			using (var bmp = SavedImage())
 			{
-				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 10, 10));
-				Assert.Equal(Color.Blue.ToArgb(), Argb(bmp, 45, 25));
-				Assert.Equal(0, bmp.GetPixel(2, 2).A);
+				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 5));
+				Assert.Equal(Color.Blue.ToArgb(), Argb(bmp, 45, 105));
 			}
-			DrawingManager.DeleteObject(obj);
+			DeleteOverlayAt(5, 5);
 		}
 	}
 }

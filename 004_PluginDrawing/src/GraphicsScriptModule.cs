@@ -611,16 +611,19 @@ namespace PluginDrawing
         static Dictionary<string, IFont> _fonts = new Dictionary<string, IFont>();
         static IFont _currentFont = null;
         static IFont _defaultFont = null;
+        static IRenderer _fontRenderer = null;
         bool realiveEnabled;
 
         public override void BeginRender()
         {
             base.BeginRender();
 
-            // The default font is loaded once, on the first render, because a renderer is needed
-            // to create it.
-            if (_defaultFont == null)
+            // A font belongs to the renderer that loaded it (the live view's, or the GDI one of a
+            // saved image), so the fonts are loaded again when the renderer changes.
+            if (_fontRenderer != Renderer)
             {
+                _fontRenderer = Renderer;
+                _fonts.Clear();
                 _defaultFont = Renderer.LoadFont("arial", 12, FontStyle.Regular);
                 _currentFont = _defaultFont;
             }

@@ -25,23 +25,14 @@ namespace PluginDrawing
         
         private static ReaderWriterLockSlim rwl_events = new ReaderWriterLockSlim();
         /// <summary>
-        /// Set by Render after the queued callbacks have run. The next AddEvent then drops those
-        /// already-run callbacks before it adds its own, so a callback runs on every frame until a
-        /// newer one is queued.
+        /// Callbacks queued by gadget events; Render takes them out and runs each once.
         /// </summary>
-        private static volatile bool clearEvents = false;
         private static List<LuaFunction> _events = new List<LuaFunction>();
         public static void AddEvent(LuaFunction func)
         {
             try
             {
                 rwl_events.EnterWriteLock();
-                if (clearEvents)
-                {
-                    clearEvents = false;
-                    _events.Clear();
-                }
-
                 _events.Add(func);
             }
             finally { rwl_events.ExitWriteLock(); }
@@ -358,10 +349,12 @@ namespace PluginDrawing
         {
             try
             {
-                // Only a read lock is taken, so AddEvent waits until all callbacks have run.
-                // Callback errors are ignored and are not added to RuntimeError.
-                rwl_events.EnterReadLock();
+                // The callbacks are taken out under the lock, so one queued meanwhile waits for
+                // the next frame and none is lost. Callback errors are ignored and are not added
+                // to RuntimeError.
+                rwl_events.EnterWriteLock();
                 var copy = _events.ToList();
+                _events.Clear();
                 foreach(var e in copy)
                 {
                     try
@@ -375,9 +368,7 @@ namespace PluginDrawing
             }
             finally
             {
-                // Marks the queue as consumed. The actual clearing happens in the next AddEvent.
-                clearEvents = true;
-                rwl_events.ExitReadLock();
+                rwl_events.ExitWriteLock();
             }
 
             try
@@ -411,14 +402,6 @@ namespace PluginDrawing
                 }
             }
             finally { rwl.ExitReadLock(); }
-
-            try
-            {
-                // Clears _events under rwl, not rwl_events.
-                rwl.EnterWriteLock();
-                _events.Clear();
-            }
-            finally { rwl.ExitWriteLock(); }
         }
     }
 }
