@@ -14,13 +14,15 @@ namespace Tests
 {
 	/// <summary>
 	/// Host double for the Drawing plug-in: answers properties from Values (set_X stores X),
-	/// keeps event handlers, maps points 1:1 and hands out a double for every interface result.
+	/// keeps event handlers, maps points 1:1 and hands out a double for every interface result
+	/// (starting with a copy of its Values).
 	/// </summary>
 	class FakeHost : RealProxy
 	{
 		public Dictionary<string, object> Values = new Dictionary<string, object>();
 		public Dictionary<string, Delegate> Handlers = new Dictionary<string, Delegate>();
 		public List<KeyValuePair<string, FakeHost>> Children = new List<KeyValuePair<string, FakeHost>>();
+		public List<IMethodCallMessage> Calls = new List<IMethodCallMessage>();
 
 		public FakeHost(Type t) : base(t) { }
 
@@ -34,6 +36,7 @@ namespace Tests
 		{
 			var call = (IMethodCallMessage)msg;
 			var m = (MethodInfo)call.MethodBase;
+			lock (Calls) Calls.Add(call);
 			string name = m.Name.Substring(m.Name.IndexOf('_') + 1);
 			object ret = null;
 			if (m.Name.StartsWith("add_"))
@@ -46,7 +49,7 @@ namespace Tests
 				ret = call.Args[0];
 			else if (m.ReturnType.IsInterface)
 			{
-				var child = new FakeHost(m.ReturnType);
+				var child = new FakeHost(m.ReturnType) { Values = new Dictionary<string, object>(Values) };
 				Children.Add(new KeyValuePair<string, FakeHost>(string.Join("/", call.Args), child));
 				ret = child.GetTransparentProxy();
 			}

@@ -504,6 +504,7 @@ namespace PluginAviCapture
 				return;
 			
 			_isRunning = false;
+			_isPaused = false;
 				
 			if(_aviFile != null)
 			{
