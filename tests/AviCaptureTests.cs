@@ -71,7 +71,11 @@ namespace Tests
 		public AviCaptureTests()
 		{
 			if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
-			Directory.CreateDirectory(Dir);
+			Directory.CreateDirectory(Path.Combine(Dir, "Drawing"));
+			// a Drawing script's overlay goes into the frames; the plug-in keeps its folder in a static
+			File.WriteAllText(Path.Combine(Dir, "Drawing", "s.lua"), "function OnRender() SetColor(0, 0, 255) DrawFilledRectangle(600, 420, 30, 40) end");
+			File.WriteAllText(Path.Combine(Dir, "Drawing", "scripts.xml"), "<ArrayOfScriptItem><ScriptItem><FileName>s.lua</FileName><Enabled>true</Enabled></ScriptItem></ArrayOfScriptItem>");
+			DrawingFolder = string.Empty;
 			_host.Values["ProgramPath"] = Dir;
 			_host.Values["Device"] = _dev;
 			_host.Values["SelectedIndex"] = -1; // the codec list's, as the double's Items stay empty
@@ -95,6 +99,12 @@ namespace Tests
 			_dev.Stop();
 			PluginManager.DestroyInstances();
 			_dev.Dispose();
+			DrawingFolder = string.Empty;
+		}
+
+		static string DrawingFolder
+		{
+			set { typeof(PluginDrawing.PluginDrawing).GetField("CONFIG_PATH", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value); }
 		}
 
 		FakeHost Item(string path) { return _host.Child("Avi Capture/" + path); }
@@ -162,8 +172,8 @@ namespace Tests
 				for (int y = 4; y < 480; y += 40)
 					for (int x = 4; x < 640; x += 40)
 					{
-						Color a = frame.GetPixel(x, y), b = _last.GetPixel(x, y);
-						Assert.True(Math.Abs(a.R - b.R) < 40 && Math.Abs(a.G - b.G) < 40, $"{x},{y}: {a} {b}");
+						Color a = frame.GetPixel(x, y), b = x > 600 && y > 420 ? Color.Blue : _last.GetPixel(x, y);
+						Assert.True(Math.Abs(a.R - b.R) < 40 && Math.Abs(a.G - b.G) < 40 && Math.Abs(a.B - b.B) < 40, $"{x},{y}: {a} {b}");
 					}
 			}
 		}
