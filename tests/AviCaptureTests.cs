@@ -56,8 +56,8 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The plug-in is loaded from bin/Plugins by PluginManager into a host double holding the
-	/// simulated camera; its buttons are clicked through the handlers it hooked on the menu items.
+	/// The plug-in, with Drawing, is loaded into a host double holding the simulated camera; its
+	/// buttons are clicked through the handlers it hooked on the menu items.
 	/// </summary>
 	public class AviCaptureTests : IDisposable
 	{
@@ -65,6 +65,7 @@ namespace Tests
 		readonly string _file = Path.Combine(Dir, "video0.avi");
 		readonly FakeHost _host = new FakeHost(typeof(IPluginContext));
 		readonly VideoCaptureDevice _dev = new VideoCaptureDevice("Simulated Camera (SIM0001)");
+		readonly List<IPlugin> _plugins;
 		int _count;
 		Bitmap _last;
 
@@ -79,9 +80,12 @@ namespace Tests
 			_host.Values["ProgramPath"] = Dir;
 			_host.Values["Device"] = _dev;
 			_host.Values["SelectedIndex"] = -1; // the codec list's, as the double's Items stay empty
-			PluginManager.OnLoad(_host.Get<IPluginContext>());
-			IPlugin plugin = PluginManager.EnabledPlugins.Single(p => p.GetType().Name == "PluginAviCapture");
-			plugin.GetType().GetField("_filename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plugin, _file);
+			var ctx = _host.Get<IPluginContext>();
+			// loaded as PluginManager.OnLoad does (which would load every plug-in in bin/Plugins)
+			_plugins = new List<IPlugin> { new PluginDrawing.PluginDrawing(ctx), new PluginAviCapture.PluginAviCapture(ctx) };
+			typeof(PluginManager).GetProperty("EnabledPlugins").SetValue(null, _plugins);
+			_plugins.ForEach(p => { p.SetLanguage(null); p.OnLoad(); });
+			_plugins[1].GetType().GetField("_filename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_plugins[1], _file);
 			_host.Raise("DeviceChanged", _host, EventArgs.Empty);
 			Item("Codec/Codec").Values["SelectedIndex"] = 0;
 			Item("Codec/Codec").Values["SelectedItem"] = "Motion JPEG";
@@ -97,7 +101,7 @@ namespace Tests
 		public void Dispose()
 		{
 			_dev.Stop();
-			PluginManager.DestroyInstances();
+			_plugins.ForEach(p => p.OnClose());
 			_dev.Dispose();
 			DrawingFolder = string.Empty;
 		}
