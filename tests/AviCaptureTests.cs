@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ImageSource;
 using PluginInterface;
+using Viewer;
 using Xunit;
 
 namespace Tests
@@ -56,76 +57,68 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The plug-in, with Drawing, is loaded into a host double holding the simulated camera; its
-	/// buttons are clicked through the handlers it hooked on the menu items.
+	/// Each test runs the program's main window with the plug-ins from bin/Plugins on the simulated
+	/// camera and clicks the Avi Capture tab's buttons.
 	/// </summary>
 	public class AviCaptureTests : IDisposable
 	{
-		static readonly string Dir = Path.Combine(Path.GetTempPath(), "avicapture-tests");
-		readonly string _file = Path.Combine(Dir, "video0.avi");
-		readonly FakeHost _host = new FakeHost(typeof(IPluginContext));
-		readonly VideoCaptureDevice _dev = new VideoCaptureDevice("Simulated Camera (SIM0001)");
-		readonly List<IPlugin> _plugins;
+		readonly string _file = Path.Combine(Path.GetTempPath(), "avicapture-test.avi");
+		readonly MainForm _form = new MainForm();
+		readonly TabPage _tab;
 		int _count;
 		Bitmap _last;
 
 		public AviCaptureTests()
 		{
-			if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
-			Directory.CreateDirectory(Path.Combine(Dir, "Drawing"));
-			// a Drawing script's overlay goes into the frames; the plug-in keeps its folder in a static
-			File.WriteAllText(Path.Combine(Dir, "Drawing", "s.lua"), "function OnRender() SetColor(0, 0, 255) DrawFilledRectangle(600, 420, 30, 40) end");
-			File.WriteAllText(Path.Combine(Dir, "Drawing", "scripts.xml"), "<ArrayOfScriptItem><ScriptItem><FileName>s.lua</FileName><Enabled>true</Enabled></ScriptItem></ArrayOfScriptItem>");
-			DrawingFolder = string.Empty;
-			_host.Values["ProgramPath"] = Dir;
-			_host.Values["Device"] = _dev;
-			_host.Values["SelectedIndex"] = -1; // the codec list's, as the double's Items stay empty
-			var ctx = _host.Get<IPluginContext>();
-			// loaded as PluginManager.OnLoad does (which would load every plug-in in bin/Plugins)
-			_plugins = new List<IPlugin> { new PluginDrawing.PluginDrawing(ctx), new PluginAviCapture.PluginAviCapture(ctx) };
-			typeof(PluginManager).GetProperty("EnabledPlugins").SetValue(null, _plugins);
-			_plugins.ForEach(p => { p.SetLanguage(null); p.OnLoad(); });
-			_plugins[1].GetType().GetField("_filename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_plugins[1], _file);
-			_host.Raise("DeviceChanged", _host, EventArgs.Empty);
-			Item("Codec/Codec").Values["SelectedIndex"] = 0;
-			Item("Codec/Codec").Values["SelectedItem"] = "Motion JPEG";
-			Item("Codec/Codec").Raise("SelectedIndexChanged", null, EventArgs.Empty);
-			_dev.ImageReady += (s, e) =>
+			File.Delete(_file);
+			_form.Show();
+			Application.DoEvents();
+			_tab = _form.Controls.OfType<TabControl>().First().TabPages.Cast<TabPage>().Single(t => t.Text == "Avi Capture");
+			IPlugin plugin = PluginManager.EnabledPlugins.Single(p => p.GetType().Name == "PluginAviCapture");
+			// the Video Filename button's file dialog sets this
+			plugin.GetType().GetField("_filename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plugin, _file);
+		}
+
+		public void Dispose()
+		{
+			_form.Close();
+			_form.Dispose();
+		}
+
+		T Item<T>(string name) where T : Control { return (T)_tab.Controls.Find(name, true).Single(); }
+
+		void Click(string name) { typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Item<Control>(name), new object[] { EventArgs.Empty }); }
+
+		bool Recording => Item<Control>("Stop").Enabled;
+
+		void Choose(string list, string item)
+		{
+			var button = (MenuListButton)_form.Controls.Find(list, true).First();
+			button.ClickItem(button.Items.IndexOf(item), new MenuListItem { Object = item });
+		}
+
+		void OpenCamera()
+		{
+			Choose("Device", "Simulated Camera (SIM0001)");
+			_form.Device.ImageReady += (s, e) =>
 			{
 				_count++;
 				_last?.Dispose();
 				_last = e.ImageDescriptor.CreateRGB32Bitmap();
 			};
+			_form.Device.Stop();
+			Application.DoEvents();
+			_count = 0;
 		}
 
-		public void Dispose()
-		{
-			_dev.Stop();
-			_plugins.ForEach(p => p.OnClose());
-			_dev.Dispose();
-			DrawingFolder = string.Empty;
-		}
-
-		static string DrawingFolder
-		{
-			set { typeof(PluginDrawing.PluginDrawing).GetField("CONFIG_PATH", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value); }
-		}
-
-		FakeHost Item(string path) { return _host.Child("Avi Capture/" + path); }
-
-		void Click(string path) { Item(path).Raise("Click", null, EventArgs.Empty); }
-
-		bool Recording => (bool)Item("Control/Stop").Values["Enabled"];
-
-		bool? MenuEnabled => (bool?)_host.Calls.LastOrDefault(c => c.MethodName == "SetMenuEnabled")?.Args[1];
-
-		/// <summary>Live for n frames from now, then stopped.</summary>
+		/// <summary>Live for at least n frames from now, then stopped.</summary>
 		void Live(int n)
 		{
 			int end = _count + n;
-			_dev.Start();
-			while (_count < end) Thread.Sleep(5);
-			_dev.Stop();
+			_form.Device.Start();
+			while (_count < end) { Application.DoEvents(); Thread.Sleep(5); }
+			_form.Device.Stop();
+			Application.DoEvents();
 		}
 
 		/// <summary>Runs act while a timer closes each form of the given type that opens with
@@ -150,64 +143,73 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RecordsTheLivePictureUprightIntoAnAvi()
+		public void RecordsTheLivePictureWithOverlaysUprightIntoAnAvi()
 		{
-			Assert.True(MenuEnabled);
-			var offered = (object[])Item("Codec/Codec").Children.SelectMany(c => c.Value.Calls).Single(c => c.MethodName == "AddRange").Args[0];
-			Assert.Contains("Motion JPEG", offered);
-			Assert.DoesNotContain(offered, c => c.ToString().StartsWith("Uncompressed"));
-			Assert.True((bool)Item("Codec/Properties").Values["Enabled"]);
-			Assert.Contains(_file, (string)Item("Info/lblFilename").Values["Text"]);
-			Assert.Contains("Motion JPEG", (string)Item("Info/lblCodecName").Values["Text"]);
+			Assert.False(_tab.Enabled);
+			OpenCamera();
+			Assert.True(_tab.Enabled);
+			Assert.Equal(new object[] { "Motion JPEG" }, Item<MenuListButton>("Codec").Items.Cast<object>());
+			Assert.True(Item<Control>("Properties").Enabled);
+			Assert.Contains("video0.avi", Item<Control>("lblFilename").Text); // the default; the test records to _file
+			Assert.Contains("Motion JPEG", Item<Control>("lblCodecName").Text);
 
-			Click("Control/Start");
-			Live(10);
-			Click("Control/Stop");
+			Click("Start");
+			Live(5);
+			Click("Stop");
 
 			var avi = new AviInfo(_file);
 			Assert.Equal(new[] { _count, _count, _count, _count }, new[] { avi.Frames, avi.Length, avi.Indexed, avi.Chunks.Count });
 			Assert.Equal(new Size(640, 480), new Size(avi.Width, avi.Height));
 			Assert.Equal("MJPG", avi.Handler);
-			Assert.Equal(float.Parse(_dev.Framerate), (float)avi.Rate / avi.Scale);
-			Assert.Equal((int)Math.Round(1e6 / float.Parse(_dev.Framerate)), avi.UsPerFrame);
+			Assert.Equal(float.Parse(_form.Device.Framerate), (float)avi.Rate / avi.Scale);
+			Assert.Equal((int)Math.Round(1e6 / float.Parse(_form.Device.Framerate)), avi.UsPerFrame);
+			// the last frame is the live picture (red band along the top) but where Measurement's
+			// scale bar is burned in at the bottom right
+			var changed = new List<Point>();
 			using (var frame = new Bitmap(new MemoryStream(avi.Chunks.Last())))
-			{
-				Assert.True(frame.GetPixel(5, 3).R > 150 && frame.GetPixel(5, 3).G < 50);
-				for (int y = 4; y < 480; y += 40)
-					for (int x = 4; x < 640; x += 40)
+				for (int y = 4; y < 480; y += 8)
+					for (int x = 4; x < 640; x += 8)
 					{
-						Color a = frame.GetPixel(x, y), b = x > 600 && y > 420 ? Color.Blue : _last.GetPixel(x, y);
-						Assert.True(Math.Abs(a.R - b.R) < 40 && Math.Abs(a.G - b.G) < 40 && Math.Abs(a.B - b.B) < 40, $"{x},{y}: {a} {b}");
+						Color a = frame.GetPixel(x, y);
+						Func<Color, bool> near = b => Math.Abs(a.R - b.R) < 40 && Math.Abs(a.G - b.G) < 40 && Math.Abs(a.B - b.B) < 40;
+						// JPEG smears the edges by a pixel or two
+						if (!Enumerable.Range(-2, 5).Any(d => near(_last.GetPixel(x + d, y)) || near(_last.GetPixel(x, y + d))))
+							changed.Add(new Point(x, y));
 					}
-			}
+			Assert.NotEmpty(changed);
+			Assert.All(changed, p => Assert.True(p.X > 480 && p.Y > 400, p.ToString()));
+			Assert.True(_last.GetPixel(5, 3).R > 150 && _last.GetPixel(5, 3).G < 50);
 		}
 
 		[Fact]
 		public void AsksBeforeOverwritingAFile()
 		{
+			OpenCamera();
 			File.WriteAllText(_file, "old");
-			Assert.Equal(1, Answer(DialogResult.No, () => Click("Control/Start")));
+			Assert.Equal(1, Answer(DialogResult.No, () => Click("Start")));
 			Assert.False(Recording);
 			Assert.Equal("old", File.ReadAllText(_file));
 
-			Assert.Equal(1, Answer(DialogResult.Yes, () => Click("Control/Start")));
+			Assert.Equal(1, Answer(DialogResult.Yes, () => Click("Start")));
 			Assert.True(Recording);
-			Click("Control/Stop");
+			Click("Stop");
 			Assert.Equal(0, new AviInfo(_file).Frames);
 		}
 
 		[Fact]
 		public void DeviceLossOrChangeStopsTheRecording()
 		{
-			Click("Control/Start");
-			_dev.OnDeviceLost(new DeviceLostEventArgs(null));
+			OpenCamera();
+			Click("Start");
+			_form.Device.OnDeviceLost(new DeviceLostEventArgs(null));
+			Application.DoEvents();
 			Assert.False(Recording);
-			Assert.False(MenuEnabled);
+			Assert.False(_tab.Enabled);
 			new AviInfo(_file);
 
-			_host.Raise("DeviceChanged", _host, EventArgs.Empty);
-			Answer(DialogResult.Yes, () => Click("Control/Start"));
-			Assert.Equal(1, Answer(DialogResult.OK, () => _host.Raise("DeviceChange", _host, EventArgs.Empty)));
+			OpenCamera();
+			Answer(DialogResult.Yes, () => Click("Start"));
+			Assert.Equal(1, Answer(DialogResult.OK, () => OpenCamera()));
 			Assert.False(Recording);
 			new AviInfo(_file);
 		}
@@ -215,43 +217,47 @@ namespace Tests
 		[Fact]
 		public void VideoFormatChangeWhileRecordingAsksToStop()
 		{
-			Click("Control/Start");
-			Assert.Equal(1, Answer(DialogResult.No, () => _dev.VideoFormat = "RGB32 (1024x768)"));
+			OpenCamera();
+			Click("Start");
+			Assert.Equal(1, Answer(DialogResult.No, () => Choose("Video Format", "RGB32 (1024x768)")));
 			Assert.True(Recording);
-			Assert.Equal(new Size(640, 480), _dev.VideoFormatCurrrent);
+			Assert.Equal(new Size(640, 480), _form.Device.VideoFormatCurrrent);
 
-			Assert.Equal(1, Answer(DialogResult.Yes, () => _dev.VideoFormat = "RGB32 (1024x768)"));
+			Assert.Equal(1, Answer(DialogResult.Yes, () => Choose("Video Format", "RGB32 (1024x768)")));
 			Assert.False(Recording);
-			Assert.Equal(new Size(1024, 768), _dev.VideoFormatCurrrent);
+			Assert.Equal(new Size(1024, 768), _form.Device.VideoFormatCurrrent);
 		}
 
 		[Fact]
 		public void PauseLeavesOutFramesUntilResumed()
 		{
-			Click("Control/Start");
-			Click("Control/Pause");
-			Live(5);
-			Click("Control/Pause");
+			OpenCamera();
+			Click("Start");
+			Click("Pause");
+			Live(3);
+			Click("Pause");
 			int before = _count;
-			Live(5);
-			Click("Control/Stop");
+			Live(3);
+			Click("Stop");
 			Assert.Equal(_count - before, new AviInfo(_file).Frames);
 
 			// stopped while paused, the next recording still records
-			Answer(DialogResult.Yes, () => Click("Control/Start"));
-			Click("Control/Pause");
-			Click("Control/Stop");
-			Answer(DialogResult.Yes, () => Click("Control/Start"));
-			Live(3);
-			Click("Control/Stop");
-			Assert.Equal(3, new AviInfo(_file).Frames);
+			Answer(DialogResult.Yes, () => Click("Start"));
+			Click("Pause");
+			Click("Stop");
+			Answer(DialogResult.Yes, () => Click("Start"));
+			before = _count;
+			Live(2);
+			Click("Stop");
+			Assert.Equal(_count - before, new AviInfo(_file).Frames);
 		}
 
 		[Fact]
 		public void RecordingSettingsDialogShowsTheSettings()
 		{
+			OpenCamera();
 			object shown = null;
-			Assert.Equal(1, Answer(DialogResult.OK, () => Click("Dialog/Recording Settings"), "RecordingSettingsDialog",
+			Assert.Equal(1, Answer(DialogResult.OK, () => Click("Recording Settings"), "RecordingSettingsDialog",
 				f => shown = f.Controls.OfType<PropertyGrid>().Single().SelectedObject));
 			Assert.Equal("video", shown.GetType().GetProperty("FilenamePrefix").GetValue(shown));
 		}

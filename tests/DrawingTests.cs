@@ -15,15 +15,13 @@ namespace Tests
 {
 	/// <summary>
 	/// Host double for the Drawing plug-in: answers properties and methods from Values (a Func is called with the arguments; set_X stores X),
-	/// keeps event handlers, maps points 1:1 and hands out a double for every interface result
-	/// (starting with a copy of its Values).
+	/// keeps event handlers, maps points 1:1 and hands out a double for every interface result.
 	/// </summary>
 	class FakeHost : RealProxy
 	{
 		public Dictionary<string, object> Values = new Dictionary<string, object>();
 		public Dictionary<string, Delegate> Handlers = new Dictionary<string, Delegate>();
 		public List<KeyValuePair<string, FakeHost>> Children = new List<KeyValuePair<string, FakeHost>>();
-		public List<IMethodCallMessage> Calls = new List<IMethodCallMessage>();
 
 		public FakeHost(Type t) : base(t) { }
 
@@ -37,7 +35,6 @@ namespace Tests
 		{
 			var call = (IMethodCallMessage)msg;
 			var m = (MethodInfo)call.MethodBase;
-			lock (Calls) Calls.Add(call);
 			string name = m.Name.Substring(m.Name.IndexOf('_') + 1);
 			object ret = null;
 			if (m.Name.StartsWith("add_"))
@@ -50,7 +47,7 @@ namespace Tests
 				ret = call.Args[0];
 			else if (m.ReturnType.IsInterface)
 			{
-				var child = new FakeHost(m.ReturnType) { Values = new Dictionary<string, object>(Values) };
+				var child = new FakeHost(m.ReturnType);
 				Children.Add(new KeyValuePair<string, FakeHost>(string.Join("/", call.Args), child));
 				ret = child.GetTransparentProxy();
 			}
@@ -76,6 +73,10 @@ namespace Tests
 			if (Directory.Exists(ProgramPath)) Directory.Delete(ProgramPath, true);
 			Directory.CreateDirectory(ScriptPath);
 			_host.Values["ProgramPath"] = ProgramPath;
+			// the plug-in keeps the first context's script folder and the first renderer's default font in
+			// statics; a test that ran the program's window has set them
+			typeof(PluginDrawing.PluginDrawing).GetField("CONFIG_PATH", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
+			typeof(PluginDrawing.PluginDrawing).Assembly.GetType("PluginDrawing.GraphicsScriptModule").GetField("_defaultFont", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			_host.Values["LiveViewSize"] = new Size(64, 48);
 			_host.Values["LiveViewZoomfactor"] = 1f;
 			_host.Values["GetExternalValue"] = 96f;

@@ -37,6 +37,8 @@ namespace Tests
 		public void LogWritesTheLogFile()
 		{
 			var dir = TempDir();
+			// Init works once a process; a test that opened the program's window has done it
+			typeof(Log).GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			Log.Init(dir);
 			Log.WriteLine("hello {0}", 42);
 			var text = File.ReadAllText(Path.Combine(dir, "log.txt"));
