@@ -41,6 +41,7 @@ namespace Tests
 			_host.Values["ProgramPath"] = ProgramPath;
 			_host.Values["LiveView"] = new Control { Width = 640, Height = 480 };
 			_host.Values["LiveViewSize"] = new Size(640, 480);
+			_host.Values["LiveViewZoomfactor"] = 1f;
 			_plugin = new PluginMeasurement.PluginMeasurement(_host.Get<PluginInterface.IPluginContext>());
 			_plugin.OnLoad();
 		}
@@ -48,6 +49,38 @@ namespace Tests
 		public void Dispose()
 		{
 			_plugin.OnClose();
+			(_host.Values.ContainsKey("Device") ? _host.Values["Device"] as IDisposable : null)?.Dispose();
+		}
+
+		/// <summary>The simulated camera (640x480) is opened: the program's DeviceChanged.</summary>
+		void OpenCamera()
+		{
+			_host.Values["Device"] = new ImageSource.VideoCaptureDevice("Simulated Camera (SIM0001)");
+			_host.Raise("DeviceChanged", null, EventArgs.Empty);
+		}
+
+		void Press(string name) { _host.Child("/" + name).Raise("Click", null, EventArgs.Empty); }
+
+		static MouseEventArgs At(Point p, MouseButtons b = MouseButtons.Left) { return new MouseEventArgs(b, 1, p.X, p.Y, 0); }
+
+		/// <summary>A click at each point, as the live view passes them on.</summary>
+		void Click(params Point[] points)
+		{
+			foreach (var p in points)
+			{
+				_plugin.OnMouseMove(At(p, MouseButtons.None));
+				_plugin.OnMouseDown(At(p));
+				_plugin.OnMouseUp(At(p));
+				_plugin.OnMouseClick(At(p));
+			}
+		}
+
+		void Drag(Point from, Point to)
+		{
+			_plugin.OnMouseMove(At(from, MouseButtons.None));
+			_plugin.OnMouseDown(At(from));
+			_plugin.OnMouseMove(At(to));
+			_plugin.OnMouseUp(At(to));
 		}
 
 		[Fact]
@@ -56,6 +89,76 @@ namespace Tests
 			var groups = _host.Children.Select(c => c.Key.Split('/')[1]).Distinct().ToList();
 			Assert.Equal(new[] { "工具", "视图", "配置", "编辑" }.OrderBy(s => s), groups.OrderBy(s => s));
 			Assert.Contains("SetMenuEnabled(测量,False)", _host.Calls);
+			OpenCamera();
+			Assert.Equal("SetMenuEnabled(测量,True)", _host.Calls.Last(c => c.StartsWith("SetMenuEnabled")));
+		}
+
+		[Fact]
+		public void ToolsDrawObjectsWithValueLabels()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			Press("Circle"); Click(new Point(300, 300), new Point(350, 300));
+			Press("Angle"); Click(new Point(100, 200), new Point(200, 200), new Point(200, 100));
+			Press("Arrow"); Click(new Point(10, 10), new Point(50, 50));
+			Press("Annotation"); Click(new Point(500, 50));
+			Press("Polygon"); Click(new Point(100, 300), new Point(200, 300), new Point(200, 400), new Point(102, 302));
+			Press("Multiline"); Click(new Point(400, 400), new Point(500, 400), new Point(500, 450));
+			_plugin.OnMouseDown(At(new Point(500, 450), MouseButtons.Right));
+			_plugin.OnMouseUp(At(new Point(500, 450), MouseButtons.Right));
+
+			var objs = Measurement.Objects;
+			Assert.Equal(new[] { "LineObject", "CircleObject", "AngularObject", "ArrowObject", "AnnotationObject", "PolygonObject", "MultilineObject" },
+				objs.Select(o => o.GetType().Name));
+			// Microscope 1: 221.71 px per micrometre, no decimal places
+			Assert.Equal("1 微米", objs[0].ToString());
+			Assert.Contains("微米", objs[1].ToString());
+			Assert.Contains("90", objs[2].ToString());
+			Assert.Equal(3, ((VerexListObject)objs[5]).Vertices.Count());
+			Assert.Equal(3, ((VerexListObject)objs[6]).Vertices.Count());
+		}
+
+		void Key(Keys k) { _host.Raise("LiveViewKeyDown", null, new KeyEventArgs(k)); _host.Raise("LiveViewKeyUp", null, new KeyEventArgs(k & Keys.Modifiers)); }
+
+		static PointF[] Vertices(int i) { return ((VerexListObject)Measurement.Objects[i]).Vertices.ToArray(); }
+
+		[Fact]
+		public void SelectMoveEraseDeleteUndoRedo()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(300, 100));
+			Press("Line"); Click(new Point(100, 200), new Point(300, 200));
+			Press("Line"); Click(new Point(100, 300), new Point(300, 300));
+			Press("Select");
+			Drag(new Point(100, 100), new Point(120, 130));              // a vertex
+			Assert.Equal(new PointF(120, 130), Vertices(0)[0]);
+			Drag(new Point(200, 200), new Point(210, 220));              // the whole line
+			Assert.Equal(new[] { new PointF(110, 220), new PointF(310, 220) }, Vertices(1));
+			Click(new Point(250, 300));
+			_host.Raise("LiveViewKeyDown", null, new KeyEventArgs(Keys.Control | Keys.ControlKey));
+			Click(new Point(200, 120));                                  // Ctrl-click adds
+			_host.Raise("LiveViewKeyUp", null, new KeyEventArgs(Keys.None));
+			Assert.Equal(new[] { 0, 2 }, Measurement.SelectedObjects.Select(o => Measurement.Objects.IndexOf(o)).OrderBy(i => i));
+			Drag(new Point(50, 180), new Point(350, 240));               // rubber band
+			Assert.Equal(new[] { Measurement.Objects[1] }, Measurement.SelectedObjects);
+			Key(Keys.Delete);
+			Assert.Equal(2, Measurement.Objects.Count);
+			Press("Eraser");
+			_plugin.OnMouseMove(At(new Point(200, 300), MouseButtons.None));
+			Click(new Point(200, 300));
+			Assert.Single(Measurement.Objects);
+
+			Press("Undo");
+			Assert.Equal(2, Measurement.Objects.Count);
+			Key(Keys.Control | Keys.Z);
+			Assert.Equal(3, Measurement.Objects.Count);
+			Assert.Equal(new Point(110, 220), Vertices(1)[0].Round());
+			Key(Keys.Control | Keys.Z);
+			Assert.Equal(new Point(100, 200), Vertices(1)[0].Round());
+			Press("Redo");
+			Key(Keys.Control | Keys.Y);
+			Key(Keys.Control | Keys.Y);
+			Assert.Single(Measurement.Objects);
 		}
 	}
 }

@@ -157,7 +157,7 @@ namespace PluginMeasurement
             }
             Config newConfig = new Config();
             newConfig.Name = newName;
-            newConfig.Unit = default(UnitsNet.Units.LengthUnit);
+            newConfig.Unit = UnitsNet.Units.LengthUnit.Micrometer; // UnitsNet 5 has no unit 0 (default)
             newConfig.DotsPerUnit = 100;
             Measurement.Config.AddConfiguration(newConfig);
             UpdateConfigList();

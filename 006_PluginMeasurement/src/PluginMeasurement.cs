@@ -587,12 +587,12 @@ namespace PluginMeasurement
         {
             _multiSelectEnabled = e.Control;
             _snapToEdgeEnabled = e.Shift;
-            // Key values 90 and 89 are Z and Y, so Ctrl+Z is undo and Ctrl+Y is redo.
-            if (_multiSelectEnabled && e.KeyValue == 90)
+            // Ctrl+Z is undo and Ctrl+Y is redo (the key code: Mono's KeyValue carries the modifiers).
+            if (_multiSelectEnabled && e.KeyCode == Keys.Z)
             {
                 Undo();
             }
-            else if (_multiSelectEnabled && e.KeyValue == 89)
+            else if (_multiSelectEnabled && e.KeyCode == Keys.Y)
             {
                 Redo();
             }
