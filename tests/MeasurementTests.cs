@@ -160,5 +160,165 @@ namespace Tests
 			Key(Keys.Control | Keys.Y);
 			Assert.Single(Measurement.Objects);
 		}
+
+		static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+		}
+
+		/// <summary>Presses a button that opens a modal dialog; act works the dialog once it shows.</summary>
+		void Modal<TForm>(FakeHost button, Action<TForm> act) where TForm : Form
+		{
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				var dlg = Application.OpenForms.OfType<TForm>().FirstOrDefault();
+				if (dlg == null) return;
+				timer.Stop();
+				act(dlg);
+			};
+			timer.Start();
+			button.Raise("Click", null, EventArgs.Empty);
+			timer.Dispose();
+		}
+
+		[Fact]
+		public void CalibrationConfigurationAndAppearance()
+		{
+			OpenCamera();
+			Press("Calibration");                                        // line from 64 to 576 px
+			var calib = Application.OpenForms.OfType<CalibrationDialog>().Single();
+			Field<MaskedTextBox>(calib, "txtLength").Text = "2";
+			Field<ComboBox>(calib, "cboUnit").SelectedItem = UnitsNet.Units.LengthUnit.Millimeter;
+			Field<Button>(calib, "cmdOK").PerformClick();
+			Assert.Equal(256f, Measurement.Config.SelectedConfiguration.DotsPerUnit);
+			Assert.Empty(Measurement.Objects);
+			Press("Line"); Click(new Point(100, 100), new Point(356, 100));
+			Assert.Equal("1 毫米", Measurement.Objects[0].ToString());
+
+			var unit = _host.Child("Unit of Measurement");                // the unit combo rescales
+			unit.Values["SelectedItem"] = UnitsNet.Units.LengthUnit.Micrometer;
+			unit.Raise("SelectedIndexChanged", null, EventArgs.Empty);
+			Assert.Equal("1000 微米", Measurement.Objects[0].ToString());
+			// other plug-ins read the values through the program's shared values
+			Assert.Contains("SetExternalValue(PluginMeasurement.CurrentDPI,Single CurrentDPI,PluginMeasurement.PluginMeasurement)", _host.Calls);
+			Assert.Equal(25.4f * 256, _plugin.CurrentDPI, 1);
+
+			Modal<ConfigurationDialog>(_host.Children.Last(c => c.Key.EndsWith("/Configuration")).Value, dlg =>
+			{
+				Field<Button>(dlg, "cmdNew").PerformClick();
+				Field<TextBox>(dlg, "txtName").Text = "Mine";
+				Field<MaskedTextBox>(dlg, "txtPixelPerUnit").Text = "50";
+				Field<NumericUpDown>(dlg, "spDecimal").Value = 2;
+				Field<Button>(dlg, "cmdClose").PerformClick();
+			});
+			var mine = Measurement.Config.SelectedConfiguration;
+			Assert.Equal("Mine", mine.Name);
+			Assert.Equal(2, Measurement.Config.Configurations.Count);
+			Assert.Equal("5.12 " + mine.Unit.ToFriendlyString(), Measurement.Objects[0].ToString());
+			using (var bmp = new Bitmap(640, 480))
+				_plugin.RenderOverlay(bmp);                               // the scale bar names the unit
+
+			Modal<AppearanceDialog>(_host.Child("/Appearance"), dlg =>
+			{
+				Field<FontDialog.ColorComboBox>(dlg, "cboLineColor").SelectedColor = Color.Blue;
+				Field<FontDialog.LineWidthComboBox>(dlg, "cboLineWidth").LineWidth = 4;
+				Field<FontDialog.ColorComboBox>(dlg, "cboTextColor").SelectedColor = Color.Yellow;
+				Field<Button>(dlg, "cmdOK").PerformClick();
+			});
+			var line = Measurement.Objects[0];
+			Assert.Equal(Color.Blue.ToArgb(), line.LineColor.ToArgb());
+			Assert.Equal(4f, line.LineWidth);
+			Assert.Equal(Color.Yellow.ToArgb(), line.Annotation.Color.ToArgb());
+		}
+
+		[Fact]
+		public void TableListsObjectsAndPicksThem()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			Press("Circle"); Click(new Point(300, 300), new Point(350, 300));
+			Press("Measured Values");
+			var grid = Application.OpenForms.OfType<DataView>().Single().DataGrid;
+			Assert.Equal(new[] { "Length", "Area", "Perimeter", "Diameter" },
+				grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value.ToString()));
+			grid.Rows[2].Selected = true;
+			Assert.Equal(new[] { Measurement.Objects[1] }, Measurement.SelectedObjects);
+		}
+
+		[Fact]
+		public void ObjectsRoundTripThroughXmlFile()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 120));
+			Press("Angle"); Click(new Point(100, 200), new Point(200, 200), new Point(200, 100));
+			string file = Path.Combine(ProgramPath, "objects.xml");
+			Measurement.SaveObjects(file);
+			Press("Delete Objects");
+			Assert.Empty(Measurement.Objects);
+			Measurement.LoadObjects(file);
+			Assert.Equal(new Point(400, 120), Vertices(0)[1].Round());
+			Assert.Equal(new[] { "1 微米", "Angle: 90°" }, Measurement.Objects.Select(o => o.ToString()));
+		}
+
+		int Drawn(Action<Bitmap> render)
+		{
+			using (var bmp = new Bitmap(640, 480))
+			{
+				render(bmp);
+				int n = 0;
+				for (int y = 0; y < 480; y += 2)
+					for (int x = 0; x < 640; x += 2)
+						if (bmp.GetPixel(x, y).A != 0) n++;
+				return n;
+			}
+		}
+
+		void Check(string name, bool on)
+		{
+			var box = _host.Child("/" + name);
+			box.Values["Checked"] = on;
+			box.Raise("CheckedChanged", null, EventArgs.Empty);
+		}
+
+		[Fact]
+		public void SavedImageCarriesObjectsAndViewChecksHideThem()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			Action<Bitmap> live = bmp =>
+			{
+				using (var r = PluginInterface.GDIRenderer.FromImage(bmp))
+					_host.Raise("LiveViewRenderOverlay", null, new PluginInterface.RenderOverlayEventArgs(r));
+			};
+			int liveAll = Drawn(live);                                       // the live view shows the labels
+			using (var bmp = new Bitmap(640, 480))
+			{
+				_plugin.RenderOverlay(bmp);                                  // what the program burns into a saved image
+				Assert.NotEqual(0, bmp.GetPixel(250, 100).A);                // the line
+				Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(600, 450).ToArgb()); // the scale bar
+			}
+			int all = Drawn(_plugin.RenderOverlay);
+			Check("Text Annotations", false);
+			Assert.InRange(Drawn(_plugin.RenderOverlay), 1, all - 1);
+			Check("Scaling", false);
+			Assert.InRange(Drawn(live), 1, liveAll - 1);
+			Check("Overlay", false);
+			Assert.Equal(0, Drawn(_plugin.RenderOverlay));
+			Assert.Equal(0, Drawn(live));
+		}
+
+		[Fact]
+		public void ObjectsTurnWithTheView()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			_host.Values["LiveViewAngle"] = 90f;
+			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
+			Assert.Equal(new[] { new Point(380, 100), new Point(380, 400) }, Vertices(0).Select(p => p.Round()));
+			_host.Values["LiveViewHFlip"] = true;
+			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
+			Assert.Equal(new[] { new Point(100, 100), new Point(100, 400) }, Vertices(0).Select(p => p.Round()));
+		}
 	}
 }
