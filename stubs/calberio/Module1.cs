@@ -350,7 +350,9 @@ internal static unsafe class Module1
         if (local != null) m.Multiply(local);
         g.Transform = m;
         bool solid = s.Blend == calberio.BlendMode.SOLIDBLEND;
-        g.CompositingMode = solid ? CompositingMode.SourceCopy : CompositingMode.SourceOver;
+        // SOLIDBLEND draws opaque colours and pixels over the target: libgdiplus's SourceCopy
+        // clears all outside what is drawn once a transform scales or turns it.
+        g.CompositingMode = CompositingMode.SourceOver;
         g.SmoothingMode = solid ? SmoothingMode.None : SmoothingMode.AntiAlias;
         g.InterpolationMode = s.Filter == calberio.FilterMode.LINEAR ? InterpolationMode.Bilinear : InterpolationMode.NearestNeighbor;
         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
