@@ -204,6 +204,8 @@ namespace Viewer
 			Fill(_lstFormats, _device != null && _device.VideoFormatsAvailable ? _device.VideoFormats : null, () => _device.VideoFormat);
 			Fill(_lstFramerates, _device != null && _device.FramerateAvailable ? _device.Framerates : null, () => _device.Framerate);
 			_updating = false;
+			SetMenuItemEnabled("Live", _device != null);
+			SetMenuItemEnabled("Save Image", _device != null);
 
 			ClearMenu(Tab, "Properties");
 			foreach (var desc in _device == null ? new PropertyDesc[0] : PropertyDesc.Items)
@@ -245,10 +247,12 @@ namespace Viewer
 		#endregion
 
 		#region Live view
+		/// <summary>
+		/// The new angle raises DisplayParamsChanged, so one LiveViewTransformChanged a step.
+		/// </summary>
 		void Rotate(int degrees)
 		{
 			_liveView.Angle = (_liveView.Angle + degrees) % 360;
-			OnTransformChanged();
 		}
 
 		void OnTransformChanged()
@@ -295,10 +299,13 @@ namespace Viewer
 		public void SaveShownImage(string filename)
 		{
 			using (var snap = _device.SnapImage())
-			using (var img = ImageUtil.TransformBitmap(snap, LiveViewAngle, !LiveViewVFlip, LiveViewHFlip))
 			{
-				foreach (var plugin in Plugins.Where(p => p.HasOverlay)) plugin.RenderOverlay(img);
-				SaveImage(img, filename);
+				if (snap == null) return;
+				using (var img = ImageUtil.TransformBitmap(snap, LiveViewAngle, !LiveViewVFlip, LiveViewHFlip))
+				{
+					foreach (var plugin in Plugins.Where(p => p.HasOverlay)) plugin.RenderOverlay(img);
+					SaveImage(img, filename);
+				}
 			}
 		}
 		#endregion
