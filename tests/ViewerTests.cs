@@ -40,10 +40,15 @@ namespace Tests
 			Application.DoEvents();
 		}
 
+		/// <summary>
+		/// The program set the log folder and the Drawing folder, which are kept in statics.
+		/// </summary>
 		public void Dispose()
 		{
 			_form.Close();
 			_form.Dispose();
+			typeof(PluginDrawing.PluginDrawing).GetField("CONFIG_PATH", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
+			typeof(Util.Log).GetField("_initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		}
 
 		T Item<T>(string name) { return (T)(object)_form.Controls.Find(name, true).First(); }
@@ -143,6 +148,7 @@ namespace Tests
 			Assert.Equal(brightness.Maximum, slider.Maximum);
 			slider.Value = slider.Value + 20;
 			Assert.Equal(slider.Value, brightness.Value);
+			brightness.Reset();
 
 			var focus = (RangeInterface)_form.Device.FindInterface(PropertyID.Focus, PropertyElementID.Value, PropertyInterfaceID.Range);
 			int before = focus.Value;
