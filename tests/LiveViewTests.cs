@@ -25,9 +25,11 @@ namespace Tests
 			var shown = new ManualResetEvent(false);
 			_ui = new Thread(() =>
 			{
-				Form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Location = Point.Empty, ClientSize = new Size(640, 480) };
+				Form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Location = Point.Empty, ClientSize = new Size(640, 500) };
 				View = new LiveView { Dock = DockStyle.Fill, Name = "Camera 1" };
+				// below a bar, as in the program: the view's Top is not 0
 				Form.Controls.Add(View);
+				Form.Controls.Add(new Panel { Dock = DockStyle.Top, Height = 20 });
 				Form.Shown += (s, e) => shown.Set();
 				Application.Run(Form);
 			});

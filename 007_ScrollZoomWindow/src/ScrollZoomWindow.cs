@@ -223,7 +223,6 @@ namespace ScrollZoomWindow
         void parent_MouseWheel(object sender, MouseEventArgs e)
         {
             Point containerPoint = e.Location;
-            containerPoint.Offset(-Left, -Top);
 
             System.Drawing.PointF dataPoint = _controller.DataPointFromWindowPoint(
                 containerPoint.ToPointF());
