@@ -42,6 +42,8 @@ namespace Tests
 			_host.Values["LiveView"] = new Control { Width = 640, Height = 480 };
 			_host.Values["LiveViewSize"] = new Size(640, 480);
 			_host.Values["LiveViewZoomfactor"] = 1f;
+			foreach (var f in new[] { "CONFIG_FILE", "APPEARANCE_FILE" })            // kept per process
+				typeof(PluginMeasurement.PluginMeasurement).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, string.Empty);
 			_plugin = new PluginMeasurement.PluginMeasurement(_host.Get<PluginInterface.IPluginContext>());
 			_plugin.OnLoad();
 		}
