@@ -231,6 +231,7 @@ namespace Tests
 				SetColor(0, 0, 255) SetLineWidth(3) DrawLine(0, 140, 63, 140)
 				SetColor(0, 255, 0) DrawFilledRectangle(30, 100, GraphicsWidth() - 30, 10)
 				if MouseDown(1) then SetColor(255, 255, 0) DrawFilledCircle(MouseX() - 2, MouseY() - 2, 4, 4) end
+				if MouseDown(3) and not MouseDown(1) then SetColor(255, 0, 255) DrawFilledRectangle(0, 200, 10, 10) end
 			end");
 			var p = Point.Round(_form.WindowPointFromDataPoint(new PointF(200, 200)));
 			On(_form.LiveView, "MouseMove", new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
@@ -241,7 +242,12 @@ namespace Tests
 				Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), Argb(bmp, 30, 140));
 				Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), Argb(bmp, 600, 105));
 				Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), Argb(bmp, p.X, p.Y));
+				Assert.NotEqual(Color.Magenta.ToArgb(), Argb(bmp, 5, 205));
 			}
+			On(_form.LiveView, "MouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+			On(_form.LiveView, "MouseDown", new MouseEventArgs(MouseButtons.Middle, 1, p.X, p.Y, 0));
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Magenta.ToArgb(), Argb(bmp, 5, 205));
 		}
 
 		[Fact]

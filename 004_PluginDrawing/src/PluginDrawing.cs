@@ -330,11 +330,10 @@ namespace PluginDrawing {
             }
 
             mouseDown = false;
-            // _MouseDown is a bit mask: left sets 1 and right sets 2; middle uses 3, so pressing
-            // or releasing it sets or clears both bits.
+            // _MouseDown is a bit mask: left 1, right 2, middle 4 (what MouseDown(3) reads).
             if (MouseButtons.Left == e.Button) BaseScriptModule._MouseDown &= ~1;
             else if (MouseButtons.Right == e.Button) BaseScriptModule._MouseDown &= ~2;
-            else if (MouseButtons.Middle == e.Button) BaseScriptModule._MouseDown &= ~3;
+            else if (MouseButtons.Middle == e.Button) BaseScriptModule._MouseDown &= ~4;
         }
 
         /// <summary>
@@ -351,7 +350,7 @@ namespace PluginDrawing {
 
             if (MouseButtons.Left == e.Button) BaseScriptModule._MouseDown |= 1;
             else if (MouseButtons.Right == e.Button) BaseScriptModule._MouseDown |= 2;
-            else if (MouseButtons.Middle == e.Button) BaseScriptModule._MouseDown |= 3;
+            else if (MouseButtons.Middle == e.Button) BaseScriptModule._MouseDown |= 4;
         }
 
         /// <summary>

@@ -387,7 +387,7 @@ internal static unsafe class Module1
 
     internal static void DrawOval(calberio.Renderer* r, float x, float y, float width, float height)
     {
-        using (Pen pen = MakePen(r)) Prepare(r).DrawEllipse(pen, x, y, width, height);
+        using (Brush brush = MakeBrush(r)) Prepare(r).FillEllipse(brush, x, y, width, height);
     }
 
     internal static void DrawString(calberio.Renderer* r, string text, float x, float y)
