@@ -115,8 +115,10 @@ namespace Tests
 		void Live(int n)
 		{
 			int end = _count + n;
+			var watch = System.Diagnostics.Stopwatch.StartNew();
 			_form.Device.Start();
-			while (_count < end) { Application.DoEvents(); Thread.Sleep(5); }
+			while (_count < end && watch.ElapsedMilliseconds < 20000) { Application.DoEvents(); Thread.Sleep(5); }
+			Assert.True(_count >= end, "too few frames");
 			_form.Device.Stop();
 			Application.DoEvents();
 		}
