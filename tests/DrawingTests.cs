@@ -67,6 +67,7 @@ namespace Tests
 		static readonly string DataHome = Path.Combine(Path.GetTempPath(), "drawing-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
 		static readonly string ScriptPath = Path.Combine(DataHome, "Viewer", "Drawing");
 		static int _saved;
+		readonly string _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 		Viewer.MainForm _form;
 
 		public DrawingTests()
@@ -76,9 +77,12 @@ namespace Tests
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
 		}
 
+		/// <summary>Leaves no scripts for the next window the test process opens.</summary>
 		public void Dispose()
 		{
 			Close();
+			Directory.Delete(DataHome, true);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
 		}
 
 		/// <summary>Starts the program; the scripts are enabled, in this order.</summary>
