@@ -319,11 +319,15 @@ namespace Tests
 				view = angle .. '|' .. tostring(LiveViewHFlip()) .. '|' .. tostring(LiveViewVFlip()) .. '|' .. LiveViewWidth() .. 'x' .. LiveViewHeight()
 				zoom = LiveViewZoomFactor() .. '|' .. LiveViewOriginX() .. '|' .. LiveViewOriginY()
 				top = ReadPixel(5, 3, 0) below = ReadPixel(5, 30, 0)
-				if angle == 90 and not stored then SaveState() stored = true end
-				if not saved then DeviceSaveImageRoi(0, 0, 32, 16) saved = true end
+				if angle == 90 and LiveViewZoomFactor() == lastZoom and not stored then SaveState() stored = true end
+				lastZoom = LiveViewZoomFactor()
+				-- the first frames come before the device opens; a save asked for then would block its close
+				if not saved and DeviceWidth() > 0 then DeviceSaveImageRoi(0, 0, 32, 16) saved = true end
 			end");
 			On(Item("Flip H"), "Click", EventArgs.Empty);
 			On(Item("Rotate Right"), "Click", EventArgs.Empty);
+			// closing the window while the save is under way would block (the save thread is joined)
+			for (int i = 0; i < 100 && !File.Exists(roi); i++) Wait(100);
 			using (var bmp = new Bitmap(roi))
 				Assert.Equal(new Size(32, 16), bmp.Size);
 			var state = File.ReadAllText(Path.Combine(ScriptPath, "s0.lua_state.txt")).Split(',')
