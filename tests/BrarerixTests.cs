@@ -56,6 +56,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PixelsSurviveTheCollectorMovingTheBuffer()
+		{
+			using (var bmp = Picture())
+				for (int i = 0; i < 64; i++)
+					using (var img = new ImageDescriptor(bmp))
+					{
+						GC.Collect();
+						using (var back = img.CreateRGB32Bitmap())
+							AssertPicture(back);
+					}
+		}
+
+		[Fact]
 		public void CreateCopyReusesOnlyAMatchingInstance()
 		{
 			using (var bmp = Picture())

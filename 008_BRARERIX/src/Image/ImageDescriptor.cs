@@ -455,6 +455,7 @@ namespace BRARERIX.Image
             Object _Object;
             GCHandle _Handle;
             int _align;
+            int _offset;
             internal PinDataHandle(int size, int align)
             {
                 this._align = align;
@@ -484,11 +485,22 @@ namespace BRARERIX.Image
 
             public IntPtr Lock()
             {
-                if(++_LockCount ==1)
+                if (++_LockCount == 1)
+                {
                     _Handle = GCHandle.Alloc(_Object, GCHandleType.Pinned);
-                // Between an Unlock and the next Lock the collector may move the array, so the
-                // returned address can differ between locks and must not be kept past Unlock.
-                return MakeAligned(_Handle.AddrOfPinnedObject(), _align);
+                    // Between an Unlock and the next Lock the collector may move the array, so the
+                    // returned address can differ between locks and must not be kept past Unlock.
+                    // The aligned start within the array can change too: the data moves with it.
+                    IntPtr start = _Handle.AddrOfPinnedObject();
+                    int offset = (int)(MakeAligned(start, _align).ToInt64() - start.ToInt64());
+                    if (offset != _offset)
+                    {
+                        byte[] data = (byte[])_Object;
+                        Buffer.BlockCopy(data, _offset, data, offset, data.Length - _align);
+                        _offset = offset;
+                    }
+                }
+                return IntPtr.Add(_Handle.AddrOfPinnedObject(), _offset);
             }
 
             public void Unlock(IntPtr ptr)
