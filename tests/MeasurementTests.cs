@@ -311,16 +311,45 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ObjectsTurnWithTheView()
+		public void ObjectsTurnWithTheViewAndKeepPlacesOnFormatChange()
 		{
 			OpenCamera();
 			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			var dev = (ImageSource.VideoCaptureDevice)_host.Values["Device"];
+			dev.VideoFormat = "RGB32 (1280x960)";                        // objects keep their relative places
+			Assert.Equal(new[] { new Point(200, 200), new Point(800, 200) }, Vertices(0).Select(p => p.Round()));
+			dev.VideoFormat = "RGB32 (640x480)";
 			_host.Values["LiveViewAngle"] = 90f;
 			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
 			Assert.Equal(new[] { new Point(380, 100), new Point(380, 400) }, Vertices(0).Select(p => p.Round()));
 			_host.Values["LiveViewHFlip"] = true;
 			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
 			Assert.Equal(new[] { new Point(100, 100), new Point(100, 400) }, Vertices(0).Select(p => p.Round()));
+		}
+
+		[Fact]
+		public void ShiftSnapsToAStraightEdgeOfThePicture()
+		{
+			string file = Path.Combine(ProgramPath, "edge.png");
+			using (var bmp = new Bitmap(640, 480))
+			using (var g = Graphics.FromImage(bmp))
+			{
+				g.Clear(Color.White);
+				g.FillRectangle(Brushes.Black, 300, 0, 340, 480);          // an edge at x = 300
+				bmp.Save(file);
+			}
+			var dev = new ImageSource.VideoCaptureDevice(file);
+			_host.Values["Device"] = dev;
+			_host.Raise("DeviceChanged", null, EventArgs.Empty);
+			Press("Line");
+			_host.Raise("LiveViewKeyDown", null, new KeyEventArgs(Keys.Shift | Keys.ShiftKey));
+			int frames = 0;
+			dev.ImageReady += (s, e) => frames++;
+			dev.Start();
+			while (frames < 3) System.Threading.Thread.Sleep(10);
+			dev.Stop();
+			Click(new Point(290, 200), new Point(100, 200));
+			Assert.Equal(new Point(300, 200), Vertices(0)[0].Round());
 		}
 	}
 }
