@@ -346,7 +346,7 @@ namespace Tests
 			int frames = 0;
 			dev.ImageReady += (s, e) => frames++;
 			dev.Start();
-			while (frames < 3) System.Threading.Thread.Sleep(10);
+			for (int t = 0; frames < 1 && t < 500; t++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
 			dev.Stop();
 			Click(new Point(290, 200), new Point(100, 200));
 			Assert.Equal(new Point(300, 200), Vertices(0)[0].Round());
