@@ -67,6 +67,7 @@ namespace Tests
 		static readonly string DataHome = Path.Combine(Path.GetTempPath(), "drawing-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
 		static readonly string ScriptPath = Path.Combine(DataHome, "Viewer", "Drawing");
 		static int _saved;
+		readonly string _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 		Viewer.MainForm _form;
 
 		public DrawingTests()
@@ -76,9 +77,12 @@ namespace Tests
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
 		}
 
+		/// <summary>Leaves no scripts for the next window the test process opens.</summary>
 		public void Dispose()
 		{
 			Close();
+			Directory.Delete(DataHome, true);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
 		}
 
 		/// <summary>Starts the program; the scripts are enabled, in this order.</summary>
@@ -231,6 +235,7 @@ namespace Tests
 				SetColor(0, 0, 255) SetLineWidth(3) DrawLine(0, 140, 63, 140)
 				SetColor(0, 255, 0) DrawFilledRectangle(30, 100, GraphicsWidth() - 30, 10)
 				if MouseDown(1) then SetColor(255, 255, 0) DrawFilledCircle(MouseX() - 2, MouseY() - 2, 4, 4) end
+				if MouseDown(3) and not MouseDown(1) then SetColor(255, 0, 255) DrawFilledRectangle(0, 200, 10, 10) end
 			end");
 			var p = Point.Round(_form.WindowPointFromDataPoint(new PointF(200, 200)));
 			On(_form.LiveView, "MouseMove", new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
@@ -241,7 +246,12 @@ namespace Tests
 				Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), Argb(bmp, 30, 140));
 				Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), Argb(bmp, 600, 105));
 				Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), Argb(bmp, p.X, p.Y));
+				Assert.NotEqual(Color.Magenta.ToArgb(), Argb(bmp, 5, 205));
 			}
+			On(_form.LiveView, "MouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+			On(_form.LiveView, "MouseDown", new MouseEventArgs(MouseButtons.Middle, 1, p.X, p.Y, 0));
+			using (var bmp = SavedImage())
+				Assert.Equal(Color.Magenta.ToArgb(), Argb(bmp, 5, 205));
 		}
 
 		[Fact]
