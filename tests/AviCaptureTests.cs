@@ -62,15 +62,23 @@ namespace Tests
 	/// </summary>
 	public class AviCaptureTests : IDisposable
 	{
-		readonly string _file = Path.Combine(Path.GetTempPath(), "avicapture-test.avi");
-		readonly MainForm _form = new MainForm();
+		static readonly string Data = Path.Combine(Path.GetTempPath(), "avicapture-tests");
+		readonly string _file = Path.Combine(Data, "test.avi");
+		readonly string _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+		readonly MainForm _form;
 		readonly TabPage _tab;
 		int _count;
 		Bitmap _last;
 
 		public AviCaptureTests()
 		{
-			File.Delete(_file);
+			if (Directory.Exists(Data)) Directory.Delete(Data, true);
+			Directory.CreateDirectory(Data);
+			// the program's data folder (LocalApplicationData: Drawing scripts, Measurement configuration)
+			// is the test's own, not the user's; the plug-ins keep the folder's file names in statics
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Data);
+			ForgetDataFolder();
+			_form = new MainForm();
 			_form.Show();
 			Application.DoEvents();
 			_tab = _form.Controls.OfType<TabControl>().First().TabPages.Cast<TabPage>().Single(t => t.Text == "Avi Capture");
@@ -83,6 +91,16 @@ namespace Tests
 		{
 			_form.Close();
 			_form.Dispose();
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
+			ForgetDataFolder();
+		}
+
+		static void ForgetDataFolder()
+		{
+			var flags = BindingFlags.NonPublic | BindingFlags.Static;
+			typeof(PluginDrawing.PluginDrawing).GetField("CONFIG_PATH", flags).SetValue(null, string.Empty);
+			foreach (var f in new[] { "CONFIG_FILE", "APPEARANCE_FILE" })
+				typeof(PluginMeasurement.PluginMeasurement).GetField(f, flags).SetValue(null, string.Empty);
 		}
 
 		T Item<T>(string name) where T : Control { return (T)_tab.Controls.Find(name, true).Single(); }
