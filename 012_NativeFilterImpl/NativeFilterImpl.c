@@ -26,14 +26,16 @@ uint32_t GetCPUFeatures(void)
 	return 0;
 }
 
-/* BGRA (RGB32) to 8-bit grey with the BT.601 luma weights. */
+/* BGRA (RGB32) to 8-bit grey with the BT.601 luma weights. RGB32 rows are stored bottom-up and
+ * Y800 rows top-down (as the Drawing plug-in's pixel reader and the snap search read them), so the
+ * row order is turned over. */
 void transform_RGB32to_y800_c(img_descriptor dst, img_descriptor src)
 {
 	uint32_t w = dst.dim_x < src.dim_x ? dst.dim_x : src.dim_x;
 	uint32_t h = dst.dim_y < src.dim_y ? dst.dim_y : src.dim_y;
 	for (uint32_t y = 0; y < h; y++)
 	{
-		const uint8_t *s = src.pData + (intptr_t)y * src.pitch;
+		const uint8_t *s = src.pData + (intptr_t)(h - 1 - y) * src.pitch;
 		uint8_t *d = dst.pData + (intptr_t)y * dst.pitch;
 		for (uint32_t x = 0; x < w; x++, s += 4)
 			d[x] = (uint8_t)((29 * s[0] + 150 * s[1] + 77 * s[2] + 128) >> 8);

@@ -133,8 +133,8 @@ namespace Tests
 			using (var grey = ImageDescriptor.CreateCopy(ImageType.Y800, img))
 			{
 				Assert.Equal(ImageType.Y800, grey.Type);
-				// rows bottom-up: White Black (10,120,240), then Red Lime Blue
-				Assert.Equal(new byte[] { 255, 0, 101, 77, 149, 29 }, Bytes(grey));
+				// RGB32 rows bottom-up, Y800 rows top-down: Red Lime Blue, then White Black (10,120,240)
+				Assert.Equal(new byte[] { 77, 149, 29, 255, 0, 101 }, Bytes(grey));
 			}
 		}
 	}

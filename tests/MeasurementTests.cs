@@ -335,7 +335,7 @@ namespace Tests
 			using (var g = Graphics.FromImage(bmp))
 			{
 				g.Clear(Color.White);
-				g.FillRectangle(Brushes.Black, 300, 0, 340, 480);          // an edge at x = 300
+				g.FillRectangle(Brushes.Black, 0, 300, 640, 180);          // an edge at y = 300
 				bmp.Save(file);
 			}
 			var dev = new ImageSource.VideoCaptureDevice(file);
@@ -348,8 +348,8 @@ namespace Tests
 			dev.Start();
 			for (int t = 0; frames < 1 && t < 500; t++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
 			dev.Stop();
-			Click(new Point(290, 200), new Point(100, 200));
-			Assert.Equal(new Point(300, 200), Vertices(0)[0].Round());
+			Click(new Point(200, 290), new Point(200, 100));
+			Assert.Equal(new Point(200, 300), Vertices(0)[0].Round());
 		}
 	}
 }
