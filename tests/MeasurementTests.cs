@@ -322,9 +322,9 @@ namespace Tests
 			_host.Values["LiveViewAngle"] = 90f;
 			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
 			Assert.Equal(new[] { new Point(380, 100), new Point(380, 400) }, Vertices(0).Select(p => p.Round()));
-			_host.Values["LiveViewHFlip"] = true;
+			_host.Values["LiveViewHFlip"] = true;                         // the picture's own horizontal axis: up-down when turned
 			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
-			Assert.Equal(new[] { new Point(100, 100), new Point(100, 400) }, Vertices(0).Select(p => p.Round()));
+			Assert.Equal(new[] { new Point(380, 540), new Point(380, 240) }, Vertices(0).Select(p => p.Round()));
 		}
 
 		[Fact]

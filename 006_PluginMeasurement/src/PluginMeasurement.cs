@@ -751,17 +751,35 @@ namespace PluginMeasurement
                     _viewAngle = angle;
                 }
 
+                // The flips mirror the picture's own axes (as the live view and the saved image
+                // do), which a quarter turn shows the other way round on screen.
+                bool turned = angle == 90 || angle == 270;
+
                 bool hFlip = Context.LiveViewHFlip;
                 if (_hFlip != hFlip)
                 {
-                    Measurement.FlipHorizontal();
+                    if (turned)
+                    {
+                        Measurement.FlipVertical();
+                    }
+                    else
+                    {
+                        Measurement.FlipHorizontal();
+                    }
                     _hFlip = hFlip;
                 }
 
                 bool vFlip = Context.LiveViewVFlip;
                 if (_vFlip != vFlip)
                 {
-                    Measurement.FlipVertical();
+                    if (turned)
+                    {
+                        Measurement.FlipHorizontal();
+                    }
+                    else
+                    {
+                        Measurement.FlipVertical();
+                    }
                     _vFlip = vFlip;
                 }
             }
