@@ -99,6 +99,7 @@ namespace Tests
 		{
 			var flags = BindingFlags.NonPublic | BindingFlags.Static;
 			typeof(PluginDrawing.PluginDrawing).GetField("CONFIG_PATH", flags).SetValue(null, string.Empty);
+			typeof(Util.Log).GetField("_initialized", flags).SetValue(null, false);
 			foreach (var f in new[] { "CONFIG_FILE", "APPEARANCE_FILE" })
 				typeof(PluginMeasurement.PluginMeasurement).GetField(f, flags).SetValue(null, string.Empty);
 		}

@@ -83,6 +83,8 @@ namespace Tests
 			Close();
 			Directory.Delete(DataHome, true);
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
+			// the log stays in this folder (a static): the next window starts its own
+			typeof(Util.Log).GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		}
 
 		/// <summary>Starts the program; the scripts are enabled, in this order.</summary>
