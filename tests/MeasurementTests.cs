@@ -311,25 +311,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ObjectsTurnWithTheViewAndKeepPlacesOnDeviceChange()
+		public void ObjectsTurnWithTheViewAndKeepPlacesOnFormatChange()
 		{
 			OpenCamera();
 			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
-			_host.Raise("DeviceChange", null, EventArgs.Empty);             // objects keep their relative places
-			using (var old = (IDisposable)_host.Values["Device"])
-			{
-				var dev = new ImageSource.VideoCaptureDevice("Simulated Camera (SIM0001)");
-				dev.VideoFormat = "RGB32 (1280x960)";
-				_host.Values["Device"] = dev;
-				_host.Raise("DeviceChanged", null, EventArgs.Empty);
-			}
+			var dev = (ImageSource.VideoCaptureDevice)_host.Values["Device"];
+			dev.VideoFormat = "RGB32 (1280x960)";                        // objects keep their relative places
 			Assert.Equal(new[] { new Point(200, 200), new Point(800, 200) }, Vertices(0).Select(p => p.Round()));
+			dev.VideoFormat = "RGB32 (640x480)";
 			_host.Values["LiveViewAngle"] = 90f;
 			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
-			Assert.Equal(new[] { new Point(760, 200), new Point(760, 800) }, Vertices(0).Select(p => p.Round()));
+			Assert.Equal(new[] { new Point(380, 100), new Point(380, 400) }, Vertices(0).Select(p => p.Round()));
 			_host.Values["LiveViewHFlip"] = true;                         // the picture's own horizontal axis: up-down when turned
 			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
-			Assert.Equal(new[] { new Point(760, 1080), new Point(760, 480) }, Vertices(0).Select(p => p.Round()));
+			Assert.Equal(new[] { new Point(380, 540), new Point(380, 240) }, Vertices(0).Select(p => p.Round()));
 		}
 
 		[Fact]

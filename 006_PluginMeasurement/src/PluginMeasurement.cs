@@ -445,7 +445,7 @@ namespace PluginMeasurement
         }
 
         /// <summary>
-        /// Called before a frame-rate or device change. It hides annotations and stops overlay
+        /// Called before a video format or device change. It hides annotations and stops overlay
         /// drawing, and saves object positions relative to the current data size.
         /// OnRestoreFromRelativeLocation undoes both after the change.
         /// </summary>
@@ -539,13 +539,13 @@ namespace PluginMeasurement
 
         /// <summary>
         /// PropertyChanged fires after the change, so it restores. Device_PropertyChange (before
-        /// the change) stores. Both must stay paired for Framerate.
+        /// the change) stores. Both must stay paired for VideoFormat (a new frame size).
         /// </summary>
         void Device_PropertyChanged(object sender, ImageSource.PropertyUpdateEventArgs e)
         {
             switch (e.PropertyID)
             {
-                case ImageSource.PropertyID.Framerate:
+                case ImageSource.PropertyID.VideoFormat:
                     OnRestoreFromRelativeLocation();
                     break;
 
@@ -558,7 +558,7 @@ namespace PluginMeasurement
         {
             switch (e.PropertyID)
             {
-                case ImageSource.PropertyID.Framerate:
+                case ImageSource.PropertyID.VideoFormat:
                     OnStoreRelavicePositions();
                     break;
 
