@@ -133,7 +133,7 @@ namespace Tests
 		}
 
 		/// <summary>Answers the next file dialog with the file, as a user types its name and presses the button.</summary>
-		static void AnswerFileDialog(string file)
+		internal static void AnswerFileDialog(string file)
 		{
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			timer.Tick += (s, e) =>

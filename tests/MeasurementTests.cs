@@ -246,6 +246,14 @@ namespace Tests
 				grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value.ToString()));
 			grid.Rows[2].Selected = true;
 			Assert.Equal(new[] { Measurement.Objects[1] }, Measurement.SelectedObjects);
+
+			string csv = Path.Combine(ProgramPath, "values.csv");
+			DrawingTests.AnswerFileDialog(csv);
+			Press("Export .CSV");
+			var lines = File.ReadAllLines(csv);
+			Assert.Equal(5, lines.Length);                                 // the grid's header, then its rows
+			Assert.Equal(grid.Columns.Cast<DataGridViewColumn>().Select(c => "\"" + c.HeaderText + "\""), lines[0].Split(','));
+			Assert.Contains("\"Diameter\"", lines[4]);
 		}
 
 		[Fact]
