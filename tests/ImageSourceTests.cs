@@ -179,6 +179,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SnapAfterTimedOutSnapIsFresh()
+		{
+			using (var dev = new VideoCaptureDevice(Camera))
+			{
+				dev.SnapImage()?.Dispose(); // not live: times out
+				var brightness = Find<RangeInterface>(dev, PropertyID.Brightness, PropertyElementID.Value, PropertyInterfaceID.Range);
+				double before;
+				using (var frame = NextFrame(dev))
+					before = MeanGrey(frame);
+				brightness.Value = brightness.Value + 50;
+				using (var snap = dev.SnapImage())
+					Assert.True(MeanGrey(snap) > before + 40, "stale snap");
+			}
+		}
+
+		[Fact]
 		public void DeviceStateIsSavedAndLoaded()
 		{
 			var file = Path.GetTempFileName();

@@ -81,7 +81,7 @@ namespace ImageSource
         {
             // The first factory that lists the name answers. An unknown name gives an empty
             // string.
-            foreach (var f in _factories)
+            foreach (var f in Factories)
             {
                 if (f.Sources.Contains(name))
                 {
@@ -610,16 +610,18 @@ namespace ImageSource
         /// <returns></returns>
         private Bitmap GetNextImage()
         {
-            // Request handshake with OnImageReady: set the flag, then wait up to 1000 ms for the
-            // frame callback to signal the handle.
+            // Request handshake with OnImageReady: start from an unsignalled handle, set the flag,
+            // then wait up to 1000 ms for the frame callback to signal the handle.
+            _waitHandle.Reset();
             if (_snapImage == false)
             {
                 _snapImage = true;
             }
-            _waitHandle.Wait(1000);
-            // Reset so the next call waits for a fresh frame rather than passing straight through
-            // on the old signal.
-            _waitHandle.Reset();
+            if (!_waitHandle.Wait(1000))
+            {
+                // The request is withdrawn on a timeout, so a later frame does not answer it.
+                _snapImage = false;
+            }
             Bitmap image = null;
             try
             {

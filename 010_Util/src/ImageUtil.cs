@@ -13,12 +13,15 @@ namespace Util
 
         public static float GetImageDpi(Image img)
         {
-            return 0;
+            return img.HorizontalResolution;
         }
 
         public static Bitmap CopyBitmap(Bitmap bmp)
         {
-            return null;
+            // new Bitmap(bmp) owns its own pixels but starts at 96 dpi, so the resolution is copied.
+            Bitmap copy = new Bitmap(bmp);
+            copy.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
+            return copy;
         }
 
         public static Bitmap TransformBitmap( Bitmap img,
@@ -120,7 +123,13 @@ namespace Util
 
         public static Bitmap ScaleImage(Image img, float sx, float sy)
         {
-            return null;
+            Bitmap r = new Bitmap((int)Math.Round(img.Width * sx), (int)Math.Round(img.Height * sy));
+            using (Graphics g = Graphics.FromImage(r))
+            {
+                g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                g.DrawImage(img, new Rectangle(0, 0, r.Width, r.Height));
+            }
+            return r;
         }
     }
 }
