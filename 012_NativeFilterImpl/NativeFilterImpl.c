@@ -1,7 +1,10 @@
 /*
  * NativeFilterImpl: the program's own native image routines, loaded through
  * DllImport("NativeFilterImpl.dll") (built here as libNativeFilterImpl.so). Only the functions the
- * program calls on its paths are here: GetCPUFeatures, transform_RGB32to_y800_c and
+ * program calls on its paths are here: GetCPUFeatures, transform_RGB32to_y800_c, the colour
+ * conversions BRARERIX's registered routines call at the C and SSE2 levels
+ * (transform_YUV32_to_RGB32_c0, transform_RGB32_to_YUV32_c0, transform_RGB32_to_YUV8planar_c,
+ * transform_YUV8planar_to_RGB32_sse2, transform_YUV16planar_to_RGB24/RGB32/RGB64), apply_lut and
  * detect_lines_y800.
  */
 #include <stdint.h>
@@ -39,6 +42,170 @@ void transform_RGB32to_y800_c(img_descriptor dst, img_descriptor src)
 		uint8_t *d = dst.pData + (intptr_t)y * dst.pitch;
 		for (uint32_t x = 0; x < w; x++, s += 4)
 			d[x] = (uint8_t)((29 * s[0] + 150 * s[1] + 77 * s[2] + 128) >> 8);
+	}
+}
+
+/*
+ * The colour conversions below use full-range BT.601: Y has the luma weights above, U and V are
+ * centred on half the range. The RGB types (RGB24, RGB32, RGB64) keep their rows bottom-up, as
+ * ImageData.FromBitmap views a bitmap; the YUV types (YUV32, YUV8planar, YUV16planar) keep them
+ * top-down like Y800, whose rows the C# YUV8planar to Y800 routine copies straight from the Y
+ * plane. So every conversion here turns the row order over. Planar types hold a Y, a U and a V
+ * plane one after the other, each of pitch times height bytes.
+ */
+static int32_t clip(int32_t v, int32_t max)
+{
+	return v < 0 ? 0 : v > max ? max : v;
+}
+
+/* BGRA to Y, U, V; Y is the same as in transform_RGB32to_y800_c. */
+static void rgb_to_yuv(const uint8_t *s, uint8_t *y, uint8_t *u, uint8_t *v)
+{
+	*y = (uint8_t)((29 * s[0] + 150 * s[1] + 77 * s[2] + 128) >> 8);
+	*u = (uint8_t)clip((128 * s[0] - 85 * s[1] - 43 * s[2] + 32896) >> 8, 255);
+	*v = (uint8_t)clip((-21 * s[0] - 107 * s[1] + 128 * s[2] + 32896) >> 8, 255);
+}
+
+/* Y, U, V (U and V already less their centre) to B, G, R in 0..max. */
+static void yuv_to_rgb(int32_t y, int32_t u, int32_t v, int32_t max, int32_t *bgr)
+{
+	bgr[0] = clip(y + (int32_t)((116130LL * u + 32768) >> 16), max);
+	bgr[1] = clip(y - (int32_t)((22554LL * u + 46802LL * v + 32768) >> 16), max);
+	bgr[2] = clip(y + (int32_t)((91881LL * v + 32768) >> 16), max);
+}
+
+/* RGB32 to YUV32 (U, Y, V, pad); the pad byte takes the alpha byte. */
+void transform_RGB32_to_YUV32_c0(uint8_t *dest_ptr, int dest_pitch, const uint8_t *src_ptr, int src_pitch, int pixel_per_line, int lines)
+{
+	for (int y = 0; y < lines; y++)
+	{
+		const uint8_t *s = src_ptr + (intptr_t)(lines - 1 - y) * src_pitch;
+		uint8_t *d = dest_ptr + (intptr_t)y * dest_pitch;
+		for (int x = 0; x < pixel_per_line; x++, s += 4, d += 4)
+		{
+			rgb_to_yuv(s, &d[1], &d[0], &d[2]);
+			d[3] = s[3];
+		}
+	}
+}
+
+/* YUV32 to RGB32; the alpha byte takes the pad byte. */
+void transform_YUV32_to_RGB32_c0(uint8_t *dest_ptr, int dest_pitch, const uint8_t *src_ptr, int src_pitch, int pixel_per_line, int lines)
+{
+	int32_t c[3];
+	for (int y = 0; y < lines; y++)
+	{
+		const uint8_t *s = src_ptr + (intptr_t)(lines - 1 - y) * src_pitch;
+		uint8_t *d = dest_ptr + (intptr_t)y * dest_pitch;
+		for (int x = 0; x < pixel_per_line; x++, s += 4, d += 4)
+		{
+			yuv_to_rgb(s[1], s[0] - 128, s[2] - 128, 255, c);
+			d[0] = (uint8_t)c[0];
+			d[1] = (uint8_t)c[1];
+			d[2] = (uint8_t)c[2];
+			d[3] = s[3];
+		}
+	}
+}
+
+/* RGB32 to YUV8planar, with the planes at the destination's pitch. */
+void transform_RGB32_to_YUV8planar_c(img_descriptor dst, img_descriptor src)
+{
+	uint32_t w = dst.dim_x < src.dim_x ? dst.dim_x : src.dim_x;
+	uint32_t h = dst.dim_y < src.dim_y ? dst.dim_y : src.dim_y;
+	intptr_t plane = (intptr_t)dst.pitch * dst.dim_y;
+	for (uint32_t y = 0; y < h; y++)
+	{
+		const uint8_t *s = src.pData + (intptr_t)(h - 1 - y) * src.pitch;
+		uint8_t *d = dst.pData + (intptr_t)y * dst.pitch;
+		for (uint32_t x = 0; x < w; x++, s += 4)
+			rgb_to_yuv(s, &d[x], &d[x + plane], &d[x + 2 * plane]);
+	}
+}
+
+/* YUV8planar with packed planes (pitch = width) to RGB32, alpha 255. Plain C despite the name,
+ * which is the one the SSE2-level routine imports. */
+void transform_YUV8planar_to_RGB32_sse2(uint8_t *dest_ptr, int dest_pitch, const uint8_t *src_ptr, int pixel_per_line, int lines)
+{
+	intptr_t plane = (intptr_t)pixel_per_line * lines;
+	int32_t c[3];
+	for (int y = 0; y < lines; y++)
+	{
+		const uint8_t *s = src_ptr + (intptr_t)y * pixel_per_line;
+		uint8_t *d = dest_ptr + (intptr_t)(lines - 1 - y) * dest_pitch;
+		for (int x = 0; x < pixel_per_line; x++, d += 4)
+		{
+			yuv_to_rgb(s[x], s[x + plane] - 128, s[x + 2 * plane] - 128, 255, c);
+			d[0] = (uint8_t)c[0];
+			d[1] = (uint8_t)c[1];
+			d[2] = (uint8_t)c[2];
+			d[3] = 255;
+		}
+	}
+}
+
+/* YUV16planar (16-bit samples, U and V centred on 32768) to RGB24 or RGB32 (the high bytes) or
+ * RGB64 (16-bit B, G, R, A), by bytes per pixel; alpha is opaque. */
+static void yuv16planar_to_rgb(img_descriptor dst, img_descriptor src, int bpp)
+{
+	uint32_t w = dst.dim_x < src.dim_x ? dst.dim_x : src.dim_x;
+	uint32_t h = dst.dim_y < src.dim_y ? dst.dim_y : src.dim_y;
+	intptr_t plane = (intptr_t)src.pitch * src.dim_y / 2;
+	int32_t c[3];
+	for (uint32_t y = 0; y < h; y++)
+	{
+		const uint16_t *s = (const uint16_t *)(src.pData + (intptr_t)y * src.pitch);
+		uint8_t *d = dst.pData + (intptr_t)(h - 1 - y) * dst.pitch;
+		for (uint32_t x = 0; x < w; x++, d += bpp)
+		{
+			yuv_to_rgb(s[x], s[x + plane] - 32768, s[x + 2 * plane] - 32768, 65535, c);
+			if (bpp == 8)
+			{
+				uint16_t *d16 = (uint16_t *)d;
+				d16[0] = (uint16_t)c[0];
+				d16[1] = (uint16_t)c[1];
+				d16[2] = (uint16_t)c[2];
+				d16[3] = 65535;
+				continue;
+			}
+			d[0] = (uint8_t)(c[0] >> 8);
+			d[1] = (uint8_t)(c[1] >> 8);
+			d[2] = (uint8_t)(c[2] >> 8);
+			if (bpp == 4)
+				d[3] = 255;
+		}
+	}
+}
+
+/* cpu_features picks among optimized paths; there is only the plain one here. */
+void transform_YUV16planar_to_RGB24(img_descriptor dst, img_descriptor src, uint32_t cpu_features)
+{
+	yuv16planar_to_rgb(dst, src, 3);
+}
+
+void transform_YUV16planar_to_RGB32(img_descriptor dst, img_descriptor src, uint32_t cpu_features)
+{
+	yuv16planar_to_rgb(dst, src, 4);
+}
+
+void transform_YUV16planar_to_RGB64(img_descriptor dst, img_descriptor src, uint32_t cpu_features)
+{
+	yuv16planar_to_rgb(dst, src, 8);
+}
+
+/* Maps each channel of an RGB32 image through its table, in place; table values are clipped to
+ * 0..255. Each table must have 256 entries. */
+void apply_lut(uint8_t *dstPtr, int32_t width, int32_t height, int32_t stride, const int32_t *lut_r, const int32_t *lut_g, const int32_t *lut_b)
+{
+	for (int32_t y = 0; y < height; y++)
+	{
+		uint8_t *d = dstPtr + (intptr_t)y * stride;
+		for (int32_t x = 0; x < width; x++, d += 4)
+		{
+			d[0] = (uint8_t)clip(lut_b[d[0]], 255);
+			d[1] = (uint8_t)clip(lut_g[d[1]], 255);
+			d[2] = (uint8_t)clip(lut_r[d[2]], 255);
+		}
 	}
 }
 

@@ -137,5 +137,27 @@ namespace Tests
 				Assert.Equal(new byte[] { 77, 149, 29, 255, 0, 101 }, Bytes(grey));
 			}
 		}
+
+		[Fact]
+		public void YuvRoundTripsKeepThePictureAndTheLutMapsChannels()
+		{
+			using (var bmp = Picture())
+			using (var img = new ImageDescriptor(bmp))
+			{
+				var rgb = Bytes(img);
+				foreach (var type in new[] { ImageType.YUV32, ImageType.YUV8planar })
+					using (var yuv = ImageDescriptor.CreateCopy(type, img))
+					using (var back = ImageDescriptor.CreateCopy(ImageType.RGB32, yuv))
+						Assert.All(Bytes(back).Zip(rgb, (a, b) => Math.Abs(a - b)), d => Assert.InRange(d, 0, 3));
+				// the YUV types hold their rows top-down, as Y800 does
+				using (var yuv = ImageDescriptor.CreateCopy(ImageType.YUV8planar, img))
+				using (var grey = ImageDescriptor.CreateCopy(ImageType.Y800, yuv))
+					Assert.Equal(new byte[] { 77, 149, 29, 255, 0, 101 }, Bytes(grey));
+				var id = Enumerable.Range(0, 256).ToArray();
+				using (var data = img.GetImageData(ImageLockMode.ReadWrite))
+					Algorithm.ApplyLUT_RGB32_c(data, id.Select(v => 255 - v).ToArray(), id, id.Select(v => v / 2).ToArray());
+				Assert.Equal(rgb.Select((v, i) => (byte)(i % 4 == 0 ? v / 2 : i % 4 == 2 ? 255 - v : v)), Bytes(img));
+			}
+		}
 	}
 }
