@@ -206,7 +206,8 @@ namespace Tests
 			Assert.Contains("SetExternalValue(PluginMeasurement.CurrentDPI,Single CurrentDPI,PluginMeasurement.PluginMeasurement)", _host.Calls);
 			Assert.Equal(25.4f * 256, _plugin.CurrentDPI, 1);
 
-			Modal<ConfigurationDialog>(_host.Children.Last(c => c.Key.EndsWith("/Configuration")).Value, dlg =>
+			var configButton = _host.Children.Last(c => c.Key.EndsWith("/Configuration")).Value;
+			Modal<ConfigurationDialog>(configButton, dlg =>
 			{
 				Field<Button>(dlg, "cmdNew").PerformClick();
 				Field<TextBox>(dlg, "txtName").Text = "Mine";
@@ -218,6 +219,9 @@ namespace Tests
 			Assert.Equal("Mine", mine.Name);
 			Assert.Equal(2, Measurement.Config.Configurations.Count);
 			Assert.Equal("5.12 " + mine.Unit.ToFriendlyString(), Measurement.Objects[0].ToString());
+			var first = Measurement.Config.SelectedConfiguration = Measurement.Config.Configurations[0];
+			Modal<ConfigurationDialog>(configButton, dlg => Field<Button>(dlg, "cmdClose").PerformClick());
+			Assert.Same(first, Measurement.Config.SelectedConfiguration);        // opening the dialog keeps the active one
 			using (var bmp = new Bitmap(640, 480))
 				_plugin.RenderOverlay(bmp);                               // the scale bar names the unit
 
@@ -232,6 +236,20 @@ namespace Tests
 			Assert.Equal(Color.Blue.ToArgb(), line.LineColor.ToArgb());
 			Assert.Equal(4f, line.LineWidth);
 			Assert.Equal(Color.Yellow.ToArgb(), line.Annotation.Color.ToArgb());
+		}
+
+		[Fact]
+		public void PropertiesDialogEditsTheSelectedObject()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			Press("Line"); Click(new Point(100, 200), new Point(400, 200));
+			Press("Select"); Click(new Point(250, 200));
+			Press("Object Properties");
+			var dlg = Application.OpenForms.OfType<ObjectPropertiesDialog>().Single();
+			Field<FontDialog.ColorComboBox>(dlg, "cboLineColor").SelectedColor = Color.Red;
+			dlg.Close();
+			Assert.Equal(new[] { false, true }, Measurement.Objects.Select(o => o.LineColor.ToArgb() == Color.Red.ToArgb()));
 		}
 
 		[Fact]
@@ -307,12 +325,20 @@ namespace Tests
 				_plugin.RenderOverlay(bmp);                                  // what the program burns into a saved image
 				Assert.NotEqual(0, bmp.GetPixel(250, 100).A);                // the line
 				Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(600, 450).ToArgb()); // the scale bar
+				// in a row through its ticks: box border, tick, tick, border; 0.5 µm at 221.71 px per µm
+				var black = Enumerable.Range(0, 640).Where(x => bmp.GetPixel(x, 458).ToArgb() == Color.Black.ToArgb()).ToList();
+				Assert.Equal(110, black[3] - black[1]);
 			}
 			int all = Drawn(_plugin.RenderOverlay);
 			Check("Text Annotations", false);
 			Assert.InRange(Drawn(_plugin.RenderOverlay), 1, all - 1);
 			Check("Scaling", false);
 			Assert.InRange(Drawn(live), 1, liveAll - 1);
+			using (var bmp = new Bitmap(640, 480))
+			{
+				_plugin.RenderOverlay(bmp);
+				Assert.Equal(0, bmp.GetPixel(600, 450).A);                   // nor in a saved image
+			}
 			Check("Overlay", false);
 			Assert.Equal(0, Drawn(_plugin.RenderOverlay));
 			Assert.Equal(0, Drawn(live));
@@ -358,6 +384,10 @@ namespace Tests
 			dev.Stop();
 			Click(new Point(200, 290), new Point(200, 100));
 			Assert.Equal(new Point(200, 300), Vertices(0)[0].Round());
+			_host.Values["LiveViewAngle"] = 90f;                         // the edge now stands at x = 480 - 300
+			_host.Raise("LiveViewTransformChanged", null, EventArgs.Empty);
+			Press("Line"); Click(new Point(170, 5), new Point(170, 100)); // 10 px off it, by the top border
+			Assert.Equal(new Point(180, 5), Vertices(1)[0].Round());
 		}
 	}
 }

@@ -374,13 +374,13 @@ namespace PluginMeasurement
 		/// Maps a point for a 90° turn of the image using the data size at the time of the call.
 		/// Example: width 100, (10, 20) becomes (80, 10).
 		/// </summary>
-		protected static PointF RotateRight(PointF p) => new PointF(Measurement.DataSize.Width - p.Y, p.X);
+		protected internal static PointF RotateRight(PointF p) => new PointF(Measurement.DataSize.Width - p.Y, p.X);
 
-		protected static PointF RotateLeft(PointF p) => new PointF(p.Y, Measurement.DataSize.Height - p.X);
+		protected internal static PointF RotateLeft(PointF p) => new PointF(p.Y, Measurement.DataSize.Height - p.X);
 
-		protected static PointF FlipVertical(PointF p) => new PointF(p.X, Measurement.DataSize.Height - p.Y);
+		protected internal static PointF FlipVertical(PointF p) => new PointF(p.X, Measurement.DataSize.Height - p.Y);
 
-		protected static PointF FlipHorizontal(PointF p) => new PointF(Measurement.DataSize.Width - p.X, p.Y);
+		protected internal static PointF FlipHorizontal(PointF p) => new PointF(Measurement.DataSize.Width - p.X, p.Y);
 		#endregion
 
 		#region Fields

@@ -50,10 +50,12 @@ namespace PluginMeasurement
             cboUnit.Enabled = hasConfigs;
             txtPixelPerUnit.Enabled = hasConfigs;
             lstConfigurations.SelectedIndex = -1;
-            // Resetting to -1 first makes sure SelectedIndexChanged fires even when the last index
-            // is already selected, so SetConfig reloads the fields. With an empty list both
+            // Resetting to -1 first makes sure SelectedIndexChanged fires even when the entry is
+            // already selected, so SetConfig reloads the fields. The active configuration's entry
+            // is selected, or the last one when none is active. With an empty list both
             // assignments leave nothing selected.
-            lstConfigurations.SelectedIndex = lstConfigurations.Items.Count - 1;
+            int active = Measurement.Config.Configurations.IndexOf(Measurement.Config.SelectedConfiguration);
+            lstConfigurations.SelectedIndex = active >= 0 ? active : lstConfigurations.Items.Count - 1;
         }
 
         private void SetConfig(Config c)
@@ -159,7 +161,7 @@ namespace PluginMeasurement
             newConfig.Name = newName;
             newConfig.Unit = UnitsNet.Units.LengthUnit.Micrometer; // UnitsNet 5 has no unit 0 (default)
             newConfig.DotsPerUnit = 100;
-            Measurement.Config.AddConfiguration(newConfig);
+            Measurement.Config.SelectedConfiguration = Measurement.Config.AddConfiguration(newConfig);
             UpdateConfigList();
         }
 

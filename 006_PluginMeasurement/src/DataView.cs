@@ -178,7 +178,7 @@ namespace PluginMeasurement
                 }
                 if (obj is IAngleMeasurand)
                 {
-                    bindingSource1.Add(new MeasurementObjViewModel(obj, type.GetProperty("Angle"), unitText));
+                    bindingSource1.Add(new MeasurementObjViewModel(obj, type.GetProperty("Angle"), "°"));
                 }
                 if (obj is ILengthMeasurand)
                 {

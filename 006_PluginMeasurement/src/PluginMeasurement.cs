@@ -288,9 +288,10 @@ namespace PluginMeasurement
 
                     using (ImageData imageData = _DestCache.GetImageData(System.Drawing.Imaging.ImageLockMode.ReadOnly, false))
                     {
-                        // Clamps the mouse to the live-view area before mapping it into image
-                        // coordinates, so the search window starts from a point on the image.
-                        var dataPoint = DataPointFromWindowPoint(new Point(Math.Max(0, Math.Min(Context.LiveViewSize.Width, _mousePosition.X)), Math.Max(0, Math.Min(Context.LiveViewSize.Height, _mousePosition.Y))));
+                        // Clamps the mouse to the live-view area before mapping it into view and
+                        // then unturned frame coordinates, so the search window starts from a
+                        // point on the image.
+                        var dataPoint = FramePointFromViewPoint(DataPointFromWindowPoint(new Point(Math.Max(0, Math.Min(Context.LiveViewSize.Width, _mousePosition.X)), Math.Max(0, Math.Min(Context.LiveViewSize.Height, _mousePosition.Y)))));
 
                         // Half-size of the edge-search window in image pixels. The yellow ring in
                         // LiveView_RenderOverlay uses the same 128 radius scaled by zoom.
@@ -356,13 +357,13 @@ namespace PluginMeasurement
                                     // X as "no snap point".
                                     float dist = 100000000f;
                                     PointF nearestPoint = new PointF(-1, -1);
+                                    // The buffer-local mouse position, which a window clipped at
+                                    // the top or left moves off (width, height).
+                                    PointF mouse = new PointF(offsetX - startX, offsetY - startY);
                                     foreach (var line in lst)
                                     {
-                                        PointF linePoint = line.linePointIntersection(width, height);
-                                        // The distance is measured to (width, height), which is
-                                        // the buffer-local mouse position when the window is not
-                                        // clipped at the top or left.
-                                        float pointDist = Extensions.Distance(linePoint, new PointF(width, height));
+                                        PointF linePoint = line.linePointIntersection(mouse.X, mouse.Y);
+                                        float pointDist = Extensions.Distance(linePoint, mouse);
                                         if (pointDist < dist)
                                         {
                                             dist = pointDist;
@@ -379,11 +380,12 @@ namespace PluginMeasurement
                                         // together.
                                         Monitor.Enter(_snapToEdgeLock, ref locked1);
                                         _snapToEdgeLines = new List<Line>(lst);
-                                        _snapToEdgePoint = nearestPoint;
-                                        // Buffer coordinates plus this offset give image
-                                        // coordinates. LiveView_MouseClick and the green cross
-                                        // both add it back.
-                                        _snapToEdgeOffset = new Point(startX, startY);
+                                        // Buffer coordinates plus the window's start give frame
+                                        // coordinates. A found point is mapped from there into the
+                                        // view coordinates LiveView_MouseClick and the green cross
+                                        // use, so the offset they add back is then zero.
+                                        _snapToEdgePoint = nearestPoint.X < 0 ? nearestPoint : ViewPointFromFramePoint(new PointF(startX + nearestPoint.X, startY + nearestPoint.Y));
+                                        _snapToEdgeOffset = Point.Empty;
                                     }
                                     finally
                                     {
@@ -473,7 +475,7 @@ namespace PluginMeasurement
         {
             if (_showOverlay)
             {
-                Measurement.RenderOverlayToBitmap(image, new Rectangle(0, 0, 1, 1), _annotationsVisible, true);
+                Measurement.RenderOverlayToBitmap(image, new Rectangle(0, 0, 1, 1), _annotationsVisible, _scalingVisible);
             }
         }
 
@@ -1035,7 +1037,7 @@ namespace PluginMeasurement
                     // instead.
                     if(_snapToEdgeEnabled && _snapToEdgePoint.X >= 0)
                     {
-                        // Converts the buffer-local snap point back into image coordinates.
+                        // The snap point plus its offset, in view coordinates.
                         Point pt = ((PointF)_snapToEdgeOffset + new SizeF(_snapToEdgePoint.X, _snapToEdgePoint.Y)).Round();
                         _dropPoints.Add(pt);
                     }
@@ -1452,6 +1454,38 @@ namespace PluginMeasurement
             return new Rectangle(topLeft.Round(), new Size((int)(topRight.X - topLeft.X), (int)(bottomRight.Y - topRight.Y)));
         }
 
+        /// <summary>
+        /// Maps a point of the unturned frame into the view with the turn and mirrors the objects
+        /// follow (LiveView_TransformChanged).
+        /// </summary>
+        private PointF ViewPointFromFramePoint(PointF p)
+        {
+            int angle = (int)Context.LiveViewAngle;
+            bool turned = angle == 90 || angle == 270;
+            if (angle == 90)
+                p = BaseMeasurementObject.RotateRight(p);
+            else if (angle == 270)
+                p = BaseMeasurementObject.RotateLeft(p);
+            else if (angle == 180)
+                p = BaseMeasurementObject.FlipHorizontal(BaseMeasurementObject.FlipVertical(p));
+            if (Context.LiveViewHFlip)
+                p = turned ? BaseMeasurementObject.FlipVertical(p) : BaseMeasurementObject.FlipHorizontal(p);
+            if (Context.LiveViewVFlip)
+                p = turned ? BaseMeasurementObject.FlipHorizontal(p) : BaseMeasurementObject.FlipVertical(p);
+            return p;
+        }
+
+        /// <summary>
+        /// The inverse of ViewPointFromFramePoint. That map only swaps and mirrors the axes, so the
+        /// inverse is the transpose of its axis vectors.
+        /// </summary>
+        private PointF FramePointFromViewPoint(PointF v)
+        {
+            PointF o = ViewPointFromFramePoint(PointF.Empty), ex = ViewPointFromFramePoint(new PointF(1, 0)), ey = ViewPointFromFramePoint(new PointF(0, 1));
+            float dx = v.X - o.X, dy = v.Y - o.Y;
+            return new PointF(dx * (ex.X - o.X) + dy * (ex.Y - o.Y), dx * (ey.X - o.X) + dy * (ey.Y - o.Y));
+        }
+
         private PointF WindowPointFromDataPoint(PointF p)
         {
             float zoom = Context.LiveViewZoomfactor;
@@ -1536,11 +1570,13 @@ namespace PluginMeasurement
             // Undo reports whether further undo is possible, and that result drives the button
             // state.
             _cmdUndo.Enabled = Measurement.Undo();
+            UpdateDataViewWindow();
         }
 
         private void Redo()
         {
             _cmdRedo.Enabled = Measurement.Redo();
+            UpdateDataViewWindow();
         }
 
         DataView CreateDataViewDialog()
@@ -1616,6 +1652,7 @@ namespace PluginMeasurement
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 Measurement.LoadObjects(dlg.FileName);
+                UpdateDataViewWindow();
             }
         }
 
@@ -1873,7 +1910,7 @@ namespace PluginMeasurement
             var viewContainer = Context.AddMenuContainer(MENU.Tab, MENU.GroupView, "ViewContainer0");
             var optionsContainer = Context.AddMenuContainer(MENU.Tab, MENU.GroupView, "ViewContainer1");
 
-            Context.AddMenuContainer(MENU.Tab, MENU.GroupView, "ViewContainer2");
+            var propertiesContainer = Context.AddMenuContainer(MENU.Tab, MENU.GroupView, "ViewContainer2");
             var overlayContainer = Context.AddMenuContainer(MENU.Tab, MENU.GroupView, "ViewContainer3");
 
             var editContainer = Context.AddMenuContainer(MENU.Tab, MENU.GroupEdit, "EditContainer");
@@ -1907,6 +1944,14 @@ namespace PluginMeasurement
             viewContainer.AddItem(_cmdLoadObjects);
             viewContainer.AddItem(_cmdSaveObjects);
             viewContainer.AddItem(_cmdClearObjects);
+
+            _cmdObjProperties = Context.AddMenuButton(MENU.Tab, MENU.GroupView, "Object Properties");
+            _cmdObjProperties.Image = new Bitmap(this.GetType(), "images.properties.png");
+            _cmdObjProperties.ButtonImagePosition = PluginInterface.ImagePosition.Top;
+            _cmdObjProperties.Text = "Object Properties";
+            _cmdObjProperties.Click += _cmdObjProperties_Click;
+
+            propertiesContainer.AddItem(_cmdObjProperties);
             
             _cmdAppearance = Context.AddMenuButton(MENU.Tab, MENU.GroupConfig, "Appearance");
             _cmdAppearance.Image = new Bitmap(this.GetType(), "images.appearance2.png");
