@@ -216,7 +216,8 @@ namespace Tests
 				Field<Button>(dlg, "cmdClose").PerformClick();
 			});
 			var mine = Measurement.Config.SelectedConfiguration;
-			Assert.Equal("Mine", mine.Name);
+			Assert.Equal(new[] { "Microscope 1", "Mine" }, Measurement.Config.Configurations.Select(c => c.Name));
+			Assert.Same(mine, Measurement.Config.Configurations[1]);        // the new one is made active
 			Assert.Equal(2, Measurement.Config.Configurations.Count);
 			Assert.Equal("5.12 " + mine.Unit.ToFriendlyString(), Measurement.Objects[0].ToString());
 			var first = Measurement.Config.SelectedConfiguration = Measurement.Config.Configurations[0];

@@ -37,6 +37,9 @@ namespace PluginMeasurement
 
         private void UpdateConfigList()
         {
+            // Read first: refilling the list selects its first entry on the way, which SetConfig
+            // would make active.
+            int active = Measurement.Config.Configurations.IndexOf(Measurement.Config.SelectedConfiguration);
             bindingSource1.Clear();
             foreach (var config in Measurement.Config.Configurations)
             {
@@ -54,7 +57,6 @@ namespace PluginMeasurement
             // already selected, so SetConfig reloads the fields. The active configuration's entry
             // is selected, or the last one when none is active. With an empty list both
             // assignments leave nothing selected.
-            int active = Measurement.Config.Configurations.IndexOf(Measurement.Config.SelectedConfiguration);
             lstConfigurations.SelectedIndex = active >= 0 ? active : lstConfigurations.Items.Count - 1;
         }
 
