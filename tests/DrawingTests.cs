@@ -389,13 +389,16 @@ namespace Tests
 		[Fact]
 		public void SavedImageCarriesOverlaysAndScriptDrawings()
 		{
-			Start("function OnRender() SetColor(0, 0, 255) DrawText('text', 100, 200) DrawFilledRectangle(40, 100, 10, 10) end");
+			Start("function OnRender() SetColor(0, 0, 255) SetAlpha(0.5) DrawFilledRectangle(60, 100, 10, 10) SetAlpha(1) DrawText('text', 100, 200) DrawFilledRectangle(40, 100, 10, 10) end");
 			AnswerFileDialog(RedSquareFile());
 			On(Item("Import Image"), "Click", EventArgs.Empty);
 			using (var bmp = SavedImage())
 			{
 				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 5));
 				Assert.Equal(Color.Blue.ToArgb(), Argb(bmp, 45, 105));
+				// the picture stays under the overlay, and the half-transparent drawing blends over it
+				Assert.Equal(255, bmp.GetPixel(300, 300).A);
+				Assert.Equal(255, bmp.GetPixel(65, 105).A);
 			}
 			DeleteOverlayAt(5, 5);
 		}

@@ -205,8 +205,8 @@ namespace PluginInterface
         private BlendMode _blend = BlendMode.AdditiveGlow;
 
         /// <summary>
-        /// Both additive modes map to SourceOver. Alpha uses SourceCopy, which overwrites the
-        /// destination pixels, alpha included. Values not listed leave CompositingMode unchanged.
+        /// Both additive modes map to SourceOver, and so does Alpha: it blends over the picture, as
+        /// the live view's renderer does. Values not listed leave CompositingMode unchanged.
         /// </summary>
         public Rendering.BlendMode Blending
         {
@@ -225,7 +225,7 @@ namespace PluginInterface
                             _gfx.CompositingMode = CompositingMode.SourceOver;
                             break;
                         case BlendMode.Alpha:
-                            _gfx.CompositingMode = CompositingMode.SourceCopy;
+                            _gfx.CompositingMode = CompositingMode.SourceOver;
                             break;
                     }
                 }
