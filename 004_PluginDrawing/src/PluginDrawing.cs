@@ -378,11 +378,11 @@ namespace PluginDrawing {
                     var ptNow = Context.DataPointFromWindowPoint(new PointF((float)mouseX, (float)mouseY));
                     var ptLast = Context.DataPointFromWindowPoint(new PointF((float)mouseLastX, (float)mouseLastY));
                     
-                    // The location is clamped to keep the scaled object inside the frame, e.g.
-                    // width 640, object 100 at scale 2 allows x from 0 to 440. If the object is
-                    // larger than the frame, Max puts it at 0.
-                    float x = Math.Max(0, Math.Min((obj.Location.X + (ptNow.X - ptLast.X)), _deviceWidth - obj.Size.Width * obj.Scaling.Width));
-                    float y = Math.Max(0, Math.Min((obj.Location.Y + (ptNow.Y - ptLast.Y)), _deviceHeight - obj.Size.Height * obj.Scaling.Height));
+                    // The location is clamped to keep the object inside the frame by its drawn
+                    // size, e.g. width 640, object drawn 200 wide allows x from 0 to 440. If the
+                    // object is larger than the frame, Max puts it at 0.
+                    float x = Math.Max(0, Math.Min((obj.Location.X + (ptNow.X - ptLast.X)), _deviceWidth - obj.Size.Width));
+                    float y = Math.Max(0, Math.Min((obj.Location.Y + (ptNow.Y - ptLast.Y)), _deviceHeight - obj.Size.Height));
                     DrawingManager.SelectedObject.Location = new PointF(x, y);
 
                     if (_propertiesDialog != null && _propertiesDialog.Created) {
