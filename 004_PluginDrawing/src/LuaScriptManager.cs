@@ -192,9 +192,7 @@ namespace PluginDrawing
 
         public static void CreateScript(string name)
         {
-            // The name is matched by substring. For example, "a.lua" is rejected when "data.lua"
-            // exists, because "data.lua" contains "a.lua".
-            if (_items.Any(item => item.FileName.Contains(name)))
+            if (_items.Any(item => item.FileName == name))
                 throw new Exception("File alredy exist.");
 
             Update(new ScriptItem() { Enabled = true, Error = string.Empty, FileName = name, Source = string.Empty });
