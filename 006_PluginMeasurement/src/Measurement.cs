@@ -603,8 +603,8 @@ namespace PluginMeasurement
                 int IW = image.Width;
                 int IH = image.Height;
 
-                // Box 42 px high with a 10 px margin. The bar, len px long, runs 10 px inside each side, and the
-                // end ticks are 16 px tall.
+                // Box 42 px high with a 10 px margin. The bar, len px long, runs 10 px inside each
+                // side, and the end ticks are 16 px tall.
                 int cw = (int)len + 20;
                 int ch = 42;
                 int px = IW - cw - 10;
