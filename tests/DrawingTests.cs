@@ -387,6 +387,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ImportedJpegShowsInTheLiveView()
+		{
+			Start();
+			string file = Path.Combine(DataHome, "green.jpg");
+			using (var bmp = new Bitmap(20, 20))
+			{
+				using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Lime);
+				bmp.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+			}
+			AnswerFileDialog(file);
+			On(Item("Import Image"), "Click", EventArgs.Empty);
+			Wait(500);
+			var p = Point.Round(_form.LiveView.PointToScreen(Point.Round(_form.WindowPointFromDataPoint(new PointF(10, 10)))));
+			using (var shown = new Bitmap(1, 1))
+			{
+				using (var g = Graphics.FromImage(shown)) g.CopyFromScreen(p, Point.Empty, shown.Size);
+				var c = shown.GetPixel(0, 0);
+				Assert.True(c.R < 30 && c.G > 225 && c.B < 30, c.ToString());
+			}
+			DeleteOverlayAt(10, 10);
+		}
+
+		[Fact]
 		public void SavedImageCarriesOverlaysAndScriptDrawings()
 		{
 			Start("function OnRender() SetColor(0, 0, 255) SetAlpha(0.5) DrawFilledRectangle(60, 100, 10, 10) SetAlpha(1) DrawText('text', 100, 200) DrawFilledRectangle(40, 100, 10, 10) end");

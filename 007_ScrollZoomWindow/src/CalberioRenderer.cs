@@ -87,7 +87,10 @@ namespace ScrollZoomWindow
             // The wrapper has no 16-bit colour format, so every bitmap is stored as RGB32.
             BRARERIX.Graphics.PixelFormat format = BRARERIX.Graphics.PixelFormat.RGB32;
             CalberioTexture tex = new CalberioTexture(_calberio.CreateTexture(bmp.Width, bmp.Height, format, BRARERIX.Graphics.TextureFlags.RENDERTARGET));
-            tex.UpdateContent(bmp);
+            // The texture takes 8 bpp as grey and no 24 bpp, so any other bitmap is handed on as a 32-bit copy.
+            Bitmap argb = bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb ? bmp : new Bitmap(bmp);
+            tex.UpdateContent(argb);
+            if (argb != bmp) argb.Dispose();
             tex.AutoMidHandle = automidhandle;
             return tex;
         }
