@@ -275,6 +275,11 @@ namespace Tests
 			_form.LiveViewKeyDown += (s, e) => key = e.KeyCode;
 			Raise(View, "OnKeyDown", new KeyEventArgs(Keys.Delete));
 			Assert.Equal(Keys.Delete, key);
+			// the keys a plug-in reads go to the view again after a menu button's click
+			var button = Item<MenuButton>("Flip H");
+			button.Focus();
+			Click(button);
+			Assert.True(View.Focused);
 			var p = new PointF(200, 100);
 			Assert.Equal(View.DataPointFromWindowPoint(p), _form.DataPointFromWindowPoint(p));
 			Assert.Equal(p.X, _form.WindowPointFromDataPoint(_form.DataPointFromWindowPoint(p)).X, 2);

@@ -438,6 +438,7 @@ namespace Viewer
 		{
 			var control = new T { Name = controlName, Text = controlName };
 			Group(tabName, groupName).Controls.Add(control);
+			if (control is MenuButton) control.Click += (s, e) => _liveView.Focus();
 			return control;
 		}
 
