@@ -148,5 +148,21 @@ namespace Tests
 			}
 			Assert.ThrowsAny<Exception>(() => ImageUtil.CropImage(new Bitmap(2, 2), Rectangle.Empty));
 		}
+
+		[Fact]
+		public void CopyBitmapOwnsItsPixelsAndKeepsFormatAndResolution()
+		{
+			var inMemory = new Bitmap(4, 2);
+			var scanned = new Bitmap(4, 2, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+			scanned.SetResolution(300, 300);
+			foreach (var src in new[] { inMemory, scanned })
+			{
+				src.SetPixel(1, 1, Color.Red);
+				var copy = ImageUtil.CopyBitmap(src);
+				src.SetPixel(1, 1, Color.Blue);
+				Assert.Equal(Color.Red.ToArgb(), copy.GetPixel(1, 1).ToArgb());
+				Assert.Equal(new object[] { src.Size, src.PixelFormat, src.HorizontalResolution }, new object[] { copy.Size, copy.PixelFormat, copy.HorizontalResolution });
+			}
+		}
 	}
 }

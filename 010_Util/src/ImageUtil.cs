@@ -18,10 +18,9 @@ namespace Util
 
         public static Bitmap CopyBitmap(Bitmap bmp)
         {
-            // new Bitmap(bmp) owns its own pixels but starts at 96 dpi, so the resolution is copied.
-            Bitmap copy = new Bitmap(bmp);
-            copy.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
-            return copy;
+            // A clone of the whole rectangle owns its own pixels and keeps the format and resolution,
+            // also the 0 dpi of a bitmap made in memory under Mono, which SetResolution refuses.
+            return bmp.Clone(new Rectangle(Point.Empty, bmp.Size), bmp.PixelFormat);
         }
 
         public static Bitmap TransformBitmap( Bitmap img,
