@@ -179,6 +179,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NormAndChannelListsOfCameraWithoutThemAreEmpty()
+		{
+			using (var dev = new VideoCaptureDevice(Camera))
+			{
+				var source = (ICImageSource)dev.Source;
+				foreach (Property p in new Property[] { new ICVideonormProperty(source), new ICInputChannelProperty(source) })
+					Assert.Empty(((ListValueInterface)p.Elements.First().Interfaces.First()).Values);
+			}
+		}
+
+		[Fact]
 		public void SnapAfterTimedOutSnapIsFresh()
 		{
 			using (var dev = new VideoCaptureDevice(Camera))

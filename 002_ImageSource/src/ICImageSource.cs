@@ -115,12 +115,15 @@ namespace ImageSource
             }
             catch
             {
-
+                // A device that cannot be set up is not reported as prepared.
+                throw;
             }
         }
 
         private void CreateSink()
         {
+            // The previous sink, with its filter and handler, goes when a new one is installed.
+            _ic.Sink?.Dispose();
             FrameHandlerSink sink = null;
             var format = _ic.VideoFormat;
             if (_ic.VideoFormatCurrent.FrameType.Subtype == MediaSubtypes.Y16 || _ic.VideoFormatCurrent.FrameType.Subtype == MediaSubtypes.Y800)

@@ -75,8 +75,10 @@ namespace ImageSource
                         if (IC.DeviceValid)
                         {
                             IC.DeviceCurrent.GetSerialNumber(out serial);
-                            _devices.Add(device.Name);
+                            // The dictionary refuses a second device of the same name
+                            // before the list takes it, so both stay in step.
                             _serialDict.Add(device.Name, serial);
+                            _devices.Add(device.Name);
                         }
                     }
                     catch (Exception ex)
@@ -111,7 +113,7 @@ namespace ImageSource
 
                     return new ICImageSource(kv.Key, context);
                 }
-                catch
+                catch (InvalidOperationException)
                 {
                     if (_devices.Contains(name))
                     {

@@ -175,8 +175,8 @@ namespace ImageSource
             get { return _value; }
             // Changes that do not alter the value, and changes a PropertyBeforeChange listener
             // cancels, leave both the cache and the device untouched. A device write error is not
-            // caught here, and it happens after _value is updated, so the cache may then differ
-            // from the device.
+            // caught here, and it happens before _value is updated, so the cache keeps the value
+            // the device holds.
             set
             {
                 if (_value != value)
@@ -185,8 +185,8 @@ namespace ImageSource
                     if (arg.Cancel)
                         return;
 
-                    _value = value;
                     VCDRangeInterface.Value = value;
+                    _value = value;
                     OnPropertyChanged();
                 }
             }
@@ -292,8 +292,8 @@ namespace ImageSource
                         var arg = OnPropertyChange();
                         if (arg.Cancel)
                             return;
-                        _value = value;
                         VCDRAbsInterface.Value = value;
+                        _value = value;
                         OnPropertyChanged();
                     }
                 }

@@ -39,8 +39,9 @@ namespace ImageSource
 
         protected void OnPropertyInvalid(PropertyUpdateEventArgs e)
         {
-            // No check applies to unknown or frame-rate properties.
-            if (Element.Property.ID == PropertyID.Unknown || Element.Property.ID == PropertyID.Framerate)
+            // No check applies to unknown or frame-rate properties, nor to the video format, which
+            // stays free to leave a wide format.
+            if (Element.Property.ID == PropertyID.Unknown || Element.Property.ID == PropertyID.Framerate || Element.Property.ID == PropertyID.VideoFormat)
             {
                 return;
             }

@@ -34,7 +34,7 @@ namespace ImageSource
             ICImageSource _source;
             string _value;
             string _default;
-            List<string> _values;
+            List<string> _values = new List<string>();
 
             public override bool Available
             {

@@ -674,6 +674,11 @@ namespace ImageSource
                 {
                     _source.Dispose();
                 }
+                // The no-images timer, the snap handle and the last snapped frame go with the source.
+                _timer?.Dispose();
+                _waitHandle.Dispose();
+                _lastSnapedImage?.Dispose();
+                _diposed = true;
             }
         }
 
