@@ -340,10 +340,14 @@ namespace PluginAviCapture
 							PointF[] destPoints = gp.PathPoints;
 
 							g.DrawImage(rgbBitmap, destPoints);
+							gp.Dispose();
+							m.Dispose();
+							mtx.Dispose();
 						}
 
-						//this image is used by the plugin to capture a frame
-						_aviFile.AddFrame(_aviBitmap);
+						//this image is used by the plugin to capture a frame; a Stop
+						//on the UI thread may have ended the file meanwhile
+						_aviFile?.AddFrame(_aviBitmap);
 					}
 				}
 				catch(Exception exc)

@@ -15,9 +15,10 @@ namespace PluginAviCapture
 		int _pX = 10;
 		int _pY = 5;
 		volatile int _dir = 2; // 0 down, 1 right, 2 up, 3 left
+		volatile int _moved = 2; // the heading of the last step
 		private List<Point> _player = new List<Point> { new Point(10, 10), new Point(9, 10), new Point(8, 10), new Point(7, 10), new Point(6, 10) };
 		int[][] _map;
-		int _timer;
+		long _timer;
 
 		Point dst;
 
@@ -29,43 +30,44 @@ namespace PluginAviCapture
 				_map[i] = new int[_width];
 
 			Random r = new Random();
-			// Random.Next excludes its upper bound, so the last column and row are never picked.
-			int x = r.Next(0, _width - 1);
-			int y = r.Next(0, _height - 1);
+			// Random.Next excludes its upper bound, so every column and row can be picked.
+			int x = r.Next(0, _width);
+			int y = r.Next(0, _height);
 
 			// Redraw until the cell is free of the snake; this relies on at least one free cell
 			// existing.
 			while (_player.Any(p => p.X == x && p.Y == y))
 			{
-				x = r.Next(0, _width - 1);
-				y = r.Next(0, _height - 1);
+				x = r.Next(0, _width);
+				y = r.Next(0, _height);
 			}
 
 			_map[y][x] = 1;
+			dst = new Point(x, y);
 		}
 
 		private void SpawnDst()
 		{
 			Random r = new Random();
-			int x = r.Next(0, _width - 1);
-			int y = r.Next(0, _height - 1);
+			int x = r.Next(0, _width);
+			int y = r.Next(0, _height);
 
 			while (_player.Any(p => p.X == x && p.Y == y))
 			{
-				x = r.Next(0, _width - 1);
-				y = r.Next(0, _height - 1);
+				x = r.Next(0, _width);
+				y = r.Next(0, _height);
 			}
 
 			dst = new Point(x, y);
 		}
 
-		private int Millisecs { get { return (int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond); } }
+		private long Millisecs { get { return DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond; } }
 
 		public void KeyDown(object sender, KeyEventArgs e)
 		{
-			// A turn is accepted only at right angles to the current heading, so the snake cannot
-			// reverse onto itself.
-			switch (_dir)
+			// A turn is accepted only at right angles to the heading of the last step, so the snake
+			// cannot reverse onto itself, even with two turns within one step.
+			switch (_moved)
 			{
 				case 0:
 					if (e.KeyCode == Keys.Left) _dir = 3;
@@ -89,9 +91,9 @@ namespace PluginAviCapture
 		public void Update(int width, int height)
 		{
 			// Zeitdifferenz
-			int ms = Millisecs;
+			long ms = Millisecs;
 			// _timer starts at 0, so the first Update always steps.
-			int diff = ms - _timer;
+			long diff = ms - _timer;
 
 			// 300 ms => ca. 3 mal pro Sekunde
 			if (diff > 300)
@@ -101,7 +103,8 @@ namespace PluginAviCapture
 				// The head moves one cell; each later segment takes the old spot of the one ahead,
 				// so last ends as the tail's old cell.
 				Point last = _player[0];
-				switch (_dir)
+				_moved = _dir;
+				switch (_moved)
 				{
 					case 0: _player[0] = new Point(last.X, last.Y + 1); break;
 					case 1: _player[0] = new Point(last.X + 1, last.Y); break;
