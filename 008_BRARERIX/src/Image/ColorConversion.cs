@@ -174,9 +174,15 @@ namespace BRARERIX.Image
 
                 InStackProfiler.StartSection(string.Format("Transform {0} to {1} with {2}", src.Type, dest.Type, convertFunc.OptLevel));
                 // An exception thrown by the routine arrives wrapped in TargetInvocationException.
-                // Unlike the copy branch, EndSection is then skipped.
-                convertFunc.Method.Invoke(null, new object[]{dest,src});
-                InStackProfiler.EndSection();
+                // As in the copy branch, EndSection still runs.
+                try
+                {
+                    convertFunc.Method.Invoke(null, new object[]{dest,src});
+                }
+                finally
+                {
+                    InStackProfiler.EndSection();
+                }
             }
 
         }

@@ -90,17 +90,17 @@ namespace BRARERIX.Image
             }
         }
         /// <summary>
-        /// The three weights sum to 255 and the weighted sum is shifted right by 8, a divide by
-        /// 256, so pure white (255, 255, 255) gives 65025 &gt;&gt; 8 = 254.
+        /// The three weights sum to 256 and the weighted sum is shifted right by 8, a divide by
+        /// 256, so pure white (255, 255, 255) gives 65280 &gt;&gt; 8 = 255.
         /// </summary>
-        const int r_factor = 76;
+        const int r_factor = 77;
         const int g_factor = 150;
         const int b_factor = 29;
 
         static int calc_brightness_from_clr_avg(int r, int g, int b)
         {
-            // Example: r=200, g=100, b=50 gives 15200 + 15000 + 1450 = 31650, and 31650 >> 8 =
-            // 123; the result then goes through Algorithm.Clip with bounds 0 and 255.
+            // Example: r=200, g=100, b=50 gives 15400 + 15000 + 1450 = 31850, and 31850 >> 8 =
+            // 124; the result then goes through Algorithm.Clip with bounds 0 and 255.
             return Algorithm.Clip((r * r_factor + g * g_factor + b * b_factor) >> 8, 0, 255);
         }
 

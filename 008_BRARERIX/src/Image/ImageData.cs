@@ -26,7 +26,6 @@ namespace BRARERIX.Image
             this.Height = height;
             this.Stride = stride;
             this.Type = type;
-            this._ReleaseFunc = releaseFunc;
             // The byte length ignores row padding: 640 x 480 RGB24 gives 24 * 640 * 480 / 8 =
             // 921,600 even when the stride is larger than 1920.
             int len = (ColorInfo.GetBitsPerPixel(type) * width * height) / 8;
@@ -39,6 +38,8 @@ namespace BRARERIX.Image
                 type = ColorInfo.ConvertToFourCC(Type),
                 pitch = (uint)this.Stride
             };
+            // kept only once the descriptor is built: a half-built object's finalizer releases nothing
+            this._ReleaseFunc = releaseFunc;
 
         }
 
@@ -69,7 +70,16 @@ namespace BRARERIX.Image
                 }
                 stride = -stride;
             }
-            return new ImageData(data, ptr, data.Width, data.Height, stride, type, releaseFunc);
+            try
+            {
+                return new ImageData(data, ptr, data.Width, data.Height, stride, type, releaseFunc);
+            }
+            catch
+            {
+                // no ImageData owns the lock (e.g. a format without an ImageType)
+                bmp.UnlockBits(data);
+                throw;
+            }
         }
         public static ImageData FromBitmap(Bitmap bmp, ImageLockMode lockMode, PixelFormat fmt)
         {
