@@ -197,6 +197,8 @@ namespace Tests
 			Start();
 			On(Item("Edit Scripts"), "Click", EventArgs.Empty);
 			var editor = OpenForm("Script Editor");
+			// the shown editor is the one placed over the program
+			Assert.Equal(FormStartPosition.CenterParent, editor.StartPosition);
 			var source = Field<TextBox>(editor, "_txtSource");
 			var error = Field<TextBox>(editor, "_txtError");
 			Field<TextBox>(editor, "_txtName").Text = "red";
@@ -236,6 +238,7 @@ namespace Tests
 				SetColor(255, 0, 0) DrawFilledRectangle(0, 100, 20, 20)
 				SetColor(0, 0, 255) SetLineWidth(3) DrawLine(0, 140, 63, 140)
 				SetColor(0, 255, 0) DrawFilledRectangle(30, 100, GraphicsWidth() - 30, 10)
+				SetColor(0, 0, 255) DrawCircle(300, 250, 100, 20)
 				if MouseDown(1) then SetColor(255, 255, 0) DrawFilledCircle(MouseX() - 2, MouseY() - 2, 4, 4) end
 				if MouseDown(3) and not MouseDown(1) then SetColor(255, 0, 255) DrawFilledRectangle(0, 200, 10, 10) end
 			end");
@@ -247,6 +250,11 @@ namespace Tests
 				Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Argb(bmp, 10, 110));
 				Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), Argb(bmp, 30, 140));
 				Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), Argb(bmp, 600, 105));
+				// the oval fits its box (window points, as on screen): its left and bottom ends are drawn, nothing above the box
+				Func<float, float, bool> blue = (x, y) => { var q = Point.Round(_form.DataPointFromWindowPoint(new PointF(x, y))); var c = bmp.GetPixel(q.X, q.Y); return c.B > 160 && c.R < 64 && c.G < 64; };
+				Assert.True(blue(300, 260));
+				Assert.True(blue(350, 270));
+				Assert.False(blue(350, 209));
 				Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), Argb(bmp, p.X, p.Y));
 				Assert.NotEqual(Color.Magenta.ToArgb(), Argb(bmp, 5, 205));
 			}
@@ -289,24 +297,32 @@ namespace Tests
 				t = CreateTextField('typed', 10, 70, 80, 20, w)
 				s = CreateSlider(10, 100, 150, 40, w)
 				n = CreateNumericUpDown(10, 150, 80, 20, w)
+				m = CreateNumericUpDown(100, 150, 80, 20, w)
 				AddClickEvent(b, function() clicks = clicks + 1 end)
 				AddValueChanged(s, function() slider = SliderValue(s) end)
 				AddValueChanged(n, function() number = NumericUpDownValue(n) end)
+				CreateWindow('Inner', 200, 10, 80, 60, w, 0)
 			end
 			function OnRender()
 				SetColor(clicks * 50, (slider or 0) * 10, (number or 0) * 10) DrawFilledRectangle(0, 100, 10, 10)
 				if GadgetText(t) == 'typed' then DrawFilledRectangle(20, 100, 10, 10) end
+				SetColor(0, 0, NumericUpDownValue(m) * 10) DrawFilledRectangle(40, 100, 10, 10)
 			end");
 			var window = OpenForm("Script Window");
 			Assert.Contains(All(window).OfType<Label>(), l => l.Text == "Label");
+			// a window made with a group shows inside it
+			Assert.True(All(window).OfType<Form>().Single(f => f.Text == "Inner").Visible);
 			Click(window, "Go");
 			All(window).OfType<TrackBar>().Single().Value = 4;
-			All(window).OfType<NumericUpDown>().Single().Value = 7;
+			All(window).OfType<NumericUpDown>().First().Value = 7;
+			// one the script has no handler on still gives its value
+			All(window).OfType<NumericUpDown>().Last().Value = 5;
 			Wait(300);
 			using (var bmp = SavedImage())
 			{
 				Assert.Equal(Color.FromArgb(50, 40, 70).ToArgb(), Argb(bmp, 5, 105));
 				Assert.Equal(Color.FromArgb(50, 40, 70).ToArgb(), Argb(bmp, 25, 105));
+				Assert.Equal(Color.FromArgb(0, 0, 50).ToArgb(), Argb(bmp, 45, 105));
 			}
 		}
 
@@ -314,7 +330,18 @@ namespace Tests
 		public void DeviceApiSavesImageAndReadsDeviceAndLiveView()
 		{
 			string roi = Path.Combine(DataHome, "roi.png");
-			AnswerFileDialog(roi);
+			// the first save fails (an empty region): its error is shown and the next save is served
+			AnswerFileDialog(Path.Combine(DataHome, "empty.png"));
+			var error = new System.Windows.Forms.Timer { Interval = 100 };
+			error.Tick += (s, e) =>
+			{
+				var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+				if (box == null) return;
+				error.Stop();
+				box.DialogResult = DialogResult.OK;
+				AnswerFileDialog(roi);
+			};
+			error.Start();
 			Start(@"function OnRender()
 				info = DeviceName() .. '|' .. DeviceVideoFormat() .. '|' .. DeviceWidth() .. 'x' .. DeviceHeight()
 				angle = LiveViewAngle()
@@ -324,12 +351,13 @@ namespace Tests
 				if angle == 90 and LiveViewZoomFactor() == lastZoom and not stored then SaveState() stored = true end
 				lastZoom = LiveViewZoomFactor()
 				-- the first frames come before the device opens; a save asked for then would block its close
-				if not saved and DeviceWidth() > 0 then DeviceSaveImageRoi(0, 0, 32, 16) saved = true end
+				if not saved and DeviceWidth() > 0 then DeviceSaveImageRoi(0, 0, 0, 0) DeviceSaveImageRoi(0, 0, 32, 16) saved = true end
 			end");
 			On(Item("Flip H"), "Click", EventArgs.Empty);
 			On(Item("Rotate Right"), "Click", EventArgs.Empty);
 			// closing the window while the save is under way would block (the save thread is joined)
 			for (int i = 0; i < 100 && !File.Exists(roi); i++) Wait(100);
+			error.Dispose();
 			using (var bmp = new Bitmap(roi))
 				Assert.Equal(new Size(32, 16), bmp.Size);
 			var state = File.ReadAllText(Path.Combine(ScriptPath, "s0.lua_state.txt")).Split(',')
@@ -413,17 +441,26 @@ namespace Tests
 		public void SavedImageCarriesOverlaysAndScriptDrawings()
 		{
 			Start("function OnRender() SetColor(0, 0, 255) SetAlpha(0.5) DrawFilledRectangle(60, 100, 10, 10) SetAlpha(1) DrawText('text', 100, 200) DrawFilledRectangle(40, 100, 10, 10) end");
-			AnswerFileDialog(RedSquareFile());
+			string green = Path.Combine(DataHome, "green.png");
+			using (var bmp = new Bitmap(20, 20))
+			{
+				using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Lime);
+				bmp.Save(green);
+			}
+			// both selected files are imported
+			AnswerFileDialog("\"" + green + "\" \"" + RedSquareFile() + "\"");
 			On(Item("Import Image"), "Click", EventArgs.Empty);
 			using (var bmp = SavedImage())
 			{
 				Assert.Equal(Color.Red.ToArgb(), Argb(bmp, 5, 5));
+				Assert.Equal(Color.Lime.ToArgb(), Argb(bmp, 15, 15));
 				Assert.Equal(Color.Blue.ToArgb(), Argb(bmp, 45, 105));
 				// the picture stays under the overlay, and the half-transparent drawing blends over it
 				Assert.Equal(255, bmp.GetPixel(300, 300).A);
 				Assert.Equal(255, bmp.GetPixel(65, 105).A);
 			}
 			DeleteOverlayAt(5, 5);
+			DeleteOverlayAt(15, 15);
 		}
 	}
 }

@@ -103,25 +103,34 @@ namespace PluginDrawing
                             var dlgResult = UnsafeContext.ShowSaveImageDialog(ref fn);
                             if (dlgResult == DialogResult.OK)
                             {
-                                // Snaps a fresh frame only after the user confirms. Rotation and
-                                // flips match the live view, with the vertical flip inverted, so
-                                // the saved image matches what is on screen.
-                                using (var b = UnsafeContext.Device.SnapImage())
-                                using (var img = ImageUtil.TransformBitmap(b, UnsafeContext.LiveViewAngle, !UnsafeContext.LiveViewVFlip, UnsafeContext.LiveViewHFlip))
+                                try
                                 {
-                                    // The ROI is applied to the transformed image, so its
-                                    // coordinates are taken in the orientation of the live view.
-                                    if (snapEvent.UseROI)
+                                    // Snaps a fresh frame only after the user confirms. Rotation and
+                                    // flips match the live view, with the vertical flip inverted, so
+                                    // the saved image matches what is on screen.
+                                    using (var b = UnsafeContext.Device.SnapImage())
+                                    using (var img = ImageUtil.TransformBitmap(b, UnsafeContext.LiveViewAngle, !UnsafeContext.LiveViewVFlip, UnsafeContext.LiveViewHFlip))
                                     {
-                                        using (var roi = ImageUtil.CropImage(img, snapEvent.ROI))
+                                        // The ROI is applied to the transformed image, so its
+                                        // coordinates are taken in the orientation of the live view.
+                                        if (snapEvent.UseROI)
                                         {
-                                            UnsafeContext.SaveImage(roi, fn);
+                                            using (var roi = ImageUtil.CropImage(img, snapEvent.ROI))
+                                            {
+                                                UnsafeContext.SaveImage(roi, fn);
+                                            }
+                                        }
+                                        else
+                                        {
+                                            UnsafeContext.SaveImage(img, fn);
                                         }
                                     }
-                                    else
-                                    {
-                                        UnsafeContext.SaveImage(img, fn);
-                                    }
+                                }
+                                catch (Exception ex)
+                                {
+                                    // A failed snap or save is shown, and the worker goes on to
+                                    // the next request.
+                                    MessageBox.Show(ex.Message);
                                 }
                             }
                         });

@@ -202,13 +202,18 @@ namespace PluginDrawing
         public MyForm(string text, int x, int y, int width, int height, IGadget group, int style)
             : base(new ScriptForm(), text, x, y, width, height)
         {
+            // A top-level form takes no parent, so a window in a group is made a child window.
+            (Ctrl as Form).TopLevel = group == null;
             (Ctrl as Form).Parent = group == null ? null : group.Ctrl;
             (Ctrl as Form).StartPosition = FormStartPosition.Manual;
             (Ctrl as Form).MinimizeBox = ((style & WINDOW_MINIMIZE) != 0);
             (Ctrl as Form).MaximizeBox = ((style & WINDOW_MAXIMIZE) != 0);
             (Ctrl as Form).FormBorderStyle = (style & WINDOW_TOOL) != 0 ? (style & WINDOW_RESIZABLE) != 0 ? FormBorderStyle.SizableToolWindow : FormBorderStyle.FixedToolWindow
                                                              : (style & WINDOW_RESIZABLE) != 0 ? FormBorderStyle.Sizable : FormBorderStyle.FixedDialog;
-           (Ctrl as Form).Show(PluginDrawing.UnsafeContext.MainForm);
+           if (group == null)
+               (Ctrl as Form).Show(PluginDrawing.UnsafeContext.MainForm);
+           else
+               Visible = true;
         }
 
         protected const int WINDOW_RESIZABLE = 0x00000002;
@@ -247,6 +252,10 @@ namespace PluginDrawing
             : base(new NumericUpDown(), string.Empty, x, y, width, height, group)
         {
             Ctrl.Font = new Font("arial", 10);
+            (Ctrl as NumericUpDown).ValueChanged += delegate(object s, EventArgs e)
+            {
+                buffered_value = Convert.ToInt32((Ctrl as NumericUpDown).Value);
+            };
             (Ctrl as NumericUpDown).Value = 1;
             (Ctrl as NumericUpDown).Value = 0;
         }
@@ -269,6 +278,10 @@ namespace PluginDrawing
         public MySlider(int x, int y, int width, int height, IGadget group)
             : base(new TrackBar(), string.Empty, x, y, width, height, group)
         {
+            (Ctrl as TrackBar).ValueChanged += delegate(object s, EventArgs e)
+            {
+                buffered_value = (Ctrl as TrackBar).Value;
+            };
         }
         public override int Value
         {

@@ -531,21 +531,19 @@ namespace PluginDrawing
 
             float width = w;
             float height = h;
-            // The diagonal of the box is used as the diameter. For a 30 x 40 box it is 50, so the
-            // circle is a 25-radius round circle around the box center.
-            float radius = (float)Math.Sqrt(width * width + height * height);
 
+            // The oval fits the box. For a 30 x 40 box the radii are 15 and 20.
             PointF center = new PointF(x + width / 2, y + height / 2);
-            float ox = center.X - radius / 2;
-            float oy = center.Y - radius / 2;
-            float px = center.X + radius / 2;
-            float py = center.Y + radius / 2;
+            float ox = center.X - width / 2;
+            float oy = center.Y - height / 2;
+            float px = center.X + width / 2;
+            float py = center.Y + height / 2;
 
             var radiusX = (px - ox) * 0.5f;
             var radiusY = (py - oy) * 0.5f;
 
-            // The segment count grows with size. With radii of 25 and 25 it is 50, which masking
-            // rounds down to 48.
+            // The segment count grows with size. With radii of 15 and 20 it is 35, which masking
+            // rounds down to 32.
             var num_sections = (int)(Math.Abs(radiusX) + Math.Abs(radiusY));
 
             // At least N sections, rounded down to a multiple of 4.

@@ -355,12 +355,13 @@ namespace PluginDrawing
         [ScriptApiDesc(Text = "Remove a gadget and free its resources. ")]
         public override void FreeGadget(int gadget)
         {
-            // Free runs on the UI thread, but the handle stays in _controls, so later calls with
-            // it still find the freed gadget.
+            // Free runs on the UI thread, and the handle leaves _controls, so later calls with it
+            // find no gadget.
             GadgetAction(gadget, delegate (IGadget g)
             {
                 g.Free();
             });
+            _controls.Remove(gadget);
         }
 
         [ScriptApiFunction]

@@ -213,7 +213,7 @@ namespace PluginDrawing {
         /// </summary>
         private ScriptEditor ScriptEditor {
             get {
-                if (_editor == null || !_editor.Created) {
+                if (_editor == null || _editor.IsDisposed) {
                     _editor = new ScriptEditor(Context, LuaScriptManager.Items);
                     _editor.Visible = false;
                     _editor.ScriptFilesChanged += new EventHandler<ScriptEditor.ScriptItemEventArgs>((s, e) => {
@@ -471,8 +471,10 @@ namespace PluginDrawing {
                 fd.RestoreDirectory = true;
                 fd.Title = "Import Image";
                 if (fd.ShowDialog() == DialogResult.OK) {
-                    if (System.IO.File.Exists(fd.FileName)) {
-                        DrawingManager.CreateImageDrawingObj(fd.FileName);
+                    foreach (var fileName in fd.FileNames) {
+                        if (System.IO.File.Exists(fileName)) {
+                            DrawingManager.CreateImageDrawingObj(fileName);
+                        }
                     }
                 }
             }
