@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.Reflection;
+using System.Threading;
 using PluginInterface;
 using Xunit;
 
@@ -40,6 +42,72 @@ namespace Tests
 			int white = 0;
 			for (int x = 100; x < 200; x++) for (int y = 100; y < 140; y++) if (bmp.GetPixel(x, y).R > 200) white++;
 			Assert.True(white > 50);
+		}
+
+		[Fact]
+		public void GDIRendererScalesATextureDrawnAtAnotherSizeWithAlpha()
+		{
+			var bmp = new Bitmap(200, 100);
+			using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Black);
+			var texBmp = new Bitmap(20, 10);
+			using (var g = Graphics.FromImage(texBmp)) { g.Clear(Color.Blue); g.FillRectangle(Brushes.Red, 10, 0, 10, 10); }
+			var r = GDIRenderer.FromImage(bmp);
+			var tex = r.CreateTexture(texBmp, false);
+			r.Color = Color.White;
+			r.DrawTexture(tex, 10, 10, 40, 20);
+			r.Alpha = 0.6f;
+			r.DrawTexture(tex, 110, 10, 40, 20);
+			r.Dispose();
+
+			foreach (int x in new[] { 10, 110 })
+			{
+				Color left = bmp.GetPixel(x + 5, 25), right = bmp.GetPixel(x + 35, 25);
+				Assert.True(left.B > 100 && left.R < 40, x + ": " + left);
+				Assert.True(right.R > 100 && right.B < 40, x + ": " + right);
+			}
+		}
+
+		[Fact]
+		public void GDIRendererDrawsOvalAndPolygonUnderItsLock()
+		{
+			var bmp = new Bitmap(100, 100);
+			var r = GDIRenderer.FromImage(bmp);
+			r.Color = Color.Lime;
+			object gfxlock = typeof(GDIRenderer).GetField("_gfxlock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(r);
+			var oval = new Thread(() => r.DrawOval(10, 10, 30, 30));
+			var polygon = new Thread(() => r.DrawPolygon(new[] { new PointF(50, 50), new PointF(90, 50), new PointF(90, 90) }));
+			lock (gfxlock)
+			{
+				oval.Start();
+				polygon.Start();
+				// another draw or a resize holds the renderer: both wait for it
+				Assert.False(oval.Join(300));
+				Assert.False(polygon.Join(0));
+			}
+			oval.Join();
+			polygon.Join();
+			r.Dispose();
+			Assert.True(Near(bmp.GetPixel(25, 25), Color.Lime));
+			Assert.True(Near(bmp.GetPixel(85, 60), Color.Lime));
+		}
+
+		[Fact]
+		public void GDITextureReleasesTheBitmapItsNewContentReplaces()
+		{
+			var old = new Bitmap(10, 10);
+			var tex = new GDITexture(old);
+			var next = new Bitmap(20, 10);
+			tex.UpdateContent(next);
+			Assert.Equal(new Size(20, 10), tex.Size);
+			Assert.Throws<System.ArgumentException>(() => old.Width);
+			tex.Free();
+		}
+
+		[Fact]
+		public void GDIFontFromAFontKeepsItsFamilyName()
+		{
+			using (var f = new Font(FontFamily.GenericSansSerif, 12))
+				Assert.Equal(f.FontFamily.Name, new GDIFont(f).FontFamily);
 		}
 	}
 }

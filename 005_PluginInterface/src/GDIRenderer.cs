@@ -388,7 +388,7 @@ namespace PluginInterface
                         _gfx.DrawImage(
                           bmp,
                           points,
-                          new Rectangle(0, 0, (int)width, (int)height),
+                          new Rectangle(0, 0, bmp.Width, bmp.Height),
                           GraphicsUnit.Pixel,
                           ia);
                     }
@@ -397,6 +397,11 @@ namespace PluginInterface
                     }
 
                 }
+                if (ia != null)
+                    ia.Dispose();
+                matrix.Dispose();
+                mat.Dispose();
+                p.Dispose();
             }
         }
 
@@ -566,10 +571,12 @@ namespace PluginInterface
         /// </summary>
         public void DrawOval(float x, float y, float width, float height)
         {
+            lock (_gfxlock)
+            {
+                _gfx.ResetTransform();
 
-            _gfx.ResetTransform();
-
-            _gfx.FillEllipse(_brush, new Rectangle((int)x, (int)y, (int)width, (int)height));
+                _gfx.FillEllipse(_brush, new Rectangle((int)x, (int)y, (int)width, (int)height));
+            }
         }
 
         public void DrawTexture(Rendering.ITexture tex, float x, float y, float rotation, float sx, float sy, PointF[] coords)
@@ -611,9 +618,11 @@ namespace PluginInterface
         /// </summary>
         public void DrawPolygon(PointF[] points)
         {
-
-            _gfx.ResetTransform();
-            _gfx.FillPolygon(_brush, points);
+            lock (_gfxlock)
+            {
+                _gfx.ResetTransform();
+                _gfx.FillPolygon(_brush, points);
+            }
         }
     }
 }

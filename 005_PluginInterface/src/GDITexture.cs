@@ -74,6 +74,8 @@ namespace PluginInterface
         public void ReleaseBitmap()
         {
             var tmp = _data;
+            if (tmp != null)
+                tmp.Dispose();
         }
 
         public Size Size

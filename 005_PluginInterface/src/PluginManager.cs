@@ -50,9 +50,8 @@ namespace PluginInterface
 		/// </summary>
 		public static void DestroyInstances()
 		{
-			// Calls OnClose on every factory's instance, including instances whose OnLoad failed
-			// and were never enabled.
-			PluginFactories.ToList().ForEach(p => { p.GetInstance().OnClose(); p.DestroyInstance(); });
+			// Calls OnClose on every enabled instance; one whose OnLoad failed was closed there.
+			PluginFactories.ToList().ForEach(p => { if (EnabledPlugins.Contains(p.GetInstance())) p.GetInstance().OnClose(); p.DestroyInstance(); });
 		}
 
 		public static void SetLanguage(string lang)
