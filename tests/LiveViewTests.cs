@@ -242,5 +242,22 @@ namespace Tests
 			Assert.Equal(Color.Black.ToArgb(), shot.GetPixel(170, 240).ToArgb());
 			Assert.True(IsWhite(shot.GetPixel(150, 240)));
 		}
+
+		/// <summary>
+		/// A texture's data goes only into a bitmap with its pixel size: a grey texture does not
+		/// write into a 32-bit bitmap.
+		/// </summary>
+		[Fact]
+		public void TextureDataNeedsABitmapOfTheTexturesFormat()
+		{
+			using (var r = new BRARERIX.Graphics.Renderer())
+			{
+				var grey = r.CreateTexture(8, 8, BRARERIX.Graphics.PixelFormat.PY800, BRARERIX.Graphics.TextureFlags.DEFAULT);
+				Assert.Throws<Exception>(() => grey.GetData(new Bitmap(8, 8, PixelFormat.Format32bppArgb)));
+				var rgb = r.CreateTexture(8, 8, BRARERIX.Graphics.PixelFormat.RGB32, BRARERIX.Graphics.TextureFlags.DEFAULT);
+				Assert.True(rgb.GetData(new Bitmap(8, 8, PixelFormat.Format32bppArgb)));
+				Assert.True(rgb.GetData(new Bitmap(8, 8, PixelFormat.Format32bppRgb)));
+			}
+		}
 	}
 }

@@ -555,18 +555,22 @@ namespace BRARERIX.Graphics
                 throw new Exception("failed to load image.");
             }
             // 8bpp indexed images become PY800 textures and all others RGB32; formats that
-            // UpdateContent rejects throw only after the texture has been created.
+            // UpdateContent rejects throw only after the texture has been created. The texture
+            // keeps its own copy of the pixels.
             Texture2D texture = new Texture2D(this, bmp.Width, bmp.Height, (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed) ? BRARERIX.Graphics.PixelFormat.PY800 : BRARERIX.Graphics.PixelFormat.RGB32, TextureFlags.DEFAULT);
             texture.UpdateContent(bmp);
+            bmp.Dispose();
             return texture;
         }
 
         public Texture2D LoadTexture(string filename)
         {
-            // Image.FromFile keeps the file open while the bitmap exists.
+            // Image.FromFile keeps the file open while the bitmap exists; the bitmap goes once the
+            // texture holds its own copy of the pixels.
             Bitmap bmp = (Bitmap)Image.FromFile(filename);
             Texture2D texture = new Texture2D(this, bmp.Width, bmp.Height, (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed) ? BRARERIX.Graphics.PixelFormat.PY800 : BRARERIX.Graphics.PixelFormat.RGB32, TextureFlags.DEFAULT);
             texture.UpdateContent(bmp);
+            bmp.Dispose();
             return texture;
         }
 
@@ -848,8 +852,8 @@ namespace BRARERIX.Graphics
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetData(Bitmap bmp)
         {
-            // An 8bpp indexed bitmap needs a PY800 texture. For any other bitmap the check passes
-            // when either the bitmap is 32bpp ARGB or the texture is RGB32.
+            // An 8bpp indexed bitmap needs a PY800 texture. Any other bitmap has to be 32bpp ARGB
+            // or RGB and the texture RGB32.
             if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
                 calberio.PixelFormat format = Module1.getFormat(this._texture);
@@ -861,7 +865,7 @@ namespace BRARERIX.Graphics
             else
             {
                 calberio.PixelFormat format2 = Module1.getFormat(this._texture);
-                if ((bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb) && (format2 != calberio.PixelFormat.RGB32))
+                if (((bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb) && (bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppRgb)) || (format2 != calberio.PixelFormat.RGB32))
                 {
                     throw new Exception("Pixelformats does not match.");
                 }
