@@ -237,6 +237,13 @@ namespace Tests
 			Assert.Equal(Color.Blue.ToArgb(), line.LineColor.ToArgb());
 			Assert.Equal(4f, line.LineWidth);
 			Assert.Equal(Color.Yellow.ToArgb(), line.Annotation.Color.ToArgb());
+			Measurement.Appearance.EdgeSize = 7.5f;                          // kept to the next start, colours too
+			Measurement.SaveAppearanceSettings(_plugin.AppearanceFilename);
+			Measurement.LoadAppearanceSettings(_plugin.AppearanceFilename);
+			Assert.Equal(7.5f, Measurement.Appearance.EdgeSize);
+			Assert.Equal(Color.Blue.ToArgb(), Measurement.Appearance.LineColor.ToArgb());
+			Measurement.Config.SelectedConfiguration = null;                 // none active: other plug-ins read 0
+			Assert.Equal(0f, _plugin.CurrentDPI);
 		}
 
 		[Fact]
@@ -251,6 +258,49 @@ namespace Tests
 			Field<FontDialog.ColorComboBox>(dlg, "cboLineColor").SelectedColor = Color.Red;
 			dlg.Close();
 			Assert.Equal(new[] { false, true }, Measurement.Objects.Select(o => o.LineColor.ToArgb() == Color.Red.ToArgb()));
+		}
+
+		[Fact]
+		public void PropertiesDialogLoadsWithoutWritingAndSkipsErasedObjects()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			Press("Line"); Click(new Point(100, 200), new Point(400, 200));
+			var objs = Measurement.Objects;
+			objs[0].NonDestructive = true;
+			Press("Select"); Drag(new Point(50, 50), new Point(450, 250));  // both
+			Press("Object Properties");
+			var dlg = Application.OpenForms.OfType<ObjectPropertiesDialog>().Single();
+			Assert.False(objs[1].NonDestructive);                          // loading the first one's values writes none
+			var font = new Timer { Interval = 50 };                         // the font dialog: OK as it stands
+			font.Tick += (s, e) => { var f = Application.OpenForms.Cast<Form>().LastOrDefault(); if (f is ObjectPropertiesDialog) return; font.Stop(); f.DialogResult = DialogResult.OK; };
+			font.Start();
+			Field<Button>(dlg, "cmdSelectFont").PerformClick();
+			font.Dispose();
+			Assert.Equal(Color.White.ToArgb(), objs[1].Annotation.Color.ToArgb()); // the font goes to the first label only
+			Press("Eraser"); Click(new Point(250, 200));                   // erased while still in the dialog's list
+			Field<FontDialog.ColorComboBox>(dlg, "cboBackColor").SelectedColor = Color.Blue;
+			Assert.Equal(Color.Blue.ToArgb(), objs[0].Annotation.BackColor.ToArgb());
+			dlg.Close();
+			dlg = new ObjectPropertiesDialog(null);
+			Field<CheckBox>(dlg, "chkNonDestructive").Checked = true;       // no objects: nothing to write
+			dlg.Dispose();
+		}
+
+		[Fact]
+		public void EraserHoverKeepsTheObjectsColours()
+		{
+			OpenCamera();
+			Press("Line"); Click(new Point(100, 100), new Point(400, 100));
+			var line = Measurement.Objects[0];
+			line.LineColor = Color.Blue;
+			line.EdgeColor = Color.Yellow;
+			Press("Eraser");
+			_plugin.OnMouseMove(At(new Point(250, 100), MouseButtons.None));
+			using (var bmp = new Bitmap(640, 480))
+			using (var r = PluginInterface.GDIRenderer.FromImage(bmp))
+				_host.Raise("LiveViewRenderOverlay", null, new PluginInterface.RenderOverlayEventArgs(r));
+			Assert.Equal(new[] { Color.Blue.ToArgb(), Color.Yellow.ToArgb() }, new[] { line.LineColor.ToArgb(), line.EdgeColor.ToArgb() });
 		}
 
 		[Fact]

@@ -106,7 +106,9 @@ namespace PluginMeasurement
             {
                 p.Font = fd.Font;
                 p.Color = fd.Color;
+                _skip = true;
                 UpdateUI();
+                _skip = false;
             }
         }
 
@@ -152,7 +154,7 @@ namespace PluginMeasurement
             if(_skip) return;
             foreach(BaseMeasurementObject obj in SelectedObjects)
             {
-                MyLabel ann = (MyLabel)obj.Annotation;
+                if(!(obj.Annotation is MyLabel ann)) continue;
                 ann.BackColor = cboBackColor.SelectedColor;
             }
         }
@@ -162,7 +164,7 @@ namespace PluginMeasurement
             if(_skip) return;
             foreach(BaseMeasurementObject obj in SelectedObjects)
             {
-                MyLabel ann = (MyLabel)obj.Annotation;
+                if(!(obj.Annotation is MyLabel ann)) continue;
                 ann.Color = cboTextColor.SelectedColor;
             }
         }
@@ -172,7 +174,7 @@ namespace PluginMeasurement
             if(_skip) return;
             foreach(BaseMeasurementObject obj in SelectedObjects)
             {
-                MyLabel ann = (MyLabel)obj.Annotation;
+                if(!(obj.Annotation is MyLabel ann)) continue;
                 obj.AnnotationBorder = cboBorderColor.SelectedColor;
                 ann.BorderColor = cboBorderColor.SelectedColor;
             }
@@ -180,6 +182,7 @@ namespace PluginMeasurement
 
         private void chkNonDestructive_CheckedChanged(object sender, EventArgs e)
         {
+            if(_skip || _objects == null) return;
             foreach(BaseMeasurementObject obj in SelectedObjects)
             {
                 obj.NonDestructive = chkNonDestructive.Checked;

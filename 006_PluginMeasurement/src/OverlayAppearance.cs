@@ -64,7 +64,7 @@ namespace PluginMeasurement
             try
             {
                 LineWidth = Convert.ToInt32(reader.ReadElementString());
-                EdgeSize = Convert.ToInt32(reader.ReadElementString());
+                EdgeSize = Convert.ToSingle(reader.ReadElementString());
                 LineColor = Color.FromName(reader.ReadElementString());
                 EdgeColor = Color.FromName(reader.ReadElementString());
                 EdgeOverColor = Color.FromName(reader.ReadElementString());

@@ -68,7 +68,7 @@ namespace PluginMeasurement
                 }
                 else
                 {
-                    return (float)Measurement.Config.SelectedConfiguration.DotsPerUnit;
+                    return Measurement.Config.SelectedConfiguration?.DotsPerUnit ?? 0;
                 }
             }
         }
@@ -1260,15 +1260,18 @@ namespace PluginMeasurement
                     switch (SelectedToolType)
                     {
                         case ToolType.Eraser:
-                            if (_mouseOverObj != null)
+                            // Drawn red, then given its own colours back; a local, as the mouse may pick another meanwhile.
+                            var hovered = _mouseOverObj;
+                            if (hovered != null)
                             {
-                                _mouseOverObj.EdgeColor = Color.Red;
-                                _mouseOverObj.LineColor = Color.Red;
-                                _mouseOverObj.EdgeOverColor = Color.Red;
-                                _mouseOverObj.RenderOverlay(e.Renderer);
-                                _mouseOverObj.EdgeColor = Color.Green;
-                                _mouseOverObj.LineColor = Color.White;
-                                _mouseOverObj.EdgeOverColor = Color.Red;
+                                Color[] colors = { hovered.EdgeColor, hovered.LineColor, hovered.EdgeOverColor };
+                                hovered.EdgeColor = Color.Red;
+                                hovered.LineColor = Color.Red;
+                                hovered.EdgeOverColor = Color.Red;
+                                hovered.RenderOverlay(e.Renderer);
+                                hovered.EdgeColor = colors[0];
+                                hovered.LineColor = colors[1];
+                                hovered.EdgeOverColor = colors[2];
                             }
                             break;
 
