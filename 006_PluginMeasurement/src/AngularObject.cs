@@ -158,7 +158,7 @@ namespace PluginMeasurement
 					if (a < 0) {
 						a = 360 + a;
 					}
-					float b = f0 - (i-1);
+					float b = f0 - (i+1);
 					if (b < 0) {
 						b = 360 + b;
 					}
@@ -181,9 +181,9 @@ namespace PluginMeasurement
 			// Only the picked vertex is redrawn in the highlight colour on top of the normal
 			// outline.
 			if (_pickedIndex == 0) { 
-				renderer.DrawOval(p0.X - 5, p0.Y - 5, 10, 10);
-			} else if (_pickedIndex == 1) { 
 				renderer.DrawOval(p1.X - 5, p1.Y - 5, 10, 10);
+			} else if (_pickedIndex == 1) { 
+				renderer.DrawOval(p0.X - 5, p0.Y - 5, 10, 10);
 			} else  if (_pickedIndex == 2) {  
 				renderer.DrawOval(p2.X -5, p2.Y - 5, 10, 10);
 			} 

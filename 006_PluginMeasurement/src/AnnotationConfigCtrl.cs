@@ -204,9 +204,13 @@ namespace PluginMeasurement
             // Clears to the control's BackColor, so only the padded box shows the chosen
             // background.
             graphics.Clear(BackColor);
-            graphics.FillRectangle(new SolidBrush(_backColor), pos);
-            graphics.DrawRectangle(new Pen(_borderColor), pos);
-            graphics.DrawString("AaBbCcXxYyZz", SelectedFont, new SolidBrush(_textColor), pos1);
+            using (Brush back = new SolidBrush(_backColor), fore = new SolidBrush(_textColor))
+            using (Pen border = new Pen(_borderColor))
+            {
+                graphics.FillRectangle(back, pos);
+                graphics.DrawRectangle(border, pos);
+                graphics.DrawString("AaBbCcXxYyZz", SelectedFont, fore, pos1);
+            }
         }
 
         

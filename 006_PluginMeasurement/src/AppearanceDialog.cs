@@ -98,6 +98,7 @@ namespace PluginMeasurement
             {
                 style = FontStyle.Italic;
             }
+            _font?.Dispose();
             _font = new Font(_fontFamilly, _fontSize, style);
         }
 
@@ -250,9 +251,13 @@ namespace PluginMeasurement
             // Adds 2 pixels of padding on each side, so that example gives a rectangle of (163,
             // 27, 124, 20).
             Rectangle rectangle = new Rectangle(point.X - 2, point.Y - 2, (int)sampleTextSize.Width + 4, (int)sampleTextSize.Height + 4);
-            g.FillRectangle(new SolidBrush(_backColor), rectangle);
-            g.DrawRectangle(new Pen(_borderColor), rectangle);
-            g.DrawString(sampleText, SelectedFont, new SolidBrush(_textColor), point);
+            using (Brush back = new SolidBrush(_backColor), fore = new SolidBrush(_textColor))
+            using (Pen border = new Pen(_borderColor))
+            {
+                g.FillRectangle(back, rectangle);
+                g.DrawRectangle(border, rectangle);
+                g.DrawString(sampleText, SelectedFont, fore, point);
+            }
         }
 
         private void cmdOK_Click(object sender, EventArgs e)

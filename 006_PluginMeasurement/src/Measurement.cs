@@ -270,7 +270,7 @@ namespace PluginMeasurement
 
         public static void MoveObjects(List<BaseMeasurementObject> objects, float dx, float dy)
         {
-            foreach (var o in SelectedObjects)
+            foreach (var o in objects)
             {
                 o.Move(dx, dy);
             }
@@ -943,6 +943,10 @@ namespace PluginMeasurement
                             // Goes through AddObject, so a file load also pushes undo steps unless
                             // it runs from Undo or Redo.
                             AddObject(foo);
+                        }
+                        else
+                        {
+                            while (r.IsStartElement()) r.Skip();
                         }
                     }
                     catch
