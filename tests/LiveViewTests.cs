@@ -188,6 +188,9 @@ namespace Tests
 			{
 				e.Renderer.Color = Color.Magenta;
 				e.Renderer.DrawFilledRectangle(200, 200, 100, 100);
+				// the clear colour is not a draw colour
+				e.Renderer.ClearColor = Color.Black;
+				e.Renderer.DrawFilledRectangle(400, 100, 50, 50);
 			};
 			_v.OverlayUpdate += overlay;
 			var panel = new MyPanel { Layer = 1000, Size = new Size(640, 480) };
@@ -198,6 +201,7 @@ namespace Tests
 			{
 				var shot = _w.Grab();
 				Assert.Equal(Color.Magenta.ToArgb(), shot.GetPixel(220, 220).ToArgb());
+				Assert.Equal(Color.Magenta.ToArgb(), shot.GetPixel(420, 120).ToArgb());
 				Assert.Equal(Color.Blue.ToArgb(), shot.GetPixel(280, 280).ToArgb());
 
 				_w.Mouse("OnMouseDown", MouseButtons.Left, 260, 260);
@@ -258,6 +262,33 @@ namespace Tests
 				Assert.True(rgb.GetData(new Bitmap(8, 8, PixelFormat.Format32bppArgb)));
 				Assert.True(rgb.GetData(new Bitmap(8, 8, PixelFormat.Format32bppRgb)));
 			}
+		}
+
+		[Fact]
+		public void AFrameOfTheSameSizeInAnotherFormatIsShown()
+		{
+			Live(PixelFormat.Format24bppRgb);
+			_w.Do(() => _v.UpdateImage(Frame()));
+			var shot = _w.Grab();
+			Assert.True(IsRed(shot.GetPixel(5, 5)));
+			Assert.Equal(Color.Lime.ToArgb(), shot.GetPixel(634, 5).ToArgb());
+		}
+	}
+
+	public class LiveViewDisposeTests
+	{
+		/// <summary>
+		/// A disposed view leaves nothing running.
+		/// </summary>
+		[Fact]
+		public void DisposeStopsTheTimer()
+		{
+			var view = new LiveView();
+			view.Dispose();
+			var timer = (System.Threading.Timer)typeof(LiveView).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+			// its GUI layer would be drawn over later views
+			((MyPanel)typeof(LiveView).GetField("_scrollZoomPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view)).Dispose();
+			Assert.Throws<ObjectDisposedException>(() => timer.Change(16, -1));
 		}
 	}
 }

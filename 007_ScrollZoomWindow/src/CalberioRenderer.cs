@@ -60,10 +60,9 @@ namespace ScrollZoomWindow
             get { return _clsColor; }
             set
             {
+                // Only stored, so the draw colour stays the one Color set; Cls passes the stored
+                // clear colour itself.
                 _clsColor = value;
-                // This sets the current draw colour as well as storing the clear colour. Cls
-                // passes the stored clear colour itself.
-                _calberio.SetColor(value);
             }
         }
 

@@ -203,6 +203,10 @@ namespace ScrollZoomWindow
 
         void ScrollZoomWindow_Disposed(object sender, EventArgs e)
         {
+            if (_timer != null)
+            {
+                _timer.Dispose();
+            }
             if (_renderThread != null)
             {
                 _renderThread.Stop();
@@ -211,6 +215,7 @@ namespace ScrollZoomWindow
 
         void control_ParentChanged(object sender, EventArgs e)
         {
+            MouseWheel -= new MouseEventHandler(parent_MouseWheel);
             MouseWheel += new MouseEventHandler(parent_MouseWheel);
         }
 
@@ -767,8 +772,8 @@ namespace ScrollZoomWindow
 
 		/// <summary>
 		/// Copies the caller's bitmap into _newImage, so the caller keeps ownership of img and may
-		/// reuse it after the call. The buffer is reused while the size stays the same and
-		/// reallocated on a size change; copy errors are written to the console and the flag is
+		/// reuse it after the call. The buffer is reused while the size and pixel format stay the
+		/// same and reallocated on a change; copy errors are written to the console and the flag is
 		/// still raised.
 		/// </summary>
 		public void UpdateImage(Bitmap img, bool redraw=true)
@@ -782,7 +787,7 @@ namespace ScrollZoomWindow
                 {
                     if (_newImage != null)
                     {
-                        if (_newImage.Width != img.Width || _newImage.Height != img.Height)
+                        if (_newImage.Width != img.Width || _newImage.Height != img.Height || _newImage.PixelFormat != img.PixelFormat)
                         {
                             _newImage.Dispose();
                             _newImage = null;
