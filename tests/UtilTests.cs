@@ -74,11 +74,39 @@ namespace Tests
 			Assert.Equal(Path.Combine(dir, "b.png"), Serialization.UpdateFilename(Path.Combine(dir, "b.png")));
 			File.WriteAllText(Path.Combine(dir, "a (1).csv"), "");
 			Assert.Equal(Path.Combine(dir, "a (2).png"), Serialization.UpdateFilename(Path.Combine(dir, "a.png")));
+			// a bare name is in the current folder
+			var cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
+			try { Assert.Equal("a (2).png", Serialization.UpdateFilename("a.png")); }
+			finally { Environment.CurrentDirectory = cwd; }
 
 			Assert.True(Serialization.IsValidFilename("image 1.png"));
 			Assert.False(Serialization.IsValidFilename(""));
 			Assert.False(Serialization.IsValidFilename("..\\x.png"));
 			Assert.False(Serialization.IsValidFilename("a/b.png"));
+		}
+
+		[Fact]
+		public void SelectLanguageFallsBackToEnglishForAnUnknownName()
+		{
+			var ui = System.Threading.Thread.CurrentThread.CurrentUICulture;
+			try
+			{
+				Assert.True(LocalizationManager.SelectLanguage("de-DE"));
+				Assert.Equal("de-DE", LocalizationManager.SelectedLanguage);
+				using (var t = new Timer { Interval = 50 })
+				{
+					// closes the "not supported" message
+					t.Tick += (s, e) => { if (Application.OpenForms.Count > 0) Application.OpenForms[0].DialogResult = DialogResult.OK; };
+					t.Start();
+					Assert.False(LocalizationManager.SelectLanguage("xx-Unknown"));
+				}
+				Assert.Equal("en-US", LocalizationManager.SelectedLanguage);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentUICulture = ui;
+			}
 		}
 
 		[Fact]

@@ -72,6 +72,9 @@ namespace Util
                 path.Transform(mat);
 
                 PointF[] pts = path.PathPoints;
+                path.Dispose();
+                mat2.Dispose();
+                mat.Dispose();
 
                 g.DrawImage(img, pts);
             }

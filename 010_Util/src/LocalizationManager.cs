@@ -62,9 +62,16 @@ namespace Util
 
         public static bool SelectLanguage(string languageString)
         {
-            // The constructor never returns null and throws on an unknown name, so the else branch
-            // is never reached; a bad name raises an exception here.
-            CultureInfo cultureinfo = new CultureInfo(languageString);
+            // The constructor throws on an unknown name; cultureinfo then stays null and the else
+            // branch falls back to en-US.
+            CultureInfo cultureinfo = null;
+            try
+            {
+                cultureinfo = new CultureInfo(languageString);
+            }
+            catch (CultureNotFoundException)
+            {
+            }
             if (cultureinfo != null)
             {
                 // Only the calling thread's UI culture changes, so other threads keep their own

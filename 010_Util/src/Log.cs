@@ -82,16 +82,16 @@ namespace Util
                         PropertyData deviceID = obj.Properties["DeviceID"];
                         if (driverVersion != null && description != null)
                         {
-                            // A property that exists but has a null Value throws here.
-                            WriteLogLine("Description: " + description.Value.ToString());
+                            // A property that exists but has a null Value writes an empty value.
+                            WriteLogLine("Description: " + description.Value);
                         }
                         if (driverVersion != null)
                         {
-                            WriteLogLine("DriverVersion: " + driverVersion.Value.ToString());
+                            WriteLogLine("DriverVersion: " + driverVersion.Value);
                         }
                         if (deviceID != null)
                         {
-                            WriteLogLine("deviceID: " + deviceID.Value.ToString());
+                            WriteLogLine("deviceID: " + deviceID.Value);
                         }
                     }
                 }

@@ -11,32 +11,27 @@ namespace Util
         public static void SerializeToXML(Type t, object obj, string filename)
         {
             XmlSerializer serializer = new XmlSerializer( t );
-            // The writer is not closed when Serialize throws, so the file stays open until
-            // finalization.
-            TextWriter w = new StreamWriter( filename );
-            serializer.Serialize(w, obj);
-            w.Close();
+            using (TextWriter w = new StreamWriter( filename ))
+                serializer.Serialize(w, obj);
         }
 
         public static object DeserializeFromXML(Type t, string filename)
         {
             XmlSerializer serializer = new XmlSerializer(t);
-            TextReader w = new StreamReader(filename);
-            object os = serializer.Deserialize(w);
-            w.Close();
-            return os;
+            using (TextReader w = new StreamReader(filename))
+                return serializer.Deserialize(w);
         }
 
         /// <summary>
         /// Compares names with the extension removed, so "a.txt" matches an existing "a.jpg". The
         /// match follows string equality and ignores case rules, and only the top level of the
-        /// directory is searched.
+        /// directory is searched. An empty path, as a bare file name has, is the current folder.
         /// </summary>
         public static bool FileExists(string file, string path)
         {
             file = Path.GetFileNameWithoutExtension( file );
 
-            string[] files = Directory.GetFiles( path );
+            string[] files = Directory.GetFiles( path == "" ? "." : path );
 
             return files.Select( str => Path.GetFileNameWithoutExtension( str ) ).Contains( file );
         }
