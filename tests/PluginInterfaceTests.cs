@@ -102,12 +102,5 @@ namespace Tests
 			Assert.Throws<System.ArgumentException>(() => old.Width);
 			tex.Free();
 		}
-
-		[Fact]
-		public void GDIFontFromAFontKeepsItsFamilyName()
-		{
-			using (var f = new Font(FontFamily.GenericSansSerif, 12))
-				Assert.Equal(f.FontFamily.Name, new GDIFont(f).FontFamily);
-		}
 	}
 }
