@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Resources;
 using System.Windows.Forms;
 using Util;
@@ -97,7 +98,7 @@ namespace Tests
 				using (var t = new Timer { Interval = 50 })
 				{
 					// closes the "not supported" message
-					t.Tick += (s, e) => { if (Application.OpenForms.Count > 0) Application.OpenForms[0].DialogResult = DialogResult.OK; };
+					t.Tick += (s, e) => { var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); if (box != null) box.DialogResult = DialogResult.OK; };
 					t.Start();
 					Assert.False(LocalizationManager.SelectLanguage("xx-Unknown"));
 				}

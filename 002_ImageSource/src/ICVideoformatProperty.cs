@@ -105,8 +105,8 @@ namespace ImageSource
                         _source.StopLive();
                     }
 
+                    _source.IC.VideoFormat = value;
                     _value = value;
-                    _source.IC.VideoFormat = _value;
 
                     // Properties can still be null while the property list is being built, because
                     // Update calls Reset from the constructor.
