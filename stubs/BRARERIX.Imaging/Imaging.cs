@@ -1,5 +1,5 @@
 // Stand-in for the camera SDK (namespace BRARERIX.Imaging; a device driver library that can't run
-// here): a simulated camera with only the members 002_ImageSource calls. It lists one device with a
+// here): a simulated camera with only the members ImageSource calls. It lists one device with a
 // serial, offers RGB32 formats, and while live a worker thread draws a moving test pattern (dark
 // squares with straight edges, a red band along the top) from the property values into a bottom-up
 // RGB32 buffer and hands it to the sink's frame filters.
