@@ -67,7 +67,7 @@ namespace Rendering
         /// drawn.
         /// </summary>
         void DrawTexture(ITexture tex, float x, float y, float rotation, float sx, float sy, PointF[] coords);
-        void DrawTexture(ITexture tex, float x, float y, float with, float height);
+        void DrawTexture(ITexture tex, float x, float y, float width, float height);
         void DrawTexture(ITexture tex, float x, float y, float rotation, float sx, float sy);
         void DrawTexture(ITexture tex, float x, float y);
         void DrawText(string text, float x, float y, IFont font);
