@@ -709,9 +709,9 @@ namespace BRARERIX.Graphics
             Module1.Translate(this._renderer, x, y);
         }
 
-        public unsafe void Scale(float c, float y)
+        public unsafe void Scale(float x, float y)
         {
-            Module1.Scale(this._renderer, c, y);
+            Module1.Scale(this._renderer, x, y);
         }
 
         public unsafe void Rotate(float angle)
