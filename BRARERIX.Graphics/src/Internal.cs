@@ -153,9 +153,9 @@ namespace msclr.interop
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 this.safe_release();
             }
@@ -189,11 +189,11 @@ namespace msclr.interop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // When disposing, the array is deleted directly; otherwise the same delete runs
             // through unsafe_release.
-            if (A_0)
+            if (disposing)
             {
                 Module1._delete_array(this._ptr);
             }
@@ -237,10 +237,10 @@ namespace msclr.interop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both paths free the unmanaged string.
-            if (A_0)
+            if (disposing)
             {
                 this.safe_release();
             }
@@ -267,19 +267,19 @@ namespace std
     internal struct NativeContainer
     {
         [SpecialName]
-        public static unsafe void CopyConstruct(NativeContainer* A_0, NativeContainer* A_1)
+        public static unsafe void CopyConstruct(NativeContainer* destination, NativeContainer* source)
         {
-            *((int*)(((sbyte*)A_0) + 0x10)) = 0;
-            *((int*)(((sbyte*)A_0) + 20)) = 0;
-            Module1.Tidy(A_0, false, 0u);
+            *((int*)(((sbyte*)destination) + 0x10)) = 0;
+            *((int*)(((sbyte*)destination) + 20)) = 0;
+            Module1.Tidy(destination, false, 0u);
             // Offset 0 and count uint.MaxValue ask Assign for the whole source container.
-            Module1.Assign(A_0, A_1, 0u, uint.MaxValue);
+            Module1.Assign(destination, source, 0u, uint.MaxValue);
         }
 
         [SpecialName]
-        public static unsafe void Destruct(NativeContainer* A_0)
+        public static unsafe void Destruct(NativeContainer* container)
         {
-            Module1.Tidy(A_0, true, 0u);
+            Module1.Tidy(container, true, 0u);
         }
     }
 }
@@ -324,11 +324,11 @@ namespace BRARERIX.Graphics
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both paths release through the renderer in the same way, whether called from Dispose
             // or not.
-            if (A_0)
+            if (disposing)
             {
                 this.unsafe_release();
             }
@@ -450,10 +450,10 @@ namespace BRARERIX.Graphics
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Both paths run the same teardown.
-            if (A_0)
+            if (disposing)
             {
                 this.unsafe_release();
             }
