@@ -480,7 +480,7 @@ namespace BRARERIX.Graphics
             // 0x54 bytes are allocated for the native renderer. The fields read directly below lie
             // inside it: the int at 0x50 ends at byte 0x54, exactly the allocation size.
             calberio.Renderer* nativeRenderer = (calberio.Renderer*) Module1.@new(0x54u);
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 if (nativeRenderer != null)
@@ -491,13 +491,13 @@ namespace BRARERIX.Graphics
                 {
                     this._renderer = null;
                 }
-                flag = true;
+                constructed = true;
             }
             finally
             {
                 // The raw memory is released only when construction threw, so a half-built
                 // renderer never leaks and a built one is never deleted here.
-                if (!flag)
+                if (!constructed)
                 {
                     Module1.@delete(nativeRenderer);
                 }
@@ -637,19 +637,19 @@ namespace BRARERIX.Graphics
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool SetTarget(Texture2D target)
         {
-            int num;
+            int success;
             // A null target passes a null texture to the native call.
             calberio.Texture* tex = (target == null) ? null : target.getInternal();
             // A negative native result means failure and gives false; zero or positive gives true.
             if (Module1.SetTarget(this._renderer, tex) >= 0)
             {
-                num = 1;
+                success = 1;
             }
             else
             {
-                num = 0;
+                success = 0;
             }
-            return (((byte)num) != 0);
+            return (((byte)success) != 0);
         }
 
         public unsafe void SetFont(ImageFont font)
@@ -681,17 +681,17 @@ namespace BRARERIX.Graphics
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool Reset()
         {
-            int num;
+            int success;
             // A negative native result gives false.
             if (Module1.Reset(this._renderer) >= 0)
             {
-                num = 1;
+                success = 1;
             }
             else
             {
-                num = 0;
+                success = 0;
             }
-            return (((byte)num) != 0);
+            return (((byte)success) != 0);
         }
 
         public unsafe void SetMatrix(float ix, float iy, float jx, float jy, float tx, float ty)
@@ -732,17 +732,17 @@ namespace BRARERIX.Graphics
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool DeviceValid()
         {
-            int num;
+            int success;
             // A negative native result gives false.
             if (Module1.DeviceValid(this._renderer) >= 0)
             {
-                num = 1;
+                success = 1;
             }
             else
             {
-                num = 0;
+                success = 0;
             }
-            return (((byte)num) != 0);
+            return (((byte)success) != 0);
         }
 
         public unsafe void SetBlend(BlendMode blend)
@@ -864,8 +864,8 @@ namespace BRARERIX.Graphics
             }
             else
             {
-                calberio.PixelFormat format2 = Module1.getFormat(this._texture);
-                if (((bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb) && (bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppRgb)) || (format2 != calberio.PixelFormat.RGB32))
+                calberio.PixelFormat format = Module1.getFormat(this._texture);
+                if (((bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb) && (bmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format32bppRgb)) || (format != calberio.PixelFormat.RGB32))
                 {
                     throw new Exception("Pixelformats does not match.");
                 }
@@ -874,9 +874,9 @@ namespace BRARERIX.Graphics
             // using the bitmap's stride.
             BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
             IntPtr scan = data.Scan0;
-            bool flag = Module1.GetData(this._texture, scan.ToPointer(), data.Stride);
+            bool copied = Module1.GetData(this._texture, scan.ToPointer(), data.Stride);
             bmp.UnlockBits(data);
-            return flag;
+            return copied;
         }
 
         public unsafe Size Size
@@ -924,17 +924,17 @@ namespace BRARERIX.Graphics
         /// </summary>
         internal unsafe Texture2D(Renderer renderer, int width, int height, BRARERIX.Graphics.PixelFormat format, TextureFlags flags) : base(renderer, (calberio.GraphicsResource*) Module1.CreateTexture(renderer.getInternal(), width, height, (calberio.PixelFormat) format, (int) flags))
         {
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 // The native texture is the same object the base stores as a generic resource, so
                 // both pointers name one allocation and are freed once through the base.
                 this._texture = (calberio.Texture*) base.getResource();
-                flag = true;
+                constructed = true;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
                     // A throw during field setup disposes the base, which hands the native texture
                     // back to the renderer so it is not left allocated with no managed owner.
