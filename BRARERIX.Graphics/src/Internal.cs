@@ -218,8 +218,7 @@ namespace msclr.interop
         {
             // The string is copied into unmanaged memory with a terminating null; a null string
             // gives IntPtr.Zero, which unsafe_release skips.
-            IntPtr ptr2 = Marshal.StringToHGlobalUni(_from_object);
-            this._ip = ptr2;
+            this._ip = Marshal.StringToHGlobalUni(_from_object);
             *_to_object = (char*)this._ip.ToPointer();
         }
 
@@ -649,7 +648,7 @@ namespace BRARERIX.Graphics
             {
                 success = 0;
             }
-            return (((byte)success) != 0);
+            return success != 0;
         }
 
         public unsafe void SetFont(ImageFont font)
@@ -691,7 +690,7 @@ namespace BRARERIX.Graphics
             {
                 success = 0;
             }
-            return (((byte)success) != 0);
+            return success != 0;
         }
 
         public unsafe void SetMatrix(float ix, float iy, float jx, float jy, float tx, float ty)
@@ -742,7 +741,7 @@ namespace BRARERIX.Graphics
             {
                 success = 0;
             }
-            return (((byte)success) != 0);
+            return success != 0;
         }
 
         public unsafe void SetBlend(BlendMode blend)
@@ -835,10 +834,9 @@ namespace BRARERIX.Graphics
             {
                 format = calberio.PixelFormat.PY800;
             }
-            IntPtr scan = data.Scan0;
             // The stride is passed along because rows may be padded; for example a 10-pixel 8bpp
             // row is usually stored in 12 bytes, not 10.
-            Module1.UpdateContent(this._texture, (byte*)scan.ToPointer(), width, height, format, data.Stride, true);
+            Module1.UpdateContent(this._texture, (byte*)data.Scan0.ToPointer(), width, height, format, data.Stride, true);
             bmp.UnlockBits(data);
         }
 
@@ -873,8 +871,7 @@ namespace BRARERIX.Graphics
             // Locked write-only in the bitmap's own format, so the native side writes raw rows
             // using the bitmap's stride.
             BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
-            IntPtr scan = data.Scan0;
-            bool copied = Module1.GetData(this._texture, scan.ToPointer(), data.Stride);
+            bool copied = Module1.GetData(this._texture, data.Scan0.ToPointer(), data.Stride);
             bmp.UnlockBits(data);
             return copied;
         }
