@@ -1,5 +1,5 @@
 // Stand-in for the native calberio renderer (Direct3D on the original platform): the Module1
-// functions 009's BRARERIX.Graphics wrapper calls, compiled into the d assembly. It draws with
+// functions the BRARERIX.Graphics wrapper calls, compiled into the d assembly. It draws with
 // System.Drawing into a 32bpp back buffer under a matrix stack and presents it to the window on
 // Flip through BeginInvoke. Every draw runs under a world transform (libgdiplus mis-draws
 // DrawImage with destination points under one). SOLIDBLEND copies and ignores alpha; the other

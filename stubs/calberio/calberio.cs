@@ -1,5 +1,5 @@
 // Stand-in for the native calberio renderer (Direct3D on the original platform): the native
-// structs and enums 009's BRARERIX.Graphics wrapper points at. Compiled into the d assembly.
+// structs and enums the BRARERIX.Graphics wrapper points at. Compiled into the d assembly.
 // Each resource struct holds one GCHandle to its managed state, so the pointer casts between
 // GraphicsResource, Texture, ImageFont and Shader keep working.
 using System;
