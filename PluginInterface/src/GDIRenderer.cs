@@ -289,9 +289,7 @@ namespace PluginInterface
         /// </summary>
         public Rendering.ITexture CreateTexture(int width, int height, Rendering.eTexturePool pool, Rendering.eTextureUsage usage)
         {
-            var g =new GDITexture(width, height);
-
-            return g;
+            return new GDITexture(width, height);
         }
 
         /// <summary>
