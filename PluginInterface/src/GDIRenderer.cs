@@ -310,9 +310,9 @@ namespace PluginInterface
             DrawTexture(tex, x, y);
         }
 
-        public void DrawTexture(Rendering.ITexture tex, float x, float y, float with, float height)
+        public void DrawTexture(Rendering.ITexture tex, float x, float y, float width, float height)
         {
-            DrawTextureInternal(tex, x, y, with, height);
+            DrawTextureInternal(tex, x, y, width, height);
         }
 
         public void DrawTexture(Rendering.ITexture tex, float x, float y)
