@@ -71,9 +71,9 @@ namespace PluginInterface
 			EnabledPlugins = new List<IPlugin>();
 			// A factory without PluginExportAttribute throws IndexOutOfRangeException here, and
 			// this aborts OnLoad for all plugins.
-			var factories = (from type in PluginFactories
-							orderby (type.GetType().GetCustomAttributes(typeof(PluginExportAttribute), false)[0] as PluginExportAttribute).PriorityIndex
-							select type).OfType<IPluginFactory>().ToList();
+			var factories = (from factory in PluginFactories
+							orderby (factory.GetType().GetCustomAttributes(typeof(PluginExportAttribute), false)[0] as PluginExportAttribute).PriorityIndex
+							select factory).OfType<IPluginFactory>().ToList();
 
 			// All instances are created before any of them loads, so a plugin's constructor runs
 			// before earlier plugins call OnLoad.
