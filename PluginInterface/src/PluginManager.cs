@@ -140,11 +140,11 @@ namespace PluginInterface
 		/// The factory class must sit in a namespace equal to the file's id. If several factory
 		/// classes match, the last one wins.
 		/// </summary>
-		private static IPluginFactory CreateFactory(string name)
+		private static IPluginFactory CreateFactory(string file)
 		{
 			IPluginFactory result = null;
 
-			Assembly assembly = Assembly.LoadFrom(name);
+			Assembly assembly = Assembly.LoadFrom(file);
 			if (assembly != null)
 			{
 				List<string> types = FindDerivedTypesFromAssembly(assembly, typeof(IPluginFactory), true);
@@ -152,9 +152,9 @@ namespace PluginInterface
 				{
 					foreach (string type in types)
 					{
-						String str = new FileInfo(name).Name;
-						string str2 = str.Substring(0, str.IndexOf("."));
-						Type itemToInstantiate = assembly.GetType(str2 + "." + type);
+						String fileName = new FileInfo(file).Name;
+						string id = fileName.Substring(0, fileName.IndexOf("."));
+						Type itemToInstantiate = assembly.GetType(id + "." + type);
 						if (itemToInstantiate != null)
 						{
 							result = (IPluginFactory)Activator.CreateInstance(itemToInstantiate);
