@@ -200,8 +200,7 @@ namespace PluginInterface
 		private static string CheckPlugin(string file)
 		{
 			if (File.Exists(file) == false) return null;
-			String str = new FileInfo(file).Name;
-			return str;
+			return new FileInfo(file).Name;
 		}
 		#endregion // Helpers
 	}
