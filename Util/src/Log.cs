@@ -71,8 +71,8 @@ namespace Util
                 // A WMI failure (Mono has no WMI) is logged, not thrown: the log is already initialized.
                 try
                 {
-                ManagementObjectSearcher myVideoObject = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-                foreach (ManagementObject obj in myVideoObject.Get())
+                ManagementObjectSearcher videoControllerSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+                foreach (ManagementObject obj in videoControllerSearcher.Get())
                 {
                     PropertyData bpp = obj.Properties["CurrentBitsPerPixel"];
                     if (bpp != null)
