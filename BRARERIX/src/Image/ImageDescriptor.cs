@@ -124,10 +124,10 @@ namespace BRARERIX.Image
         {
             // The source is locked read-only and this image write-only, and the lock on this image
             // is passed first, as the destination.
-            using (ImageData dstLock = src.GetImageData(ImageLockMode.ReadOnly))
-            using (ImageData srcLock = this.GetImageData(ImageLockMode.WriteOnly))
+            using (ImageData srcLock = src.GetImageData(ImageLockMode.ReadOnly))
+            using (ImageData dstLock = this.GetImageData(ImageLockMode.WriteOnly))
             {
-                ColorConversion.Transform(srcLock, dstLock);
+                ColorConversion.Transform(dstLock, srcLock);
             }
         }
 
