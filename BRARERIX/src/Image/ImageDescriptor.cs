@@ -234,24 +234,24 @@ namespace BRARERIX.Image
         }
 
 
-        public static ImageDescriptor CreateCopy(System.Drawing.Image img, ref ImageDescriptor chachedInstance, bool disposeOnRecreate = true)
+        public static ImageDescriptor CreateCopy(System.Drawing.Image img, ref ImageDescriptor cachedInstance, bool disposeOnRecreate = true)
         {
             // Only the size is compared, so a same-size cached instance of another type is kept
             // and refilled, with _Fill converting into its type; a newly created instance is
             // always RGB32.
-            if (chachedInstance == null || chachedInstance.Width != img.Width || chachedInstance.Height != img.Height)
+            if (cachedInstance == null || cachedInstance.Width != img.Width || cachedInstance.Height != img.Height)
             {
-                if (chachedInstance != null)
+                if (cachedInstance != null)
                 {
                     if (disposeOnRecreate)
-                        chachedInstance.Dispose();
+                        cachedInstance.Dispose();
                 }
-                return chachedInstance = new ImageDescriptor(img);
+                return cachedInstance = new ImageDescriptor(img);
             }
             else
             {
-                chachedInstance._Fill(img);
-                return chachedInstance;
+                cachedInstance._Fill(img);
+                return cachedInstance;
             }
         }
 
