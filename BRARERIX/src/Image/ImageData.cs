@@ -66,7 +66,7 @@ namespace BRARERIX.Image
                 {
                     byte* lptr = (byte*)ptr.ToPointer();
                     lptr += offset;
-                    ptr = new IntPtr((void*)lptr);
+                    ptr = new IntPtr(lptr);
                 }
                 stride = -stride;
             }
