@@ -168,7 +168,7 @@ namespace BRARERIX.Image
 
             NativeMethods.transform_RGB32_to_YUV32_sse4_1(dest_data.Ptr, dest_data.Stride,
                 src_data.Ptr, src_data.Stride,
-                (int)src_data.Width, (int)src_data.Height);
+                src_data.Width, src_data.Height);
         }
 
 
