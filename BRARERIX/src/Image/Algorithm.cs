@@ -275,9 +275,9 @@ namespace BRARERIX.Image
             const float Cb = 0.698001f;
             const float x = 1.732446f;
             float b, g, r;
-            r = (float)src.Y + inv_coeff * (src.V - 128f);
-            g = (float)src.Y - Cb * (src.V - 128f) - Cg * (src.U - 128f);
-            b = (float)src.Y + x * (src.U - 128f);
+            r = src.Y + inv_coeff * (src.V - 128f);
+            g = src.Y - Cb * (src.V - 128f) - Cg * (src.U - 128f);
+            b = src.Y + x * (src.U - 128f);
             // The (int) cast truncates toward zero before clipping, so -0.7 becomes 0 and 255.9
             // becomes 255.
             int R = Clip((int)r, 0, 255);
@@ -303,9 +303,9 @@ namespace BRARERIX.Image
 			
 			// This is the same matrix as conv_to_rgb, with the chroma centre moved to 32768 for
 			// 16-bit components and results clipped to [0..65535].
-			r = (float)src.Y + inv_coeff * (src.V - 32768f);
-			g = (float)src.Y - Cb * (src.V - 32768f) - Cg * (src.U - 32768f);
-			b = (float)src.Y + x * (src.U - 32768f);
+			r = src.Y + inv_coeff * (src.V - 32768f);
+			g = src.Y - Cb * (src.V - 32768f) - Cg * (src.U - 32768f);
+			b = src.Y + x * (src.U - 32768f);
 			int R = Clip((int)r, 0, 65535);
 			int G = Clip((int)g, 0, 65535);
 			int B = Clip((int)b, 0, 65535);
