@@ -211,40 +211,40 @@ namespace BRARERIX.Image
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB32, Algorithm.OptimizationLevel.C)]
         internal static void Convert_YUV16planar_to_RGB32_0(ImageData dest_data, ImageData src_data)
         {
-            NativeMethods.transform_YUV16planar_to_RGB32(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (0));
+            NativeMethods.transform_YUV16planar_to_RGB32(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (int)Algorithm.CPUFeatureFlags.CPU_NOFEATURES);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB32, Algorithm.OptimizationLevel.SSE4_1)]
         internal static void Convert_YUV16planar_to_RGB32_1(ImageData dest_data, ImageData src_data)
         {
-            // 63 sets the bits for MMX through SSE4.2, which is the CPU_UsesSSE41 mask plus
-            // SSE4.2. It is fixed here rather than taken from the current optimization setting.
-            NativeMethods.transform_YUV16planar_to_RGB32(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 63);
+            // CPU_UsesSSE41 sets the bits for MMX through SSE4.1. It is fixed here rather than taken
+            // from the current optimization setting.
+            NativeMethods.transform_YUV16planar_to_RGB32(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (int)Algorithm.CPUFeatureFlags.CPU_UsesSSE41);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB24, Algorithm.OptimizationLevel.C)]
         internal static void Convert_YUV16planar_to_RGB24_0(ImageData dest_data, ImageData src_data)
         {
-            // 0 requests the plain path regardless of what the CPU supports.
-            NativeMethods.transform_YUV16planar_to_RGB24(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (0));
+            // CPU_NOFEATURES requests the plain path regardless of what the CPU supports.
+            NativeMethods.transform_YUV16planar_to_RGB24(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (int)Algorithm.CPUFeatureFlags.CPU_NOFEATURES);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB24, Algorithm.OptimizationLevel.SSE4_1)]
         internal static void Convert_YUV16planar_to_RGB24_1(ImageData dest_data, ImageData src_data)
         {
-            NativeMethods.transform_YUV16planar_to_RGB24(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 63);
+            NativeMethods.transform_YUV16planar_to_RGB24(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (int)Algorithm.CPUFeatureFlags.CPU_UsesSSE41);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB64, Algorithm.OptimizationLevel.C)]
         internal static void Convert_YUV16planar_to_RGB64_0(ImageData dest_data, ImageData src_data)
         {
-            NativeMethods.transform_YUV16planar_to_RGB64(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (0));
+            NativeMethods.transform_YUV16planar_to_RGB64(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (int)Algorithm.CPUFeatureFlags.CPU_NOFEATURES);
         }
 
         [ColorConvertFunction(ImageType.YUV16planar, ImageType.RGB64, Algorithm.OptimizationLevel.SSE4_1)]
         internal static void Convert_YUV16planar_to_RGB64_1(ImageData dest_data, ImageData src_data)
         {
-            NativeMethods.transform_YUV16planar_to_RGB64(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), 63);
+            NativeMethods.transform_YUV16planar_to_RGB64(dest_data.GetImgDescriptor(), src_data.GetImgDescriptor(), (int)Algorithm.CPUFeatureFlags.CPU_UsesSSE41);
         }
         #endregion
     }
