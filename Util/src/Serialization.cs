@@ -18,8 +18,8 @@ namespace Util
         public static object DeserializeFromXML(Type t, string filename)
         {
             XmlSerializer serializer = new XmlSerializer(t);
-            using (TextReader w = new StreamReader(filename))
-                return serializer.Deserialize(w);
+            using (TextReader reader = new StreamReader(filename))
+                return serializer.Deserialize(reader);
         }
 
         /// <summary>
