@@ -147,25 +147,25 @@ namespace BRARERIX.Helper
             }
         }  // class ThreadLocalNodes
 
-        private static ThreadLocal<ThreadLocalNodes> RootNode =
+        private static ThreadLocal<ThreadLocalNodes> ThreadNodes =
             new ThreadLocal<ThreadLocalNodes>(() => new ThreadLocalNodes());
 
         // Call this to start timer for a named section
         public static void StartSection(string name)
         {
-            RootNode.Value.StartSection(name);
+            ThreadNodes.Value.StartSection(name);
         }
 
         // Call this to stop timer for last started section
         public static void EndSection()
         {
-            RootNode.Value.EndSection();
+            ThreadNodes.Value.EndSection();
         }
 
         // Reset timer to initial status
         public static void Reset()
         {
-            RootNode.Value.Reset();
+            ThreadNodes.Value.Reset();
         }
 
         // Set this to false to disable dumping
@@ -186,7 +186,7 @@ namespace BRARERIX.Helper
                 return;
             }
 
-            RootNode.Value.DumpThreadStack(dumpOperator);
+            ThreadNodes.Value.DumpThreadStack(dumpOperator);
         }
 
 
