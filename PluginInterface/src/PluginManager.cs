@@ -71,9 +71,9 @@ namespace PluginInterface
 			EnabledPlugins = new List<IPlugin>();
 			// A factory without PluginExportAttribute throws IndexOutOfRangeException here, and
 			// this aborts OnLoad for all plugins.
-			var factories = (from type in PluginFactories
-							orderby (type.GetType().GetCustomAttributes(typeof(PluginExportAttribute), false)[0] as PluginExportAttribute).PriorityIndex
-							select type).OfType<IPluginFactory>().ToList();
+			var factories = (from factory in PluginFactories
+							orderby (factory.GetType().GetCustomAttributes(typeof(PluginExportAttribute), false)[0] as PluginExportAttribute).PriorityIndex
+							select factory).OfType<IPluginFactory>().ToList();
 
 			// All instances are created before any of them loads, so a plugin's constructor runs
 			// before earlier plugins call OnLoad.
@@ -140,11 +140,11 @@ namespace PluginInterface
 		/// The factory class must sit in a namespace equal to the file's id. If several factory
 		/// classes match, the last one wins.
 		/// </summary>
-		private static IPluginFactory CreateFactory(string name)
+		private static IPluginFactory CreateFactory(string file)
 		{
 			IPluginFactory result = null;
 
-			Assembly assembly = Assembly.LoadFrom(name);
+			Assembly assembly = Assembly.LoadFrom(file);
 			if (assembly != null)
 			{
 				List<string> types = FindDerivedTypesFromAssembly(assembly, typeof(IPluginFactory), true);
@@ -152,9 +152,9 @@ namespace PluginInterface
 				{
 					foreach (string type in types)
 					{
-						String str = new FileInfo(name).Name;
-						string str2 = str.Substring(0, str.IndexOf("."));
-						Type itemToInstantiate = assembly.GetType(str2 + "." + type);
+						String fileName = new FileInfo(file).Name;
+						string id = fileName.Substring(0, fileName.IndexOf("."));
+						Type itemToInstantiate = assembly.GetType(id + "." + type);
 						if (itemToInstantiate != null)
 						{
 							result = (IPluginFactory)Activator.CreateInstance(itemToInstantiate);
@@ -200,8 +200,7 @@ namespace PluginInterface
 		private static string CheckPlugin(string file)
 		{
 			if (File.Exists(file) == false) return null;
-			String str = new FileInfo(file).Name;
-			return str;
+			return new FileInfo(file).Name;
 		}
 		#endregion // Helpers
 	}
