@@ -116,13 +116,13 @@ namespace Tests
 			Assert.Equal("1 微米", objs[0].ToString());
 			Assert.Contains("微米", objs[1].ToString());
 			Assert.Contains("90", objs[2].ToString());
-			Assert.Equal(3, ((VerexListObject)objs[5]).Vertices.Count());
-			Assert.Equal(3, ((VerexListObject)objs[6]).Vertices.Count());
+			Assert.Equal(3, ((VertexListObject)objs[5]).Vertices.Count());
+			Assert.Equal(3, ((VertexListObject)objs[6]).Vertices.Count());
 		}
 
 		void Key(Keys k) { _host.Raise("LiveViewKeyDown", null, new KeyEventArgs(k)); _host.Raise("LiveViewKeyUp", null, new KeyEventArgs(k & Keys.Modifiers)); }
 
-		static PointF[] Vertices(int i) { return ((VerexListObject)Measurement.Objects[i]).Vertices.ToArray(); }
+		static PointF[] Vertices(int i) { return ((VertexListObject)Measurement.Objects[i]).Vertices.ToArray(); }
 
 		[Fact]
 		public void SelectMoveEraseDeleteUndoRedo()

@@ -14,7 +14,7 @@ namespace PluginMeasurement
 	/// Angle between two rays that share a vertex. The vertex is stored in the middle slot, with
 	/// the ray ends in slots 0 and 2.
 	/// </summary>
-	public class AngularObject : VerexListObject, IAngleMeasurand
+	public class AngularObject : VertexListObject, IAngleMeasurand
 	{
 		PointF Origin
 		{

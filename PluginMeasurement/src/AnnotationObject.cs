@@ -14,7 +14,7 @@ namespace PluginMeasurement
 	/// A text note that can be dragged and is edited in place by a TextBox overlay. Both vertices
 	/// start at the same point.
 	/// </summary>
-	public class AnnotationObject : VerexListObject
+	public class AnnotationObject : VertexListObject
 	{
 		TextBox _txtBox;
 

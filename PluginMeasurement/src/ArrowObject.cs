@@ -9,7 +9,7 @@ namespace PluginMeasurement
 	/// <summary>
 	/// A line from A to B with a filled arrowhead at B.
 	/// </summary>
-	public class ArrowObject : VerexListObject
+	public class ArrowObject : VertexListObject
 	{
 		public PointF A
 		{

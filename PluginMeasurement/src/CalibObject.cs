@@ -11,7 +11,7 @@ namespace PluginMeasurement
 	/// A two-point calibration line. Its Length in data units is compared against the known
 	/// distance of a Config.
 	/// </summary>
-	public class CalibObject : VerexListObject
+	public class CalibObject : VertexListObject
 	{
 		public PointF A
 		{

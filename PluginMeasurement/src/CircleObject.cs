@@ -14,7 +14,7 @@ using System.Drawing;
 
 namespace PluginMeasurement
 {
-    public class CircleObject : VerexListObject, IAreaMeasurand, IPerimeterMeasurand, IDiameterMeasurand
+    public class CircleObject : VertexListObject, IAreaMeasurand, IPerimeterMeasurand, IDiameterMeasurand
     {
         /// <summary>
         /// Center and radius in data coordinates, derived by UpdateInternal; they must be

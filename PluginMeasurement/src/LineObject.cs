@@ -6,7 +6,7 @@ using UnitsNet.Units;
 
 namespace PluginMeasurement
 {
-    public class LineObject : VerexListObject, ILengthMeasurand
+    public class LineObject : VertexListObject, ILengthMeasurand
     {
         public PointF A
         {

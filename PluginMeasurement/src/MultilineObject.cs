@@ -6,7 +6,7 @@ namespace PluginMeasurement
     /// <summary>
     /// Multiline object that measures the length of the line
     /// </summary>
-    public class MultilineObject : VerexListObject, ILengthMeasurand
+    public class MultilineObject : VertexListObject, ILengthMeasurand
     {
         /// <summary>
         /// Constructor with a collection of vertices

@@ -879,11 +879,11 @@ namespace PluginMeasurement
                             // same rectangle each time.
                             FixSelectionRectangle();
                             var selection = SelectionRect;
-                            var vertexObj = obj as VerexListObject;
+                            var vertexObj = obj as VertexListObject;
                             if (vertexObj != null)
                             {
                                 // An object is selected if any one of its vertices falls inside
-                                // the rectangle. Only VerexListObject instances are tested.
+                                // the rectangle. Only VertexListObject instances are tested.
                                 if (vertexObj.Vertices.Any(vtx => selection.IntersectsWith(MousePointFromDataPoint(vtx))))
                                 {
                                     if (!Measurement.SelectedObjects.Contains(obj))

@@ -11,7 +11,7 @@ namespace PluginMeasurement
     /// Closed shape built from a vertex list; reports perimeter and area scaled from pixels by
     /// Measurement.Dpi.
     /// </summary>
-    public class PolygonObject : VerexListObject, IAreaMeasurand, IPerimeterMeasurand
+    public class PolygonObject : VertexListObject, IAreaMeasurand, IPerimeterMeasurand
     {
         public PolygonObject(PointF[] vertices)
             : base("Polygon", vertices)

@@ -9,7 +9,7 @@ using Rendering;
 namespace PluginMeasurement
 {
 	// ReSharper disable once InconsistentNaming
-	public abstract class VerexListObject : BaseMeasurementObject
+	public abstract class VertexListObject : BaseMeasurementObject
 	{
 		/// <summary>
 		/// Vertex-based measurement; vertex 0 is the anchor for whole-object moves and for the
@@ -29,12 +29,12 @@ namespace PluginMeasurement
 			private set { _vertices = value.ToList(); }
 		}
 
-		public VerexListObject(string name, params PointF[] vertices) : base(name)
+		public VertexListObject(string name, params PointF[] vertices) : base(name)
 		{
 			Create(vertices.ToList());
 		}
 
-		public VerexListObject(string name) : base(name)
+		public VertexListObject(string name) : base(name)
 		{
 			// Starts with three coincident points at the origin, which later picks and updates
 			// position.
