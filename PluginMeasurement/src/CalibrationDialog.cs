@@ -1,7 +1,7 @@
 /*
  * Modal dialog that collects a reference length and a length unit. The constructor preloads the
  * given length and the configured unit. OK stays disabled until the text parses as a positive
- * number, and callers read DeninedLength and Unit after an OK result.
+ * number, and callers read DefinedLength and Unit after an OK result.
  */
 using System;
 using System.Drawing;
@@ -49,7 +49,7 @@ namespace PluginMeasurement
             DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.Close();
         }
-        public float DeninedLength
+        public float DefinedLength
         {
             get { return Convert.ToSingle(txtLength.Text); }
         }

@@ -983,7 +983,7 @@ namespace PluginMeasurement
                             // the resolution changes.
                             _calibPoint0 = new PointF(_calibrationObject.A.X / Measurement.DataSize.Width, _calibrationObject.A.Y / Measurement.DataSize.Height);
                             _calibPoint1 = new PointF(_calibrationObject.B.X / Measurement.DataSize.Width, _calibrationObject.B.Y / Measurement.DataSize.Height);
-                            _lastCalibLength = _calibDialog.DeninedLength;
+                            _lastCalibLength = _calibDialog.DefinedLength;
                             _calibDefaultsInitalizated = true;
 
                             Measurement.Config.SelectedConfiguration.Unit = _calibDialog.Unit;
