@@ -121,7 +121,7 @@ namespace PluginMeasurement
 
         private ToolType _selectedToolType = ToolType.Select;
         private volatile bool _multiSelectEnabled;
-        private volatile bool _deviceInitializated;
+        private volatile bool _deviceInitialized;
         private volatile int _viewAngle;
         private volatile bool _hFlip;
         private volatile bool _vFlip;
@@ -149,11 +149,11 @@ namespace PluginMeasurement
         private PointF _calibPoint0;
         private PointF _calibPoint1;
         private float _lastCalibLength = 100f;
-        private bool _calibDefaultsInitalizated;
+        private bool _calibDefaultsInitialized;
 
         private ObjectPropertiesDialog _objPropertiesDlg;
 
-        private ImageDescriptor _DestCache;
+        private ImageDescriptor _snapToEdgeImage;
 
         private volatile bool _snapToEdgeEnabled;
         private object _snapToEdgeLock = new object();
@@ -164,7 +164,7 @@ namespace PluginMeasurement
         private CalibObject _calibrationObject;
         private CalibrationDialog _calibDialog;
         Rectangle SelectionRect = Rectangle.Empty;
-        volatile bool SelectedioRectEnabled = false;
+        volatile bool SelectionRectEnabled = false;
         private object _lockObjects = new object();
         private PluginInterface.IMenuButton _cmdUndo;
         private PluginInterface.IMenuButton _cmdRedo;
@@ -266,7 +266,7 @@ namespace PluginMeasurement
             // can run detection on mouse moves without waiting for a new frame.
             lock (_snapToEdgeLock)
             {
-                ImageDescriptor.CreateCopy(ImageType.Y800, img, ref _DestCache, false);
+                ImageDescriptor.CreateCopy(ImageType.Y800, img, ref _snapToEdgeImage, false);
             }
         }
 
@@ -281,12 +281,12 @@ namespace PluginMeasurement
             {
                 try
                 {
-                    if (_DestCache == null)
+                    if (_snapToEdgeImage == null)
                     {
                         return;
                     }
 
-                    using (ImageData imageData = _DestCache.GetImageData(System.Drawing.Imaging.ImageLockMode.ReadOnly, false))
+                    using (ImageData imageData = _snapToEdgeImage.GetImageData(System.Drawing.Imaging.ImageLockMode.ReadOnly, false))
                     {
                         // Clamps the mouse to the live-view area before mapping it into view and
                         // then unturned frame coordinates, so the search window starts from a
@@ -451,7 +451,7 @@ namespace PluginMeasurement
         /// drawing, and saves object positions relative to the current data size.
         /// OnRestoreFromRelativeLocation undoes both after the change.
         /// </summary>
-        private void OnStoreRelavicePositions()
+        private void OnStoreRelativePositions()
         {
             foreach (var obj in Measurement.Objects)
             {
@@ -561,7 +561,7 @@ namespace PluginMeasurement
             switch (e.PropertyID)
             {
                 case ImageSource.PropertyID.VideoFormat:
-                    OnStoreRelavicePositions();
+                    OnStoreRelativePositions();
                     break;
 
                 default:
@@ -573,7 +573,7 @@ namespace PluginMeasurement
         {
             if (Context.Device != null && Context.Device.DeviceValid)
             {
-                OnStoreRelavicePositions();
+                OnStoreRelativePositions();
             }
         }
 
@@ -604,7 +604,7 @@ namespace PluginMeasurement
         {
             if (Context.Device != null && Context.Device.DeviceValid)
             {
-                _deviceInitializated = true;
+                _deviceInitialized = true;
 
                 RibbonUiEnabled = true;
                 // Handlers are attached to each valid device. Losing the device disables the
@@ -618,7 +618,7 @@ namespace PluginMeasurement
                 Context.Device.DeviceLost += (s, ee) =>
                 {
                     RibbonUiEnabled = false;
-                    _deviceInitializated = false;
+                    _deviceInitialized = false;
                     Measurement.ClearAll();
                 };
                 Context.Device.ImageReady += Device_ImageReady;
@@ -663,7 +663,7 @@ namespace PluginMeasurement
             _showOverlay = _chkOverlay.Checked;
         }
 
-        private void _cboMeasurementUnito_SelectedIndexChanged(object sender, EventArgs e)
+        private void _cboMeasurementUnit_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The unit combo holds boxed LengthUnit values, so the cast matches its items.
             var unit = (LengthUnit)_cboMeasurementUnit.SelectedItem;
@@ -730,7 +730,7 @@ namespace PluginMeasurement
 
         void LiveView_TransformChanged(object sender, EventArgs e)
         {
-            if(_deviceInitializated)
+            if(_deviceInitialized)
             {
                 Measurement.UpdateLayout();
 
@@ -866,7 +866,7 @@ namespace PluginMeasurement
 
         void LiveView_MouseUp(object sender, MouseEventArgs e)
         {
-            if (_mouseIsDown && e.Button == MouseButtons.Left && SelectedioRectEnabled)
+            if (_mouseIsDown && e.Button == MouseButtons.Left && SelectionRectEnabled)
             {
                 var toolType = SelectedToolType;
                 switch (toolType)
@@ -899,7 +899,7 @@ namespace PluginMeasurement
                             newSelection.AddRange(Measurement.SelectedObjects.ToArray());
                         }
                         Measurement.SelectedObjects = newSelection;
-                        SelectedioRectEnabled = false;
+                        SelectionRectEnabled = false;
                         break;
 
                     default:
@@ -954,7 +954,7 @@ namespace PluginMeasurement
                     _calibDialog = new CalibrationDialog(_lastCalibLength);
                     _calibDialog.StartPosition = FormStartPosition.CenterParent;
 
-                    if (_calibDefaultsInitalizated)
+                    if (_calibDefaultsInitialized)
                     {
                         // Scales the stored fractional endpoints back to the current data size.
                         _calibrationObject = Measurement.CreateCalibObject(new PointF(Measurement.DataSize.Width * _calibPoint0.X, Measurement.DataSize.Height * _calibPoint0.Y), new PointF(Measurement.DataSize.Width * _calibPoint1.X, Measurement.DataSize.Height * _calibPoint1.Y));
@@ -984,7 +984,7 @@ namespace PluginMeasurement
                             _calibPoint0 = new PointF(_calibrationObject.A.X / Measurement.DataSize.Width, _calibrationObject.A.Y / Measurement.DataSize.Height);
                             _calibPoint1 = new PointF(_calibrationObject.B.X / Measurement.DataSize.Width, _calibrationObject.B.Y / Measurement.DataSize.Height);
                             _lastCalibLength = _calibDialog.DefinedLength;
-                            _calibDefaultsInitalizated = true;
+                            _calibDefaultsInitialized = true;
 
                             Measurement.Config.SelectedConfiguration.Unit = _calibDialog.Unit;
                             // The scale is the calibration line's pixel length divided by the
@@ -1153,7 +1153,7 @@ namespace PluginMeasurement
                             itemMouse1 = _mouseDownPoint;
                             itemMouse3 = new Point(e.Location.X, e.Location.Y);
                             SelectionRect = new Rectangle(itemMouse1.X, itemMouse1.Y, itemMouse3.X - itemMouse1.X, itemMouse3.Y - itemMouse1.Y);
-                            SelectedioRectEnabled = true;
+                            SelectionRectEnabled = true;
                         }
                         else if (_mouseDownObj != null)
                         {
@@ -1245,7 +1245,7 @@ namespace PluginMeasurement
 
                 Measurement.RenderOverlay(e.Renderer);
 
-                if(SelectedioRectEnabled)
+                if(SelectionRectEnabled)
                 {
                     e.Renderer.LineWidth = 1;
                     e.Renderer.Color = Color.White;
@@ -1345,7 +1345,7 @@ namespace PluginMeasurement
                 _calibrationInfotext.Location = new Point(Context.LiveView.Width / 2 - _calibrationInfotext.Size.Width / 2, 16);
             }
 
-            if(_snapToEdgeEnabled && tool != null && !_calibrationIsRunning && !tool.CustomCloseEnabled && !SelectedioRectEnabled)
+            if(_snapToEdgeEnabled && tool != null && !_calibrationIsRunning && !tool.CustomCloseEnabled && !SelectionRectEnabled)
             {
                 lock (_snapToEdgeLock)
                 {
@@ -2001,7 +2001,7 @@ namespace PluginMeasurement
 
             _cboMeasurementUnit = Context.AddMenuComboBox(MENU.Tab, MENU.GroupConfig, "Unit of Measurement");
             _cboMeasurementUnit.Items.AddRange(Enum.GetValues(typeof(LengthUnit)).OfType<object>().ToArray());
-            _cboMeasurementUnit.SelectedIndexChanged += _cboMeasurementUnito_SelectedIndexChanged;
+            _cboMeasurementUnit.SelectedIndexChanged += _cboMeasurementUnit_SelectedIndexChanged;
 
             configContainer.AddItem(_cboConfigurations);
             configContainer.AddItem(_cboMeasurementUnit);
