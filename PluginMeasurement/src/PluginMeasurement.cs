@@ -60,7 +60,7 @@ namespace PluginMeasurement
                     }
                     else
                     {
-                        float dpu = (float)Measurement.Config.SelectedConfiguration.DotsPerUnit;
+                        float dpu = Measurement.Config.SelectedConfiguration.DotsPerUnit;
                         // Converts dots per unit into dots per inch by dividing by the inch length
                         // of one unit. For example, 10 dots/mm ÷ 0.03937 in ≈ 254 DPI.
                         return dpu / (float)Length.From(1, Measurement.Config.SelectedConfiguration.Unit).As(LengthUnit.Inch);
@@ -833,8 +833,7 @@ namespace PluginMeasurement
         void FixSelectionRectangle()
         {
             PointF a, b, temp;
-            Point tempLocation = SelectionRect.Location;
-            a = new PointF(tempLocation.X, SelectionRect.Location.Y);
+            a = new PointF(SelectionRect.Location.X, SelectionRect.Location.Y);
             b = new PointF(SelectionRect.X + SelectionRect.Width, SelectionRect.Y + SelectionRect.Height);
 
             if (a.X > b.X)
@@ -868,8 +867,7 @@ namespace PluginMeasurement
         {
             if (_mouseIsDown && e.Button == MouseButtons.Left && SelectionRectEnabled)
             {
-                var toolType = SelectedToolType;
-                switch (toolType)
+                switch (SelectedToolType)
                 {
                     case ToolType.Select:
                         List<BaseMeasurementObject> newSelection = new List<BaseMeasurementObject>();
@@ -1765,7 +1763,7 @@ namespace PluginMeasurement
         private void SetMeasurementUnit(LengthUnit unit)
         {
             var sourceUnit = Measurement.Config.SelectedConfiguration.Unit;
-            float dpu = (float)Measurement.Config.SelectedConfiguration.DotsPerUnit;
+            float dpu = Measurement.Config.SelectedConfiguration.DotsPerUnit;
             // Rescales the calibration so that physical lengths stay unchanged when the unit
             // changes. For mm → cm, 1 mm is 0.1 cm, so 10 dots/mm × (1 / 0.1) = 100 dots/cm.
             // Choosing the same unit gives a factor of 1 and leaves the value as it is.
