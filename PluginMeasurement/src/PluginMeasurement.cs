@@ -350,7 +350,7 @@ namespace PluginMeasurement
                                 {
                                     var roi = ImageDescriptor.Adapt((IntPtr)b, bufferWidth, bufferHeight, ImageType.Y800);
 
-                                    var lst = LineDetection.DetectLines(roi);
+                                    var lines = LineDetection.DetectLines(roi);
 
                                     // Start with a very large distance. If no line is found,
                                     // nearestPoint stays at (−1, −1), and callers read a negative
@@ -360,7 +360,7 @@ namespace PluginMeasurement
                                     // The buffer-local mouse position, which a window clipped at
                                     // the top or left moves off (width, height).
                                     PointF mouse = new PointF(offsetX - startX, offsetY - startY);
-                                    foreach (var line in lst)
+                                    foreach (var line in lines)
                                     {
                                         PointF linePoint = line.linePointIntersection(mouse.X, mouse.Y);
                                         float pointDist = Extensions.Distance(linePoint, mouse);
@@ -371,15 +371,15 @@ namespace PluginMeasurement
                                         }
                                     }
 
-                                    bool locked1 = false;
+                                    bool lockTaken = false;
                                     try
                                     {
                                         // This thread already holds _snapToEdgeLock from the outer
                                         // lock. Monitor is re-entrant, so this nested enter
                                         // succeeds, and the three snap fields are published
                                         // together.
-                                        Monitor.Enter(_snapToEdgeLock, ref locked1);
-                                        _snapToEdgeLines = new List<Line>(lst);
+                                        Monitor.Enter(_snapToEdgeLock, ref lockTaken);
+                                        _snapToEdgeLines = new List<Line>(lines);
                                         // Buffer coordinates plus the window's start give frame
                                         // coordinates. A found point is mapped from there into the
                                         // view coordinates LiveView_MouseClick and the green cross
@@ -389,7 +389,7 @@ namespace PluginMeasurement
                                     }
                                     finally
                                     {
-                                        if (locked1)
+                                        if (lockTaken)
                                         {
                                             Monitor.Exit(_snapToEdgeLock);
                                         }
@@ -1116,9 +1116,9 @@ namespace PluginMeasurement
             }
             else
             {
-                bool obj = _mouseOverObj is CalibObject;
+                bool overCalibObject = _mouseOverObj is CalibObject;
                 // During calibration, only the calibration object shows the move cursor.
-                if ((_calibrationIsRunning && obj != false) || !_calibrationIsRunning)
+                if ((_calibrationIsRunning && overCalibObject) || !_calibrationIsRunning)
                 {
                     if (_mouseOverObj != null)
                     {
@@ -1147,10 +1147,10 @@ namespace PluginMeasurement
                         // element is being dragged, and calibration is not running.
                         if (!MyGui.IsDragging && _mouseDownObj == null && !_calibrationIsRunning)
                         {
-                            Point itemMouse1, itemMouse3;
-                            itemMouse1 = _mouseDownPoint;
-                            itemMouse3 = new Point(e.Location.X, e.Location.Y);
-                            SelectionRect = new Rectangle(itemMouse1.X, itemMouse1.Y, itemMouse3.X - itemMouse1.X, itemMouse3.Y - itemMouse1.Y);
+                            Point downPoint, movePoint;
+                            downPoint = _mouseDownPoint;
+                            movePoint = new Point(e.Location.X, e.Location.Y);
+                            SelectionRect = new Rectangle(downPoint.X, downPoint.Y, movePoint.X - downPoint.X, movePoint.Y - downPoint.Y);
                             SelectionRectEnabled = true;
                         }
                         else if (_mouseDownObj != null)
@@ -1199,8 +1199,8 @@ namespace PluginMeasurement
                 }
                 else if (_mousePickObj != null)
                 {
-                    bool obj = _mouseOverObj is CalibObject;
-                    if ((_calibrationIsRunning && obj != false) || !_calibrationIsRunning)
+                    bool overCalibObject = _mouseOverObj is CalibObject;
+                    if ((_calibrationIsRunning && overCalibObject) || !_calibrationIsRunning)
                     {
                         _mousePickObj.Update(Context.DataPointFromWindowPoint(new PointF(_mousePosition.X, _mousePosition.Y)), Point.Empty);
                         _objectsUpdated = true;
