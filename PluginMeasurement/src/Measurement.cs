@@ -932,17 +932,17 @@ namespace PluginMeasurement
                     r.ReadStartElement();
                     try
                     {
-                        string assemblyName = r.ReadElementString();
+                        string typeName = r.ReadElementString();
 
                         // Only types in this assembly with a public parameterless constructor can
                         // be recreated. An unknown name gives null, and that entry is skipped.
-                        var foo = (BaseMeasurementObject)System.Reflection.Assembly.GetExecutingAssembly().CreateInstance(assemblyName);
-                        if (foo != null)
+                        var obj = (BaseMeasurementObject)System.Reflection.Assembly.GetExecutingAssembly().CreateInstance(typeName);
+                        if (obj != null)
                         {
-                            foo.ReadXml(r);
+                            obj.ReadXml(r);
                             // Goes through AddObject, so a file load also pushes undo steps unless
                             // it runs from Undo or Redo.
-                            AddObject(foo);
+                            AddObject(obj);
                         }
                         else
                         {
