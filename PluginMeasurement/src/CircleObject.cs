@@ -69,7 +69,7 @@ namespace PluginMeasurement
             float dy = Right.Y - Left.Y;
             float diameter = (float)Math.Sqrt( dx * dx + dy * dy );
 
-            Position = new PointF((float)Left.X + dx / 2, (float)Left.Y + dy / 2);
+            Position = new PointF(Left.X + dx / 2, Left.Y + dy / 2);
 
             Radius = diameter / 2; 
         }
@@ -144,15 +144,15 @@ namespace PluginMeasurement
             }
             if (pickLine )
             {
-                float dx = (float)mp1.X - (float)mp.X;
-                float dy = (float)mp1.Y - (float)mp.Y;
+                float dx = mp1.X - mp.X;
+                float dy = mp1.Y - mp.Y;
                 // This holds the on-screen radius, half the distance between the endpoints.
                 float diameter = (float)Math.Sqrt(dx * dx + dy * dy) / 2;
 
                 PointF mcenter = Measurement.MousePointFromDataPoint(Position);
 
                 float xd = mcenter.X - x;
-                float yd = (float)mcenter.Y - y;
+                float yd = mcenter.Y - y;
                 float local = (float)Math.Sqrt(xd * xd + yd * yd); 
 
                 if (Math.Abs(local - diameter) < 5)
@@ -175,7 +175,7 @@ namespace PluginMeasurement
         public override void FixAnnotationLocation()
         {
             base.FixAnnotationLocation();
-            PointF ptf = Measurement.DataPointFromWindowPoint( (PointF)Annotation.Location );
+            PointF ptf = Measurement.DataPointFromWindowPoint( Annotation.Location );
             // Stores the annotation position relative to vertex 0 in data units, truncated to
             // whole units, so the annotation can follow the circle.
             _relativeAnnotationLocation = new Point( (int)(ptf.X - _vertices[0].X), (int)( ptf.Y-_vertices[0].Y));
@@ -242,7 +242,7 @@ namespace PluginMeasurement
             float dx = Right.X - Left.X;
             float dy = Right.Y - Left.Y;
             float diameter=(float)Math.Sqrt(dx * dx + dy * dy);
-            PointF center = new PointF((float)Left.X + dx / 2, (float)Left.Y + dy / 2);
+            PointF center = new PointF(Left.X + dx / 2, Left.Y + dy / 2);
 
             float left;
             float top;
@@ -270,8 +270,8 @@ namespace PluginMeasurement
 
             for (int i = 0; i < partial; i++)
             {
-                float angle1 = -i * 360.0f / partial * (float)DEG_TO_RAD;
-                float angle2 = -(i + 1) * 360.0f / partial * (float)DEG_TO_RAD;
+                float angle1 = -i * 360.0f / partial * DEG_TO_RAD;
+                float angle2 = -(i + 1) * 360.0f / partial * DEG_TO_RAD;
 
                 PointF pnt1 = new PointF((float)(left + Math.Cos(angle1) * dW), (float)(top - Math.Sin(angle1) * dH));
                 PointF pnt2 = new PointF((float)(left + Math.Cos(angle2) * dW), (float)(top - Math.Sin(angle2) * dH));
