@@ -118,7 +118,7 @@ namespace PluginMeasurement
 			// convention used by the Sin/Cos below.
 			float f0 = getAngle(A.Y - Origin.Y, A.X - Origin.X);
 
-			float angleA = (float)Math.Atan2((A.Y - Origin.Y), (float)(A.X - Origin.X)) * RAD_TO_DEG;
+			float angleA = (float)Math.Atan2((A.Y - Origin.Y), (A.X - Origin.X)) * RAD_TO_DEG;
 			float angleB = (float)Math.Atan2((B.Y - Origin.Y), (B.X - Origin.X)) * RAD_TO_DEG;
 	
 			float tmp = angleB - angleA;

@@ -31,7 +31,7 @@ namespace PluginMeasurement
             var width = Right.X - Left.X;
             var height = Right.Y - Left.Y;
             var d = Left.Distance(Right);
-            var centeroid = new PointF((float)Left.X + (width / 2f), (float)Left.Y + (height / 2f));
+            var centeroid = new PointF(Left.X + (width / 2f), Left.Y + (height / 2f));
             var x = centeroid.X - d/2;
             var y = centeroid.Y - d / 2;
             var x1 = centeroid.X + d / 2;

@@ -407,7 +407,7 @@ namespace PluginMeasurement
                     var p = obj.AnnotationDataPoint;
                     // The annotation anchor is in data space. It is turned into mouse space for
                     // the control, then the object may adjust the result.
-                    var dp = new PointF(p.X, (float)obj.AnnotationDataPoint.Y);
+                    var dp = new PointF(p.X, obj.AnnotationDataPoint.Y);
                     obj.Annotation.Location = MousePointFromDataPoint(dp).Round();
                     obj.FixAnnotationLocation();
                 }

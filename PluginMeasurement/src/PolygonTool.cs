@@ -22,7 +22,7 @@ namespace PluginMeasurement
             // Closing is offered only after at least two points exist.
             if (points.Count > 1)
             {
-                PointF first = Measurement.MousePointFromDataPoint((PointF)points[0]);
+                PointF first = Measurement.MousePointFromDataPoint(points[0]);
                 Point current = e.Location;
                 // The first point is converted to mouse space before comparing, so the 10-pixel
                 // radius is on screen.
@@ -38,7 +38,7 @@ namespace PluginMeasurement
             // close the shape.
             if (points != null && points.Count > 1 && CustomCloseEnabled)
             {
-                PointF sp = Measurement.RenderPointFromDataPoint((PointF)points[0]);
+                PointF sp = Measurement.RenderPointFromDataPoint(points[0]);
                 r.Color = Color.LightGray;
                 r.Alpha = 0.5f;
                 r.DrawOval(sp.X - 10, sp.Y - 10, 20, 20);
