@@ -87,8 +87,7 @@ namespace PluginMeasurement
 
             float area;
             int i;
-            PointF point = vertices[vertices.Count - 1];
-            area = GetDeterminant(point.X, vertices[vertices.Count - 1].Y, vertices[0].X, vertices[0].Y);
+            area = GetDeterminant(vertices[vertices.Count - 1].X, vertices[vertices.Count - 1].Y, vertices[0].X, vertices[0].Y);
             for (i = 1; i < vertices.Count; i++)
                 area += GetDeterminant(vertices[i - 1].X, vertices[i - 1].Y, vertices[i].X, vertices[i].Y);
 
