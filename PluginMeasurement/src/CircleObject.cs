@@ -147,15 +147,15 @@ namespace PluginMeasurement
                 float dx = mp1.X - mp.X;
                 float dy = mp1.Y - mp.Y;
                 // This holds the on-screen radius, half the distance between the endpoints.
-                float diameter = (float)Math.Sqrt(dx * dx + dy * dy) / 2;
+                float radius = (float)Math.Sqrt(dx * dx + dy * dy) / 2;
 
                 PointF mcenter = Measurement.MousePointFromDataPoint(Position);
 
                 float xd = mcenter.X - x;
                 float yd = mcenter.Y - y;
-                float local = (float)Math.Sqrt(xd * xd + yd * yd); 
+                float centerDistance = (float)Math.Sqrt(xd * xd + yd * yd); 
 
-                if (Math.Abs(local - diameter) < 5)
+                if (Math.Abs(centerDistance - radius) < 5)
                 {
                     _pickedIndex = MOVE_ALL;
                     PointF ptv = Measurement.DataPointFromWindowPoint(new PointF(x, y));
@@ -259,19 +259,19 @@ namespace PluginMeasurement
             // The segment count is the diameter in data units (dW + dH), at least 12 and rounded
             // down to a multiple of four. A diameter of 30 gives 30 & ~3 = 28 segments; a diameter
             // of 5 gives 12.
-            int partial = (int)(Math.Abs(dW) + Math.Abs(dH));
+            int segmentCount = (int)(Math.Abs(dW) + Math.Abs(dH));
 
-            partial = Math.Max(partial, 12) & (~3);
+            segmentCount = Math.Max(segmentCount, 12) & (~3);
 
             // Moves left and top from the bounding corner to the center, which the loop uses as
             // its origin.
             left += dW;
             top += dH;
 
-            for (int i = 0; i < partial; i++)
+            for (int i = 0; i < segmentCount; i++)
             {
-                float angle1 = -i * 360.0f / partial * DEG_TO_RAD;
-                float angle2 = -(i + 1) * 360.0f / partial * DEG_TO_RAD;
+                float angle1 = -i * 360.0f / segmentCount * DEG_TO_RAD;
+                float angle2 = -(i + 1) * 360.0f / segmentCount * DEG_TO_RAD;
 
                 PointF pnt1 = new PointF((float)(left + Math.Cos(angle1) * dW), (float)(top - Math.Sin(angle1) * dH));
                 PointF pnt2 = new PointF((float)(left + Math.Cos(angle2) * dW), (float)(top - Math.Sin(angle2) * dH));
