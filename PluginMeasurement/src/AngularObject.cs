@@ -73,15 +73,15 @@ namespace PluginMeasurement
     
 				// This is the difference of the two ray directions, folded into 0..360. For
 				// example, A at 170° and B at -170° give -340, which becomes 20.
-				float tmp = angleB - angleA;
+				float difference = angleB - angleA;
     
-				if (tmp < 0) {
-					tmp = 360 + tmp;
+				if (difference < 0) {
+					difference = 360 + difference;
 				}
 
 				// The result is the smaller of the two angles, so it always lies in 0..180. For
 				// example, 270 is reported as 90.
-				return Measurement.Round(tmp > 180 ? 360 - tmp : tmp);
+				return Measurement.Round(difference > 180 ? 360 - difference : difference);
 			}
 		}
 
@@ -121,17 +121,17 @@ namespace PluginMeasurement
 			float angleA = (float)Math.Atan2((A.Y - Origin.Y), (A.X - Origin.X)) * RAD_TO_DEG;
 			float angleB = (float)Math.Atan2((B.Y - Origin.Y), (B.X - Origin.X)) * RAD_TO_DEG;
 	
-			float tmp = angleB - angleA;
+			float difference = angleB - angleA;
     
-			if (tmp < 0) {
-				tmp = 360 + tmp;
+			if (difference < 0) {
+				difference = 360 + difference;
 			}
 
 			// The arc is drawn as one-degree chords of radius 32 around the vertex. It steps
 			// forward from A for angles below 180 and backward otherwise, so it always covers the
 			// smaller angle.
-			if (tmp < 180) {
-				for (int i = 0; i < tmp - 1; i++) {	
+			if (difference < 180) {
+				for (int i = 0; i < difference - 1; i++) {	
 					float a = f0 + i;
 					if (a > 360) {
 						a = a - 360;
@@ -150,10 +150,10 @@ namespace PluginMeasurement
 					renderer.DrawLine(x, y, xx, yy);
 				}
 			} else {
-				// From here on tmp is the short way round, stepped backward from f0.
-				tmp = 360 - tmp;
+				// From here on difference is the short way round, stepped backward from f0.
+				difference = 360 - difference;
 				
-				for (int i = 0; i < (int)tmp - 1; i++) {	
+				for (int i = 0; i < (int)difference - 1; i++) {	
 					float a = f0 - i;
 					if (a < 0) {
 						a = 360 + a;
