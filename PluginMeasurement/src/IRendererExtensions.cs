@@ -31,11 +31,11 @@ namespace PluginMeasurement
             var width = Right.X - Left.X;
             var height = Right.Y - Left.Y;
             var d = Left.Distance(Right);
-            var centeroid = new PointF(Left.X + (width / 2f), Left.Y + (height / 2f));
-            var x = centeroid.X - d/2;
-            var y = centeroid.Y - d / 2;
-            var x1 = centeroid.X + d / 2;
-            var y1 = centeroid.Y + d / 2;
+            var centroid = new PointF(Left.X + (width / 2f), Left.Y + (height / 2f));
+            var x = centroid.X - d/2;
+            var y = centroid.Y - d / 2;
+            var x1 = centroid.X + d / 2;
+            var y1 = centroid.Y + d / 2;
 
 
             float w = (x1 - x)* 0.5f;

@@ -83,7 +83,7 @@ namespace PluginMeasurement
         /// </summary>
         public static Line[] DetectLines(ImageDescriptor img)
         {
-            List<Line> l = new List<Line>();
+            List<Line> found = new List<Line>();
             using (var data = img.GetImageData(System.Drawing.Imaging.ImageLockMode.ReadOnly, false))
             {
                 // Holds four floats per line for MAX_LINES lines. The native call receives
@@ -101,12 +101,12 @@ namespace PluginMeasurement
                         // Reads each group of four floats as a Line. The Line struct's layout must
                         // match.
                         var ln = ((Line*)&pLine[i * 4]);
-                        l.Add(*ln);
+                        found.Add(*ln);
                     }
                 }
             }
 
-            return l.ToArray();
+            return found.ToArray();
         }
     }
 }

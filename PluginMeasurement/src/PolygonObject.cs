@@ -37,14 +37,14 @@ namespace PluginMeasurement
                 if (this._vertices == null)
                     return 0f;
 
-                List<PointF> temp = _vertices.ToList<PointF>();
+                List<PointF> closed = _vertices.ToList<PointF>();
                 // Repeating the first point adds the closing edge, so a triangle sums three sides,
                 // not two.
-                temp.Add(temp[0]);
+                closed.Add(closed[0]);
                 float perimeter = 0;
-                for (int i = 0; i < temp.Count - 1; i++)
+                for (int i = 0; i < closed.Count - 1; i++)
                 {
-                    perimeter += temp[i].Distance(temp[i + 1]);
+                    perimeter += closed[i].Distance(closed[i + 1]);
                 }
                 // Dividing by Dpi turns pixel length into the unit; at 96 Dpi a 192-pixel outline
                 // gives 2.
