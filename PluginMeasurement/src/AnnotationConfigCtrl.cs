@@ -19,7 +19,7 @@ namespace PluginMeasurement
         /// Defaults are Arial 12 regular with black text and border on white; they stay in force
         /// until a picker or setter changes them.
         /// </summary>
-        private FontFamily _fontFamilly = new FontFamily("Arial");
+        private FontFamily _fontFamily = new FontFamily("Arial");
         private int _fontSize = 12;
         private bool _bold = false;
         private bool _italic = false;
@@ -68,12 +68,12 @@ namespace PluginMeasurement
             {
                 st = FontStyle.Italic;
             }
-            _font = new Font(_fontFamilly , _fontSize, st);
+            _font = new Font(_fontFamily , _fontSize, st);
         }
 
         private void fontList1_SelectedFontFamilyChanged(object sender, EventArgs e)
         {
-            _fontFamilly = fontList1.SelectedFontFamily;
+            _fontFamily = fontList1.SelectedFontFamily;
             UpdateFont();
             lblSampleText.Invalidate();
         }

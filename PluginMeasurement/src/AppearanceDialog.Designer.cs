@@ -376,7 +376,7 @@ namespace PluginMeasurement
             this.MinimizeBox = false;
             this.Name = "AppearanceDialog";
             this.Text = "Appearance";
-            this.Load += new System.EventHandler(this.AppearanceDilaog_Load);
+            this.Load += new System.EventHandler(this.AppearanceDialog_Load);
             this.grpMeasuredObjects.ResumeLayout(false);
             this.grpMeasuredObjects.PerformLayout();
             this.grpPreview.ResumeLayout(false);

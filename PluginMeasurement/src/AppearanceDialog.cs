@@ -24,7 +24,7 @@ namespace PluginMeasurement
         /// These initial values are only the starting point; Load copies them into the controls,
         /// and the change handlers then overwrite them.
         /// </summary>
-        private FontFamily _fontFamilly = Measurement.Appearance.AnnotationFont.FontFamily;
+        private FontFamily _fontFamily = Measurement.Appearance.AnnotationFont.FontFamily;
         private float _fontSize = Measurement.Appearance.AnnotationFont.Size;
         private bool _bold = Measurement.Appearance.AnnotationFont.Bold;
         private bool _italic = Measurement.Appearance.AnnotationFont.Italic;
@@ -47,14 +47,14 @@ namespace PluginMeasurement
         /// <summary>
         /// Line width is not pushed here; cboLineWidth_Load does that when the combo box loads.
         /// </summary>
-        private void AppearanceDilaog_Load(object sender, EventArgs e)
+        private void AppearanceDialog_Load(object sender, EventArgs e)
         {
             BorderColor = _borderColor;
             BackgroundColor = _backColor;
             TextColor = _textColor;
             LineColor = _lineColor;
             EdgeColor = _edgeColor;
-            SelectedFont = new Font(_fontFamilly, _fontSize, GetFontStyle());
+            SelectedFont = new Font(_fontFamily, _fontSize, GetFontStyle());
         }
 
         /// <summary>
@@ -99,12 +99,12 @@ namespace PluginMeasurement
                 style = FontStyle.Italic;
             }
             _font?.Dispose();
-            _font = new Font(_fontFamilly, _fontSize, style);
+            _font = new Font(_fontFamily, _fontSize, style);
         }
 
         private void fontList1_SelectedFontFamilyChanged(object sender, EventArgs e)
         {
-            _fontFamilly = fontList1.SelectedFontFamily;
+            _fontFamily = fontList1.SelectedFontFamily;
             UpdateFont();
             lblSampleText.Invalidate();
         }
