@@ -52,7 +52,7 @@ namespace PluginMeasurement
             this.cmdClose.TabIndex = 2;
             this.cmdClose.Text = "Close";
             this.cmdClose.UseVisualStyleBackColor = true;
-            this.cmdClose.Click += new System.EventHandler(this.cmdOK_Click);
+            this.cmdClose.Click += new System.EventHandler(this.cmdClose_Click);
             // 
             // lblConfigName
             // 

@@ -76,7 +76,7 @@ namespace PluginMeasurement
             return unit.ToFriendlyString();
         }
 
-        private void cmdOK_Click(object sender, EventArgs e)
+        private void cmdClose_Click(object sender, EventArgs e)
         {
             this.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.Close();
