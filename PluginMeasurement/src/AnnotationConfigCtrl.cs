@@ -193,23 +193,23 @@ namespace PluginMeasurement
             String text = "AaBbCcXxYyZz";
             Font font = SelectedFont;
             SizeF textSize = graphics.MeasureString(text, font);
-            Point pos1;
-            Rectangle pos;
+            Point textLocation;
+            Rectangle textFrame;
             
 
             // Centres the text. For a 262×136 label and 100×20 text, the origin is (131-50, 68-10)
             // = (81, 58), and the box becomes 104×24 at (79, 56).
-            pos1 = new Point(lblSampleText.Size.Width / 2 - (int)(textSize.Width / 2), lblSampleText.Size.Height / 2 - (int)(textSize.Height / 2));
-            pos = new Rectangle(pos1.X - 2, pos1.Y - 2, (int)textSize.Width + 4, (int)textSize.Height + 4);
+            textLocation = new Point(lblSampleText.Size.Width / 2 - (int)(textSize.Width / 2), lblSampleText.Size.Height / 2 - (int)(textSize.Height / 2));
+            textFrame = new Rectangle(textLocation.X - 2, textLocation.Y - 2, (int)textSize.Width + 4, (int)textSize.Height + 4);
             // Clears to the control's BackColor, so only the padded box shows the chosen
             // background.
             graphics.Clear(BackColor);
             using (Brush back = new SolidBrush(_backColor), fore = new SolidBrush(_textColor))
             using (Pen border = new Pen(_borderColor))
             {
-                graphics.FillRectangle(back, pos);
-                graphics.DrawRectangle(border, pos);
-                graphics.DrawString("AaBbCcXxYyZz", SelectedFont, fore, pos1);
+                graphics.FillRectangle(back, textFrame);
+                graphics.DrawRectangle(border, textFrame);
+                graphics.DrawString("AaBbCcXxYyZz", SelectedFont, fore, textLocation);
             }
         }
 
