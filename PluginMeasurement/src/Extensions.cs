@@ -1,4 +1,4 @@
-// Missing helpers the part calls: point distance and the localized unit name.
+// Helpers: point distance and the localized unit name.
 using System;
 using System.Drawing;
 using UnitsNet.Units;
