@@ -682,7 +682,7 @@ namespace PluginMeasurement
             var lines = label.Text.Split('\n');
             // Lazy query: every later Count, Max, Sum and the drawing loop measure the strings
             // again.
-            var size = lines.Select(line => new
+            var lineSizes = lines.Select(line => new
             {
                 Text = line,
                 Width = renderer.MeasureString(line, font).Width,
@@ -690,9 +690,9 @@ namespace PluginMeasurement
             });
             // LineSpacing only affects the box size when there is more than one line. A single
             // line keeps its measured height.
-            var height_factor = size.Count() > 1 ? label.LineSpacing : 1f;
-            var line_width = size.Max(li => li.Width);
-            var line_height = size.Sum(li => li.Height);
+            var height_factor = lineSizes.Count() > 1 ? label.LineSpacing : 1f;
+            var line_width = lineSizes.Max(li => li.Width);
+            var line_height = lineSizes.Sum(li => li.Height);
             var textSize = new SizeF(line_width, line_height * height_factor);
 
             // assign autosize
@@ -737,7 +737,7 @@ namespace PluginMeasurement
                     break;
             }
             // draw each line seperately, so we get the text alignment right.
-            foreach (var lw in size)
+            foreach (var lw in lineSizes)
             {
                 float tx = 0f;
 
