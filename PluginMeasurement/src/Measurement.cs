@@ -407,7 +407,7 @@ namespace PluginMeasurement
                     var p = obj.AnnotationDataPoint;
                     // The annotation anchor is in data space. It is turned into mouse space for
                     // the control, then the object may adjust the result.
-                    var dp = new PointF(p.X, (float)obj.AnnotationDataPoint.Y);
+                    var dp = new PointF(p.X, obj.AnnotationDataPoint.Y);
                     obj.Annotation.Location = MousePointFromDataPoint(dp).Round();
                     obj.FixAnnotationLocation();
                 }
@@ -682,7 +682,7 @@ namespace PluginMeasurement
             var lines = label.Text.Split('\n');
             // Lazy query: every later Count, Max, Sum and the drawing loop measure the strings
             // again.
-            var size = lines.Select(line => new
+            var lineSizes = lines.Select(line => new
             {
                 Text = line,
                 Width = renderer.MeasureString(line, font).Width,
@@ -690,9 +690,9 @@ namespace PluginMeasurement
             });
             // LineSpacing only affects the box size when there is more than one line. A single
             // line keeps its measured height.
-            var height_factor = size.Count() > 1 ? label.LineSpacing : 1f;
-            var line_width = size.Max(li => li.Width);
-            var line_height = size.Sum(li => li.Height);
+            var height_factor = lineSizes.Count() > 1 ? label.LineSpacing : 1f;
+            var line_width = lineSizes.Max(li => li.Width);
+            var line_height = lineSizes.Sum(li => li.Height);
             var textSize = new SizeF(line_width, line_height * height_factor);
 
             // assign autosize
@@ -737,7 +737,7 @@ namespace PluginMeasurement
                     break;
             }
             // draw each line seperately, so we get the text alignment right.
-            foreach (var lw in size)
+            foreach (var lw in lineSizes)
             {
                 float tx = 0f;
 
@@ -932,17 +932,17 @@ namespace PluginMeasurement
                     r.ReadStartElement();
                     try
                     {
-                        string assemblyName = r.ReadElementString();
+                        string typeName = r.ReadElementString();
 
                         // Only types in this assembly with a public parameterless constructor can
                         // be recreated. An unknown name gives null, and that entry is skipped.
-                        var foo = (BaseMeasurementObject)System.Reflection.Assembly.GetExecutingAssembly().CreateInstance(assemblyName);
-                        if (foo != null)
+                        var obj = (BaseMeasurementObject)System.Reflection.Assembly.GetExecutingAssembly().CreateInstance(typeName);
+                        if (obj != null)
                         {
-                            foo.ReadXml(r);
+                            obj.ReadXml(r);
                             // Goes through AddObject, so a file load also pushes undo steps unless
                             // it runs from Undo or Redo.
-                            AddObject(foo);
+                            AddObject(obj);
                         }
                         else
                         {

@@ -60,7 +60,7 @@ namespace PluginMeasurement
                     }
                     else
                     {
-                        float dpu = (float)Measurement.Config.SelectedConfiguration.DotsPerUnit;
+                        float dpu = Measurement.Config.SelectedConfiguration.DotsPerUnit;
                         // Converts dots per unit into dots per inch by dividing by the inch length
                         // of one unit. For example, 10 dots/mm ÷ 0.03937 in ≈ 254 DPI.
                         return dpu / (float)Length.From(1, Measurement.Config.SelectedConfiguration.Unit).As(LengthUnit.Inch);
@@ -121,7 +121,7 @@ namespace PluginMeasurement
 
         private ToolType _selectedToolType = ToolType.Select;
         private volatile bool _multiSelectEnabled;
-        private volatile bool _deviceInitializated;
+        private volatile bool _deviceInitialized;
         private volatile int _viewAngle;
         private volatile bool _hFlip;
         private volatile bool _vFlip;
@@ -149,11 +149,11 @@ namespace PluginMeasurement
         private PointF _calibPoint0;
         private PointF _calibPoint1;
         private float _lastCalibLength = 100f;
-        private bool _calibDefaultsInitalizated;
+        private bool _calibDefaultsInitialized;
 
         private ObjectPropertiesDialog _objPropertiesDlg;
 
-        private ImageDescriptor _DestCache;
+        private ImageDescriptor _snapToEdgeImage;
 
         private volatile bool _snapToEdgeEnabled;
         private object _snapToEdgeLock = new object();
@@ -164,7 +164,7 @@ namespace PluginMeasurement
         private CalibObject _calibrationObject;
         private CalibrationDialog _calibDialog;
         Rectangle SelectionRect = Rectangle.Empty;
-        volatile bool SelectedioRectEnabled = false;
+        volatile bool SelectionRectEnabled = false;
         private object _lockObjects = new object();
         private PluginInterface.IMenuButton _cmdUndo;
         private PluginInterface.IMenuButton _cmdRedo;
@@ -266,7 +266,7 @@ namespace PluginMeasurement
             // can run detection on mouse moves without waiting for a new frame.
             lock (_snapToEdgeLock)
             {
-                ImageDescriptor.CreateCopy(ImageType.Y800, img, ref _DestCache, false);
+                ImageDescriptor.CreateCopy(ImageType.Y800, img, ref _snapToEdgeImage, false);
             }
         }
 
@@ -281,12 +281,12 @@ namespace PluginMeasurement
             {
                 try
                 {
-                    if (_DestCache == null)
+                    if (_snapToEdgeImage == null)
                     {
                         return;
                     }
 
-                    using (ImageData imageData = _DestCache.GetImageData(System.Drawing.Imaging.ImageLockMode.ReadOnly, false))
+                    using (ImageData imageData = _snapToEdgeImage.GetImageData(System.Drawing.Imaging.ImageLockMode.ReadOnly, false))
                     {
                         // Clamps the mouse to the live-view area before mapping it into view and
                         // then unturned frame coordinates, so the search window starts from a
@@ -350,7 +350,7 @@ namespace PluginMeasurement
                                 {
                                     var roi = ImageDescriptor.Adapt((IntPtr)b, bufferWidth, bufferHeight, ImageType.Y800);
 
-                                    var lst = LineDetection.DetectLines(roi);
+                                    var lines = LineDetection.DetectLines(roi);
 
                                     // Start with a very large distance. If no line is found,
                                     // nearestPoint stays at (−1, −1), and callers read a negative
@@ -360,7 +360,7 @@ namespace PluginMeasurement
                                     // The buffer-local mouse position, which a window clipped at
                                     // the top or left moves off (width, height).
                                     PointF mouse = new PointF(offsetX - startX, offsetY - startY);
-                                    foreach (var line in lst)
+                                    foreach (var line in lines)
                                     {
                                         PointF linePoint = line.linePointIntersection(mouse.X, mouse.Y);
                                         float pointDist = Extensions.Distance(linePoint, mouse);
@@ -371,15 +371,15 @@ namespace PluginMeasurement
                                         }
                                     }
 
-                                    bool locked1 = false;
+                                    bool lockTaken = false;
                                     try
                                     {
                                         // This thread already holds _snapToEdgeLock from the outer
                                         // lock. Monitor is re-entrant, so this nested enter
                                         // succeeds, and the three snap fields are published
                                         // together.
-                                        Monitor.Enter(_snapToEdgeLock, ref locked1);
-                                        _snapToEdgeLines = new List<Line>(lst);
+                                        Monitor.Enter(_snapToEdgeLock, ref lockTaken);
+                                        _snapToEdgeLines = new List<Line>(lines);
                                         // Buffer coordinates plus the window's start give frame
                                         // coordinates. A found point is mapped from there into the
                                         // view coordinates LiveView_MouseClick and the green cross
@@ -389,7 +389,7 @@ namespace PluginMeasurement
                                     }
                                     finally
                                     {
-                                        if (locked1)
+                                        if (lockTaken)
                                         {
                                             Monitor.Exit(_snapToEdgeLock);
                                         }
@@ -451,7 +451,7 @@ namespace PluginMeasurement
         /// drawing, and saves object positions relative to the current data size.
         /// OnRestoreFromRelativeLocation undoes both after the change.
         /// </summary>
-        private void OnStoreRelavicePositions()
+        private void OnStoreRelativePositions()
         {
             foreach (var obj in Measurement.Objects)
             {
@@ -561,7 +561,7 @@ namespace PluginMeasurement
             switch (e.PropertyID)
             {
                 case ImageSource.PropertyID.VideoFormat:
-                    OnStoreRelavicePositions();
+                    OnStoreRelativePositions();
                     break;
 
                 default:
@@ -573,7 +573,7 @@ namespace PluginMeasurement
         {
             if (Context.Device != null && Context.Device.DeviceValid)
             {
-                OnStoreRelavicePositions();
+                OnStoreRelativePositions();
             }
         }
 
@@ -604,7 +604,7 @@ namespace PluginMeasurement
         {
             if (Context.Device != null && Context.Device.DeviceValid)
             {
-                _deviceInitializated = true;
+                _deviceInitialized = true;
 
                 RibbonUiEnabled = true;
                 // Handlers are attached to each valid device. Losing the device disables the
@@ -618,7 +618,7 @@ namespace PluginMeasurement
                 Context.Device.DeviceLost += (s, ee) =>
                 {
                     RibbonUiEnabled = false;
-                    _deviceInitializated = false;
+                    _deviceInitialized = false;
                     Measurement.ClearAll();
                 };
                 Context.Device.ImageReady += Device_ImageReady;
@@ -663,7 +663,7 @@ namespace PluginMeasurement
             _showOverlay = _chkOverlay.Checked;
         }
 
-        private void _cboMeasurementUnito_SelectedIndexChanged(object sender, EventArgs e)
+        private void _cboMeasurementUnit_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The unit combo holds boxed LengthUnit values, so the cast matches its items.
             var unit = (LengthUnit)_cboMeasurementUnit.SelectedItem;
@@ -730,7 +730,7 @@ namespace PluginMeasurement
 
         void LiveView_TransformChanged(object sender, EventArgs e)
         {
-            if(_deviceInitializated)
+            if(_deviceInitialized)
             {
                 Measurement.UpdateLayout();
 
@@ -833,8 +833,7 @@ namespace PluginMeasurement
         void FixSelectionRectangle()
         {
             PointF a, b, temp;
-            Point tempLocation = SelectionRect.Location;
-            a = new PointF(tempLocation.X, SelectionRect.Location.Y);
+            a = new PointF(SelectionRect.Location.X, SelectionRect.Location.Y);
             b = new PointF(SelectionRect.X + SelectionRect.Width, SelectionRect.Y + SelectionRect.Height);
 
             if (a.X > b.X)
@@ -866,10 +865,9 @@ namespace PluginMeasurement
 
         void LiveView_MouseUp(object sender, MouseEventArgs e)
         {
-            if (_mouseIsDown && e.Button == MouseButtons.Left && SelectedioRectEnabled)
+            if (_mouseIsDown && e.Button == MouseButtons.Left && SelectionRectEnabled)
             {
-                var toolType = SelectedToolType;
-                switch (toolType)
+                switch (SelectedToolType)
                 {
                     case ToolType.Select:
                         List<BaseMeasurementObject> newSelection = new List<BaseMeasurementObject>();
@@ -879,11 +877,11 @@ namespace PluginMeasurement
                             // same rectangle each time.
                             FixSelectionRectangle();
                             var selection = SelectionRect;
-                            var vertexObj = obj as VerexListObject;
+                            var vertexObj = obj as VertexListObject;
                             if (vertexObj != null)
                             {
                                 // An object is selected if any one of its vertices falls inside
-                                // the rectangle. Only VerexListObject instances are tested.
+                                // the rectangle. Only VertexListObject instances are tested.
                                 if (vertexObj.Vertices.Any(vtx => selection.IntersectsWith(MousePointFromDataPoint(vtx))))
                                 {
                                     if (!Measurement.SelectedObjects.Contains(obj))
@@ -899,7 +897,7 @@ namespace PluginMeasurement
                             newSelection.AddRange(Measurement.SelectedObjects.ToArray());
                         }
                         Measurement.SelectedObjects = newSelection;
-                        SelectedioRectEnabled = false;
+                        SelectionRectEnabled = false;
                         break;
 
                     default:
@@ -954,7 +952,7 @@ namespace PluginMeasurement
                     _calibDialog = new CalibrationDialog(_lastCalibLength);
                     _calibDialog.StartPosition = FormStartPosition.CenterParent;
 
-                    if (_calibDefaultsInitalizated)
+                    if (_calibDefaultsInitialized)
                     {
                         // Scales the stored fractional endpoints back to the current data size.
                         _calibrationObject = Measurement.CreateCalibObject(new PointF(Measurement.DataSize.Width * _calibPoint0.X, Measurement.DataSize.Height * _calibPoint0.Y), new PointF(Measurement.DataSize.Width * _calibPoint1.X, Measurement.DataSize.Height * _calibPoint1.Y));
@@ -983,8 +981,8 @@ namespace PluginMeasurement
                             // the resolution changes.
                             _calibPoint0 = new PointF(_calibrationObject.A.X / Measurement.DataSize.Width, _calibrationObject.A.Y / Measurement.DataSize.Height);
                             _calibPoint1 = new PointF(_calibrationObject.B.X / Measurement.DataSize.Width, _calibrationObject.B.Y / Measurement.DataSize.Height);
-                            _lastCalibLength = _calibDialog.DeninedLength;
-                            _calibDefaultsInitalizated = true;
+                            _lastCalibLength = _calibDialog.DefinedLength;
+                            _calibDefaultsInitialized = true;
 
                             Measurement.Config.SelectedConfiguration.Unit = _calibDialog.Unit;
                             // The scale is the calibration line's pixel length divided by the
@@ -1118,9 +1116,9 @@ namespace PluginMeasurement
             }
             else
             {
-                bool obj = _mouseOverObj is CalibObject;
+                bool overCalibObject = _mouseOverObj is CalibObject;
                 // During calibration, only the calibration object shows the move cursor.
-                if ((_calibrationIsRunning && obj != false) || !_calibrationIsRunning)
+                if ((_calibrationIsRunning && overCalibObject) || !_calibrationIsRunning)
                 {
                     if (_mouseOverObj != null)
                     {
@@ -1149,11 +1147,11 @@ namespace PluginMeasurement
                         // element is being dragged, and calibration is not running.
                         if (!MyGui.IsDragging && _mouseDownObj == null && !_calibrationIsRunning)
                         {
-                            Point itemMouse1, itemMouse3;
-                            itemMouse1 = _mouseDownPoint;
-                            itemMouse3 = new Point(e.Location.X, e.Location.Y);
-                            SelectionRect = new Rectangle(itemMouse1.X, itemMouse1.Y, itemMouse3.X - itemMouse1.X, itemMouse3.Y - itemMouse1.Y);
-                            SelectedioRectEnabled = true;
+                            Point downPoint, movePoint;
+                            downPoint = _mouseDownPoint;
+                            movePoint = new Point(e.Location.X, e.Location.Y);
+                            SelectionRect = new Rectangle(downPoint.X, downPoint.Y, movePoint.X - downPoint.X, movePoint.Y - downPoint.Y);
+                            SelectionRectEnabled = true;
                         }
                         else if (_mouseDownObj != null)
                         {
@@ -1201,8 +1199,8 @@ namespace PluginMeasurement
                 }
                 else if (_mousePickObj != null)
                 {
-                    bool obj = _mouseOverObj is CalibObject;
-                    if ((_calibrationIsRunning && obj != false) || !_calibrationIsRunning)
+                    bool overCalibObject = _mouseOverObj is CalibObject;
+                    if ((_calibrationIsRunning && overCalibObject) || !_calibrationIsRunning)
                     {
                         _mousePickObj.Update(Context.DataPointFromWindowPoint(new PointF(_mousePosition.X, _mousePosition.Y)), Point.Empty);
                         _objectsUpdated = true;
@@ -1245,7 +1243,7 @@ namespace PluginMeasurement
 
                 Measurement.RenderOverlay(e.Renderer);
 
-                if(SelectedioRectEnabled)
+                if(SelectionRectEnabled)
                 {
                     e.Renderer.LineWidth = 1;
                     e.Renderer.Color = Color.White;
@@ -1345,7 +1343,7 @@ namespace PluginMeasurement
                 _calibrationInfotext.Location = new Point(Context.LiveView.Width / 2 - _calibrationInfotext.Size.Width / 2, 16);
             }
 
-            if(_snapToEdgeEnabled && tool != null && !_calibrationIsRunning && !tool.CustomCloseEnabled && !SelectedioRectEnabled)
+            if(_snapToEdgeEnabled && tool != null && !_calibrationIsRunning && !tool.CustomCloseEnabled && !SelectionRectEnabled)
             {
                 lock (_snapToEdgeLock)
                 {
@@ -1765,7 +1763,7 @@ namespace PluginMeasurement
         private void SetMeasurementUnit(LengthUnit unit)
         {
             var sourceUnit = Measurement.Config.SelectedConfiguration.Unit;
-            float dpu = (float)Measurement.Config.SelectedConfiguration.DotsPerUnit;
+            float dpu = Measurement.Config.SelectedConfiguration.DotsPerUnit;
             // Rescales the calibration so that physical lengths stay unchanged when the unit
             // changes. For mm → cm, 1 mm is 0.1 cm, so 10 dots/mm × (1 / 0.1) = 100 dots/cm.
             // Choosing the same unit gives a factor of 1 and leaves the value as it is.
@@ -2001,7 +1999,7 @@ namespace PluginMeasurement
 
             _cboMeasurementUnit = Context.AddMenuComboBox(MENU.Tab, MENU.GroupConfig, "Unit of Measurement");
             _cboMeasurementUnit.Items.AddRange(Enum.GetValues(typeof(LengthUnit)).OfType<object>().ToArray());
-            _cboMeasurementUnit.SelectedIndexChanged += _cboMeasurementUnito_SelectedIndexChanged;
+            _cboMeasurementUnit.SelectedIndexChanged += _cboMeasurementUnit_SelectedIndexChanged;
 
             configContainer.AddItem(_cboConfigurations);
             configContainer.AddItem(_cboMeasurementUnit);

@@ -11,7 +11,7 @@ namespace PluginMeasurement
     /// Closed shape built from a vertex list; reports perimeter and area scaled from pixels by
     /// Measurement.Dpi.
     /// </summary>
-    public class PolygonObject : VerexListObject, IAreaMeasurand, IPerimeterMeasurand
+    public class PolygonObject : VertexListObject, IAreaMeasurand, IPerimeterMeasurand
     {
         public PolygonObject(PointF[] vertices)
             : base("Polygon", vertices)
@@ -37,14 +37,14 @@ namespace PluginMeasurement
                 if (this._vertices == null)
                     return 0f;
 
-                List<PointF> temp = _vertices.ToList<PointF>();
+                List<PointF> closed = _vertices.ToList<PointF>();
                 // Repeating the first point adds the closing edge, so a triangle sums three sides,
                 // not two.
-                temp.Add(temp[0]);
+                closed.Add(closed[0]);
                 float perimeter = 0;
-                for (int i = 0; i < temp.Count - 1; i++)
+                for (int i = 0; i < closed.Count - 1; i++)
                 {
-                    perimeter += temp[i].Distance(temp[i + 1]);
+                    perimeter += closed[i].Distance(closed[i + 1]);
                 }
                 // Dividing by Dpi turns pixel length into the unit; at 96 Dpi a 192-pixel outline
                 // gives 2.
@@ -87,8 +87,7 @@ namespace PluginMeasurement
 
             float area;
             int i;
-            PointF point = vertices[vertices.Count - 1];
-            area = GetDeterminant(point.X, vertices[vertices.Count - 1].Y, vertices[0].X, vertices[0].Y);
+            area = GetDeterminant(vertices[vertices.Count - 1].X, vertices[vertices.Count - 1].Y, vertices[0].X, vertices[0].Y);
             for (i = 1; i < vertices.Count; i++)
                 area += GetDeterminant(vertices[i - 1].X, vertices[i - 1].Y, vertices[i].X, vertices[i].Y);
 
