@@ -203,7 +203,7 @@ namespace PluginAviCapture
 			StartAvi();
 		}
 
-		private void c_SelectedIndexChanged(object sender, EventArgs e)
+		private void _lstCodecs_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			SetCodec(_lstCodecs.SelectedItem.ToString());
 		}
@@ -629,7 +629,7 @@ namespace PluginAviCapture
 			//all codec except uncompressed will be offered
 			_lstCodecs.Items.AddRange(AviWriter.AviCodec.AvailableCodecs.Skip(3).ToArray());
 			
-			_lstCodecs.SelectedIndexChanged += this.c_SelectedIndexChanged;
+			_lstCodecs.SelectedIndexChanged += this._lstCodecs_SelectedIndexChanged;
 			if(_lstCodecs.Items.Count > 0)
 			{
 				_lstCodecs.SelectedIndex = 0;
