@@ -478,9 +478,7 @@ namespace PluginAviCapture
 			
 			try
 			{
-				Size size = 
-					this.Context.Device.VideoFormatCurrrent;
-				int width = size.Width;
+				int width = this.Context.Device.VideoFormatCurrrent.Width;
 				int height = this.Context.Device.VideoFormatCurrrent.Height;
 				float fps = Convert.ToSingle(this.Context.Device.Framerate);
 				
