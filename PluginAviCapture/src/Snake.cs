@@ -142,8 +142,8 @@ namespace PluginAviCapture
 
 			// Cell size scales the board to the area inside the 20 px side margins, 30 px top and
 			// 20 px bottom margin; e.g. width 520 gives 480 / 24 = 20 px per cell.
-			float w = (float)(width - 40) / (float)_width;
-			float h = (float)(height - 50) / (float)_height;
+			float w = (float)(width - 40) / _width;
+			float h = (float)(height - 50) / _height;
 			float aX = 20;
 			float aY = 30;
 
