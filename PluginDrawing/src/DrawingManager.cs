@@ -82,7 +82,7 @@ namespace PluginDrawing
             overlayEnabled = true;
         }
 
-        public static void OnStoreRelavicePositions()
+        public static void OnStoreRelativePositions()
         {
         	overlayEnabled = false;
             Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent ;

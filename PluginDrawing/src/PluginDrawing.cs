@@ -146,7 +146,7 @@ namespace PluginDrawing {
         private void Device_PropertyChange(object sender, ImageSource.PropertyUpdateEventArgs e) {
             switch (e.PropertyID) {
                 case ImageSource.PropertyID.VideoFormat:
-                    DrawingManager.OnStoreRelavicePositions();
+                    DrawingManager.OnStoreRelativePositions();
                     _isReady = false;
                     break;
             }
@@ -154,7 +154,7 @@ namespace PluginDrawing {
 
         private void Context_DeviceChange(object sender, EventArgs e) {
             if (Context.Device != null && Context.Device.DeviceValid) {
-                DrawingManager.OnStoreRelavicePositions();
+                DrawingManager.OnStoreRelativePositions();
             }
 
         }
