@@ -390,7 +390,7 @@ namespace PluginDrawing
         [ScriptApiDesc(Text="Enables automatic coordinate transform from window points to data points.")]
         public override void EnabledRelativeCoordinates()
         {
-            realiveEnabled = true;
+            relativeEnabled = true;
         }
 
         // Script API Function
@@ -398,7 +398,7 @@ namespace PluginDrawing
         [ScriptApiDesc(Text = "Disables automatic coordinate transform from window points to data points.")]
         public override void DisableRelativeCoordinates()
         {
-            realiveEnabled = false;
+            relativeEnabled = false;
         }
 
         // Script API Function
@@ -565,7 +565,7 @@ namespace PluginDrawing
                 // coordinates, so each point is converted toward whatever its renderer expects.
                 if (Renderer is PluginInterface.GDIRenderer)
                 {
-                    if(!realiveEnabled)
+                    if(!relativeEnabled)
                     {
                         pt0 = Context.DataPointFromWindowPoint(pt0);
                         pt1 = Context.DataPointFromWindowPoint(pt1);
@@ -573,7 +573,7 @@ namespace PluginDrawing
                 }
                 else
                 {
-                    if (realiveEnabled)
+                    if (relativeEnabled)
                     {
                         pt0 = Context.WindowPointFromDataPoint(pt0);
                         pt1 = Context.WindowPointFromDataPoint(pt1);
@@ -593,7 +593,7 @@ namespace PluginDrawing
             if (Renderer is PluginInterface.GDIRenderer)
                 return;
 
-            if (realiveEnabled)
+            if (relativeEnabled)
             {
                 PointF p = Context.WindowPointFromDataPoint(new PointF(x, y));
                 x = p.X;
@@ -610,7 +610,7 @@ namespace PluginDrawing
         static IFont _currentFont = null;
         static IFont _defaultFont = null;
         static IRenderer _fontRenderer = null;
-        bool realiveEnabled;
+        bool relativeEnabled;
 
         public override void BeginRender()
         {
