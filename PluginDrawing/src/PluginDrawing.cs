@@ -439,7 +439,7 @@ namespace PluginDrawing {
                 _propertiesDialog.ColorChanged += new EventHandler((s, args) => {
                     DrawingManager.SelectedObject.Color = _propertiesDialog.ImageColor;
                 });
-                _propertiesDialog.AlphaChnaged += new EventHandler((s, args) => {
+                _propertiesDialog.AlphaChanged += new EventHandler((s, args) => {
                     DrawingManager.SelectedObject.Alpha = _propertiesDialog.ImageAlpha;
                 });
                 _propertiesDialog.FilterChanged += new EventHandler((s, args) => {

@@ -12,7 +12,7 @@ namespace PluginDrawing {
         public event EventHandler PositionChanged;
         public event EventHandler ScalingChanged;
         public event EventHandler ColorChanged;
-        public event EventHandler AlphaChnaged;
+        public event EventHandler AlphaChanged;
         public event EventHandler FilterChanged;
         public event EventHandler LockPositionChanged;
         public event EventHandler AutoReloadChanged;
@@ -99,7 +99,7 @@ namespace PluginDrawing {
             _numY.ValueChanged += (s, e) => Raise(PositionChanged);
             _numWidth.ValueChanged += (s, e) => Raise(ScalingChanged);
             _numHeight.ValueChanged += (s, e) => Raise(ScalingChanged);
-            _numAlpha.ValueChanged += (s, e) => Raise(AlphaChnaged);
+            _numAlpha.ValueChanged += (s, e) => Raise(AlphaChanged);
             _cmdColor.Click += new EventHandler(_cmdColor_Click);
             _cboFilter.SelectedIndexChanged += (s, e) => Raise(FilterChanged);
             _chkLockPosition.CheckedChanged += (s, e) => Raise(LockPositionChanged);
