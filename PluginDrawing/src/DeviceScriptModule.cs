@@ -20,7 +20,7 @@ namespace PluginDrawing
         /// Filled by the script API methods on the script thread and drained by the worker thread;
         /// several requests can pile up before the worker wakes.
         /// </summary>
-        ConcurrentQueue<SnapEvent> _snapCue = new ConcurrentQueue<SnapEvent>();
+        ConcurrentQueue<SnapEvent> _snapQueue = new ConcurrentQueue<SnapEvent>();
         Thread _saveImageThread;
         CancellationTokenSource _saveImageCancel;
         volatile bool _saveImageThreadRunning;
@@ -91,7 +91,7 @@ namespace PluginDrawing
 
                     snapEvent = null;
                     // Drains every pending request, and each one opens its own save dialog.
-                    while (_snapCue.TryDequeue(out snapEvent))
+                    while (_snapQueue.TryDequeue(out snapEvent))
                     {
                         // The delegate is built once per drain and captures the loop variable
                         // snapEvent. Invoke is synchronous, so each call sees the current request.
@@ -161,7 +161,7 @@ namespace PluginDrawing
         public override void DeviceSaveImageRoi(int rx, int ry, int rw, int rh)
         {
             // Rectangle values are passed unchecked, and width or height may be zero or negative.
-            _snapCue.Enqueue(new SnapEvent
+            _snapQueue.Enqueue(new SnapEvent
             {
                  UseROI = true,
                  ROI = new Rectangle() { X = rx, Y= ry, Width = rw, Height = rh }
@@ -174,7 +174,7 @@ namespace PluginDrawing
         [ScriptApiDesc(Text = "This method shows a Save File Dialog and captures a still image from a live video stream.")]
         public override void DeviceSaveImage()
         {
-            _snapCue.Enqueue(new SnapEvent
+            _snapQueue.Enqueue(new SnapEvent
             {
                 UseROI = false
             });
