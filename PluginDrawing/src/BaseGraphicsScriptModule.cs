@@ -91,7 +91,7 @@ namespace PluginDrawing
 
         // Script API Function
         [ScriptApiFunction]
-        public virtual void DrawLine(float x0, float y0, float y1, float y2)
+        public virtual void DrawLine(float x0, float y0, float x1, float y1)
         {
 
         }
