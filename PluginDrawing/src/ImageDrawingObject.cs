@@ -88,14 +88,14 @@ namespace PluginDrawing
                 r.Scaling = new SizeF(1.0F, 1.0F);
                 r.Color = Color.Red;
                 r.Alpha = 1.0F;
-                float x3 = s.X;
-                float y3 = s.Y;
-                float w3 = Size.Width * zoom;
-                float h3 = Size.Height * zoom;
-                r.DrawLine(x3, y3, x3 + w3, y3);
-                r.DrawLine(x3, y3 + h3, x3 + w3, y3 + h3);
-                r.DrawLine(x3, y3, x3, y3 + h3);
-                r.DrawLine(x3 + w3, y3, x3 + w3, y3 + h3);
+                float x = s.X;
+                float y = s.Y;
+                float w = Size.Width * zoom;
+                float h = Size.Height * zoom;
+                r.DrawLine(x, y, x + w, y);
+                r.DrawLine(x, y + h, x + w, y + h);
+                r.DrawLine(x, y, x, y + h);
+                r.DrawLine(x + w, y, x + w, y + h);
             }
            
         }
