@@ -270,7 +270,7 @@ namespace PluginDrawing
             {
                 rwl.EnterWriteLock();
                 var newScriptFiles = new List<LuaProgram>();
-                LuaProgram script = _scriptFiles != null ? _scriptFiles.FirstOrDefault(bla => bla.Name == item.FileName) : null;
+                LuaProgram script = _scriptFiles != null ? _scriptFiles.FirstOrDefault(program => program.Name == item.FileName) : null;
 
                 // Rebuilds only when the script is disabled, is new, or its source changed. An
                 // unchanged enabled script keeps its running program.
