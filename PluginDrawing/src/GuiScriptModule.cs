@@ -188,7 +188,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as TrackBar;
                 if (ctrl != null)
                 {
-                    TrackBar slider = (TrackBar)ctrl;
+                    TrackBar slider = ctrl;
                     if (slider != null && slider.Created)
                     {
                         // The update is marshalled to the control's UI thread and applied later,
@@ -215,7 +215,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as TrackBar;
                 if (ctrl != null)
                 {
-                    TrackBar slider = (TrackBar)ctrl;
+                    TrackBar slider = ctrl;
                     if (slider != null && slider.Created)
                     {
                         g.Ctrl.BeginInvoke(((MethodInvoker)delegate
@@ -241,7 +241,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as TrackBar;
                 if (ctrl != null)
                 {
-                    TrackBar slider = (TrackBar)ctrl;
+                    TrackBar slider = ctrl;
                     if (slider != null && slider.Created)
                     {
                         // Reads the control directly on the calling thread and returns 0 for any
@@ -264,7 +264,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as NumericUpDown;
                 if (ctrl != null)
                 {
-                    NumericUpDown tb = (NumericUpDown)ctrl;
+                    NumericUpDown tb = ctrl;
                     if (tb != null && tb.Created)
                     {
                         g.Ctrl.BeginInvoke(((MethodInvoker)delegate
@@ -287,7 +287,7 @@ namespace PluginDrawing
             // reversed pair leaves the old range unchanged.
             if (g != null && minimum < maximum && g.Ctrl != null && g.Ctrl.Created)
             {
-                Control ctrl = (Control)g.Ctrl;
+                Control ctrl = g.Ctrl;
                 if (ctrl is NumericUpDown)
                 {
                     NumericUpDown upDown = (NumericUpDown)ctrl;
