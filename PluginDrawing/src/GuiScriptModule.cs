@@ -264,14 +264,14 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as NumericUpDown;
                 if (ctrl != null)
                 {
-                    NumericUpDown tb = ctrl;
-                    if (tb != null && tb.Created)
+                    NumericUpDown upDown = ctrl;
+                    if (upDown != null && upDown.Created)
                     {
                         g.Ctrl.BeginInvoke(((MethodInvoker)delegate
                         {
                             // The int is compared with the decimal bounds, then converted back.
                             // For example, with a range of 1..10, a request of 0 becomes 1.
-                            g.Value = Convert.ToInt32(Math.Max(tb.Minimum, Math.Min(tb.Maximum, value)));
+                            g.Value = Convert.ToInt32(Math.Max(upDown.Minimum, Math.Min(upDown.Maximum, value)));
                         }));
                     }
                 }
