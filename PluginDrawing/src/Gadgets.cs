@@ -49,7 +49,7 @@ namespace PluginDrawing
     {
         public Gadget(T ctrl, string text, int x, int y, int width, int height, IGadget group)
         {
-            Ctrl = ctrl as Control;
+            Ctrl = ctrl;
             Ctrl.TextChanged += delegate(object s, EventArgs e)
             {
                 buffered_text = Ctrl.Text;
@@ -63,7 +63,7 @@ namespace PluginDrawing
         }
         public Gadget(T ctrl, string text, int x, int y, int width, int height)
         {
-            Ctrl = ctrl as Control;
+            Ctrl = ctrl;
             Text = text;
             Location = new System.Drawing.Point(x, y);
             Size = new System.Drawing.Size(width, height);
