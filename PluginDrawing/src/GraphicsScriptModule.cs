@@ -458,8 +458,7 @@ namespace PluginDrawing
                                 // rgb24 and y800 rows are addressed top-down. The other formats
                                 // use row height - y - 1, so they are treated as bottom-up.
                                 scan0 += stride * y + 3 * x;
-                                int v = *(scan0 + component);
-                                retval = v;
+                                retval = *(scan0 + component);
                                 break;
                             }
                         case ImageType.RGB32:
