@@ -375,8 +375,8 @@ namespace PluginDrawing {
                     var obj = DrawingManager.SelectedObject;
                     // Window points are mapped to image data coordinates so the drag distance is
                     // in image pixels, whatever the zoom.
-                    var ptNow = Context.DataPointFromWindowPoint(new PointF((float)mouseX, (float)mouseY));
-                    var ptLast = Context.DataPointFromWindowPoint(new PointF((float)mouseLastX, (float)mouseLastY));
+                    var ptNow = Context.DataPointFromWindowPoint(new PointF(mouseX, mouseY));
+                    var ptLast = Context.DataPointFromWindowPoint(new PointF(mouseLastX, mouseLastY));
                     
                     // The location is clamped to keep the object inside the frame by its drawn
                     // size, e.g. width 640, object drawn 200 wide allows x from 0 to 440. If the
