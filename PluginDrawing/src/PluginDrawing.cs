@@ -460,7 +460,7 @@ namespace PluginDrawing {
             _propertiesDialog.Focus();
         }
 
-        private void _cmdPaste_Click(object sender, EventArgs e) {
+        private void _cmdImportImage_Click(object sender, EventArgs e) {
             using (var fd = new OpenFileDialog()) {
                 fd.Multiselect = true;
                 fd.DefaultExt = "jpg";
@@ -524,7 +524,7 @@ namespace PluginDrawing {
             _cboScripts.AutoCheckOnClick = true;
             _cboScripts.MultiSelectEnabled = true;
 
-            Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Import Image").Click += new EventHandler(_cmdPaste_Click);
+            Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Import Image").Click += new EventHandler(_cmdImportImage_Click);
             Context.AddMenuButton(MENU.Tab, MENU.GroupConfig, "Properties").Click += new EventHandler(_cmdProperties_Click);
 
         }
