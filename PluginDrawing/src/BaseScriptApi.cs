@@ -34,10 +34,10 @@ namespace PluginDrawing {
             this.RegisterFunction("LoadState", this, this.GetType().GetMethod("LoadState"));
 
             Modules = GetModules();
-            foreach (var x in Modules) {
-                var methods = x.Functions;
+            foreach (var module in Modules) {
+                var methods = module.Functions;
                 foreach (var kv in methods) {
-                    this.RegisterFunction(kv.Key, x, kv.Value);
+                    this.RegisterFunction(kv.Key, module, kv.Value);
                 }
             }
         }
@@ -56,8 +56,8 @@ namespace PluginDrawing {
                         end
                         " + script;
             // Modules rewrite the script in list order, each getting the output of the one before.
-            foreach (var x in Modules) {
-                script = x.UpdateScript(script);
+            foreach (var module in Modules) {
+                script = module.UpdateScript(script);
             }
             return script;
         }
