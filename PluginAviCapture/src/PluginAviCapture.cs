@@ -203,7 +203,7 @@ namespace PluginAviCapture
 			StartAvi();
 		}
 
-		private void c_SelectedIndexChanged(object sender, EventArgs e)
+		private void _lstCodecs_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			SetCodec(_lstCodecs.SelectedItem.ToString());
 		}
@@ -478,9 +478,7 @@ namespace PluginAviCapture
 			
 			try
 			{
-				Size size = 
-					this.Context.Device.VideoFormatCurrrent;
-				int width = size.Width;
+				int width = this.Context.Device.VideoFormatCurrrent.Width;
 				int height = this.Context.Device.VideoFormatCurrrent.Height;
 				float fps = Convert.ToSingle(this.Context.Device.Framerate);
 				
@@ -629,7 +627,7 @@ namespace PluginAviCapture
 			//all codec except uncompressed will be offered
 			_lstCodecs.Items.AddRange(AviWriter.AviCodec.AvailableCodecs.Skip(3).ToArray());
 			
-			_lstCodecs.SelectedIndexChanged += this.c_SelectedIndexChanged;
+			_lstCodecs.SelectedIndexChanged += this._lstCodecs_SelectedIndexChanged;
 			if(_lstCodecs.Items.Count > 0)
 			{
 				_lstCodecs.SelectedIndex = 0;

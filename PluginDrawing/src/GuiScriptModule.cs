@@ -188,7 +188,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as TrackBar;
                 if (ctrl != null)
                 {
-                    TrackBar slider = (TrackBar)ctrl;
+                    TrackBar slider = ctrl;
                     if (slider != null && slider.Created)
                     {
                         // The update is marshalled to the control's UI thread and applied later,
@@ -215,7 +215,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as TrackBar;
                 if (ctrl != null)
                 {
-                    TrackBar slider = (TrackBar)ctrl;
+                    TrackBar slider = ctrl;
                     if (slider != null && slider.Created)
                     {
                         g.Ctrl.BeginInvoke(((MethodInvoker)delegate
@@ -241,7 +241,7 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as TrackBar;
                 if (ctrl != null)
                 {
-                    TrackBar slider = (TrackBar)ctrl;
+                    TrackBar slider = ctrl;
                     if (slider != null && slider.Created)
                     {
                         // Reads the control directly on the calling thread and returns 0 for any
@@ -264,14 +264,14 @@ namespace PluginDrawing
                 var ctrl = g.Ctrl as NumericUpDown;
                 if (ctrl != null)
                 {
-                    NumericUpDown tb = (NumericUpDown)ctrl;
-                    if (tb != null && tb.Created)
+                    NumericUpDown upDown = ctrl;
+                    if (upDown != null && upDown.Created)
                     {
                         g.Ctrl.BeginInvoke(((MethodInvoker)delegate
                         {
                             // The int is compared with the decimal bounds, then converted back.
                             // For example, with a range of 1..10, a request of 0 becomes 1.
-                            g.Value = Convert.ToInt32(Math.Max(tb.Minimum, Math.Min(tb.Maximum, value)));
+                            g.Value = Convert.ToInt32(Math.Max(upDown.Minimum, Math.Min(upDown.Maximum, value)));
                         }));
                     }
                 }
@@ -287,7 +287,7 @@ namespace PluginDrawing
             // reversed pair leaves the old range unchanged.
             if (g != null && minimum < maximum && g.Ctrl != null && g.Ctrl.Created)
             {
-                Control ctrl = (Control)g.Ctrl;
+                Control ctrl = g.Ctrl;
                 if (ctrl is NumericUpDown)
                 {
                     NumericUpDown upDown = (NumericUpDown)ctrl;

@@ -146,7 +146,7 @@ namespace PluginDrawing {
         private void Device_PropertyChange(object sender, ImageSource.PropertyUpdateEventArgs e) {
             switch (e.PropertyID) {
                 case ImageSource.PropertyID.VideoFormat:
-                    DrawingManager.OnStoreRelavicePositions();
+                    DrawingManager.OnStoreRelativePositions();
                     _isReady = false;
                     break;
             }
@@ -154,7 +154,7 @@ namespace PluginDrawing {
 
         private void Context_DeviceChange(object sender, EventArgs e) {
             if (Context.Device != null && Context.Device.DeviceValid) {
-                DrawingManager.OnStoreRelavicePositions();
+                DrawingManager.OnStoreRelativePositions();
             }
 
         }
@@ -375,8 +375,8 @@ namespace PluginDrawing {
                     var obj = DrawingManager.SelectedObject;
                     // Window points are mapped to image data coordinates so the drag distance is
                     // in image pixels, whatever the zoom.
-                    var ptNow = Context.DataPointFromWindowPoint(new PointF((float)mouseX, (float)mouseY));
-                    var ptLast = Context.DataPointFromWindowPoint(new PointF((float)mouseLastX, (float)mouseLastY));
+                    var ptNow = Context.DataPointFromWindowPoint(new PointF(mouseX, mouseY));
+                    var ptLast = Context.DataPointFromWindowPoint(new PointF(mouseLastX, mouseLastY));
                     
                     // The location is clamped to keep the object inside the frame by its drawn
                     // size, e.g. width 640, object drawn 200 wide allows x from 0 to 440. If the
@@ -439,7 +439,7 @@ namespace PluginDrawing {
                 _propertiesDialog.ColorChanged += new EventHandler((s, args) => {
                     DrawingManager.SelectedObject.Color = _propertiesDialog.ImageColor;
                 });
-                _propertiesDialog.AlphaChnaged += new EventHandler((s, args) => {
+                _propertiesDialog.AlphaChanged += new EventHandler((s, args) => {
                     DrawingManager.SelectedObject.Alpha = _propertiesDialog.ImageAlpha;
                 });
                 _propertiesDialog.FilterChanged += new EventHandler((s, args) => {
@@ -460,7 +460,7 @@ namespace PluginDrawing {
             _propertiesDialog.Focus();
         }
 
-        private void _cmdPaste_Click(object sender, EventArgs e) {
+        private void _cmdImportImage_Click(object sender, EventArgs e) {
             using (var fd = new OpenFileDialog()) {
                 fd.Multiselect = true;
                 fd.DefaultExt = "jpg";
@@ -524,7 +524,7 @@ namespace PluginDrawing {
             _cboScripts.AutoCheckOnClick = true;
             _cboScripts.MultiSelectEnabled = true;
 
-            Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Import Image").Click += new EventHandler(_cmdPaste_Click);
+            Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Import Image").Click += new EventHandler(_cmdImportImage_Click);
             Context.AddMenuButton(MENU.Tab, MENU.GroupConfig, "Properties").Click += new EventHandler(_cmdProperties_Click);
 
         }
