@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using Tracker.Util;
 using System.IO;
 
 namespace ImageSource
