@@ -214,7 +214,7 @@ namespace Tests
 				using (var dev = new VideoCaptureDevice(Camera))
 				{
 					var brightness = Find<RangeInterface>(dev, PropertyID.Brightness, PropertyElementID.Value, PropertyInterfaceID.Range);
-					var exposure = Find<AbsoluetValueInterface>(dev, PropertyID.Exposure, PropertyElementID.Value, PropertyInterfaceID.AbsoluteValue);
+					var exposure = Find<AbsoluteValueInterface>(dev, PropertyID.Exposure, PropertyElementID.Value, PropertyInterfaceID.AbsoluteValue);
 					var auto = Find<SwitchInterface>(dev, PropertyID.Exposure, PropertyElementID.Auto, PropertyInterfaceID.Switch);
 					dev.VideoFormat = "RGB32 (1280x960)";
 					brightness.Value = 40;

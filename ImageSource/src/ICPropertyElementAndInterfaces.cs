@@ -221,7 +221,7 @@ namespace ImageSource
         #endregion
     }
 
-    public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluetValueInterface
+    public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluteValueInterface
     {
         public VCDAbsoluteValueProperty VCDRAbsInterface
         {

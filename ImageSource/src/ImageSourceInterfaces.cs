@@ -8,7 +8,7 @@ using System.Windows.Forms;
 // Ignore Visual Studio warnings
 #pragma warning disable 3021, 1591
 namespace ImageSource {
-    public interface AbsoluetValueInterface : PropertyInterface {
+    public interface AbsoluteValueInterface : PropertyInterface {
         System.Double Value { get; set; }
         System.Double Minimum { get; }
         System.Double Maximum { get; }

@@ -713,7 +713,7 @@ namespace ImageSource
                               new XAttribute("Interface", i.Guid.ToString()),         // Interface GUID
 
                               i is RangeInterface ? ((RangeInterface)i).Value.ToString() :              // The value of the RangeInterface
-                              i is AbsoluetValueInterface ? ((AbsoluetValueInterface)i).Value.ToString() :  // The value of the AbsoluteValueInterface
+                              i is AbsoluteValueInterface ? ((AbsoluteValueInterface)i).Value.ToString() :  // The value of the AbsoluteValueInterface
                               i is SwitchInterface ? ((SwitchInterface)i).Switch.ToString() :           // The value if the SwitchInterface
                               i is ListValueInterface ? ((ListValueInterface)i).Value.ToString() :		// The current String of the list
                               "")))                                                                 // No possible interface
@@ -771,7 +771,7 @@ namespace ImageSource
                                         {
                                             case PropertyInterfaceID.AbsoluteValue:
                                                 {
-                                                    var ifc = (AbsoluetValueInterface)iface;
+                                                    var ifc = (AbsoluteValueInterface)iface;
                                                     // Convert uses the current culture, so the file has
                                                     // to be read under the same number format it was
                                                     // written with.
