@@ -96,7 +96,7 @@ namespace ImageSource
                 };
             }
         }
-        public event System.EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        public event System.EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
 
     }
 }

@@ -41,14 +41,14 @@ namespace ImageSource
                 };
         }
 
-        public event EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        public event EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
 
         protected void OnDeviceListChanged()
         {
-            if (DeviceListChnaged != null)
+            if (DeviceListChanged != null)
             {
                 // Hands subscribers a copy, so a later rebuild does not change a list they hold.
-                DeviceListChnaged(this, new DeviceListChangedEventArgs() { DeviceList = _devices.ToList() });
+                DeviceListChanged(this, new DeviceListChangedEventArgs() { DeviceList = _devices.ToList() });
             }
         }
 

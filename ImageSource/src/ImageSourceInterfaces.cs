@@ -123,7 +123,7 @@ namespace ImageSource {
         /// Raised when capture devices appear or disappear; read Sources again afterwards rather
         /// than keeping an older enumeration.
         /// </summary>
-        event System.EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        event System.EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
         /// <summary>
         /// The name must be one of the strings listed in Sources; the context receives this
         /// source's image, device and property callbacks.

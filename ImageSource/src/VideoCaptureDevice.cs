@@ -41,7 +41,7 @@ namespace ImageSource
                     {
                         foreach (var f in _factories)
                         {
-                            f.DeviceListChnaged += (s, e) => { OnDeviceListChanged(e, f); };
+                            f.DeviceListChanged += (s, e) => { OnDeviceListChanged(e, f); };
                         }
                     }
                 }
