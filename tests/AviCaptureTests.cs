@@ -242,11 +242,11 @@ namespace Tests
 			Click("Start");
 			Assert.Equal(1, Answer(DialogResult.No, () => Choose("Video Format", "RGB32 (1024x768)")));
 			Assert.True(Recording);
-			Assert.Equal(new Size(640, 480), _form.Device.VideoFormatCurrrent);
+			Assert.Equal(new Size(640, 480), _form.Device.VideoFormatCurrent);
 
 			Assert.Equal(1, Answer(DialogResult.Yes, () => Choose("Video Format", "RGB32 (1024x768)")));
 			Assert.False(Recording);
-			Assert.Equal(new Size(1024, 768), _form.Device.VideoFormatCurrrent);
+			Assert.Equal(new Size(1024, 768), _form.Device.VideoFormatCurrent);
 		}
 
 		[Fact]

@@ -68,7 +68,7 @@ namespace Tests
 				dev.ImageReady += (s, e) => Interlocked.Increment(ref count);
 				using (var frame = NextFrame(dev))
 				{
-					Assert.Equal(dev.VideoFormatCurrrent, frame.Size);
+					Assert.Equal(dev.VideoFormatCurrent, frame.Size);
 					// the pattern's red band lies along the top
 					var top = frame.GetPixel(5, 3);
 					var bottom = frame.GetPixel(5, frame.Height - 4);
@@ -76,7 +76,7 @@ namespace Tests
 					Assert.True(bottom.G == bottom.R, bottom.ToString());
 				}
 				using (var snap = dev.SnapImage())
-					Assert.Equal(dev.VideoFormatCurrrent, snap.Size);
+					Assert.Equal(dev.VideoFormatCurrent, snap.Size);
 				dev.Stop();
 				Assert.False(dev.LiveVideoRunning);
 				int stopped = count;
@@ -101,7 +101,7 @@ namespace Tests
 				using (var dev = new VideoCaptureDevice(file))
 				using (var frame = NextFrame(dev))
 				{
-					Assert.Equal(new Size(24, 10), dev.VideoFormatCurrrent);
+					Assert.Equal(new Size(24, 10), dev.VideoFormatCurrent);
 					for (int y = 0; y < frame.Height; y++)
 						for (int x = 0; x < frame.Width; x++)
 							Assert.Equal(Color.FromArgb(x * 10, y * 20, 99).ToArgb(), frame.GetPixel(x, y).ToArgb());
@@ -119,7 +119,7 @@ namespace Tests
 			using (var dev = new VideoCaptureDevice(Camera))
 			{
 				Assert.Equal(new[] { "RGB32 (640x480)", "RGB32 (1024x768)", "RGB32 (1280x720)", "RGB32 (1280x960)" }, dev.VideoFormats);
-				Assert.Equal(new Size(640, 480), dev.VideoFormatCurrrent);
+				Assert.Equal(new Size(640, 480), dev.VideoFormatCurrent);
 				Assert.Equal(new[] { 60f, 30f, 15f, 7.5f }.Select(f => f.ToString()), dev.Framerates);
 
 				bool cancel = true;
@@ -132,7 +132,7 @@ namespace Tests
 
 				cancel = false;
 				dev.VideoFormat = "RGB32 (1024x768)";
-				Assert.Equal(new Size(1024, 768), dev.VideoFormatCurrrent);
+				Assert.Equal(new Size(1024, 768), dev.VideoFormatCurrent);
 				Assert.Contains(PropertyID.VideoFormat, changed);
 				// the larger format allows fewer frames a second
 				Assert.Equal(new[] { 30f, 15f, 7.5f }.Select(f => f.ToString()), dev.Framerates);
@@ -254,7 +254,7 @@ namespace Tests
 
 			using (var second = new VideoCaptureDevice(Camera))
 			using (var frame = NextFrame(second))
-				Assert.Equal(second.VideoFormatCurrrent, frame.Size);
+				Assert.Equal(second.VideoFormatCurrent, frame.Size);
 		}
 
 		[Fact]

@@ -130,7 +130,7 @@ namespace Tests
 		{
 			Choose("Device", Camera, _form);
 			Choose("Video Format", "RGB32 (1024x768)", _form);
-			Assert.Equal(new Size(1024, 768), _form.Device.VideoFormatCurrrent);
+			Assert.Equal(new Size(1024, 768), _form.Device.VideoFormatCurrent);
 			WaitFor(() => View.ImageSize == new Size(1024, 768));
 			// the frame rate list now holds the larger format's rates
 			var rates = Item<MenuListButton>("Frame Rate");

@@ -296,7 +296,7 @@ namespace ImageSource
         {
             var pID = e.PropertyID;
             // A new video format can change the available frame rates, norms and frame size, so
-            // the cached interfaces and VideoFormatCurrrent are rebuilt before subscribers are
+            // the cached interfaces and VideoFormatCurrent are rebuilt before subscribers are
             // told about the change.
             if (pID == PropertyID.VideoFormat)
             {
@@ -375,7 +375,7 @@ namespace ImageSource
 
             if (_pVideoformat != null)
             {
-                //convert to videoFormatCurrrent
+                //convert to videoFormatCurrent
                 //set videoFormat (width,height)
                 var s = VideoFormat.Split(' ');
                 if(s.Length>1)
@@ -386,7 +386,7 @@ namespace ImageSource
                     s = s[1].Split('x');
                     if (s.Length > 1)
                     {
-                        VideoFormatCurrrent = new Size(Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
+                        VideoFormatCurrent = new Size(Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
                     }
                 }
             }
@@ -394,7 +394,7 @@ namespace ImageSource
             else if (_source is BitmapImageSource)
             {
                 var source = ((BitmapImageSource)_source);
-                VideoFormatCurrrent = new Size(source.Size.Width, source.Size.Height);
+                VideoFormatCurrent = new Size(source.Size.Width, source.Size.Height);
             }
         }
         #endregion
@@ -433,7 +433,7 @@ namespace ImageSource
             get { return _pVideoformat.Values; }
         }
 
-        public Size VideoFormatCurrrent { get; private set; }
+        public Size VideoFormatCurrent { get; private set; }
 
         public string VideoFormat
         {

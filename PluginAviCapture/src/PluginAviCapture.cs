@@ -298,8 +298,8 @@ namespace PluginAviCapture
 						
 						//the output image will use the original color format
 						//so it can or better should be the same like the input image
-						int width = this.Context.Device.VideoFormatCurrrent.Width;
-						int height = this.Context.Device.VideoFormatCurrrent.Height;
+						int width = this.Context.Device.VideoFormatCurrent.Width;
+						int height = this.Context.Device.VideoFormatCurrent.Height;
 						
 						if(_aviBitmap != null)
 						{
@@ -479,9 +479,9 @@ namespace PluginAviCapture
 			try
 			{
 				Size size = 
-					this.Context.Device.VideoFormatCurrrent;
+					this.Context.Device.VideoFormatCurrent;
 				int width = size.Width;
-				int height = this.Context.Device.VideoFormatCurrrent.Height;
+				int height = this.Context.Device.VideoFormatCurrent.Height;
 				float fps = Convert.ToSingle(this.Context.Device.Framerate);
 				
 				if(_aviFile != null)

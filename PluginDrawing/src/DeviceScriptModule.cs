@@ -212,7 +212,7 @@ namespace PluginDrawing
         {
             // Returns 0 when there is no usable device, which scripts can test for.
             if (UnsafeContext.Device != null && UnsafeContext.Device.DeviceValid)
-                return UnsafeContext.Device.VideoFormatCurrrent.Width;
+                return UnsafeContext.Device.VideoFormatCurrent.Width;
             else
                 return 0;
         }
@@ -223,7 +223,7 @@ namespace PluginDrawing
         public override int DeviceHeight()
         {
             if (UnsafeContext.Device != null && UnsafeContext.Device.DeviceValid)
-                return UnsafeContext.Device.VideoFormatCurrrent.Height;
+                return UnsafeContext.Device.VideoFormatCurrent.Height;
             else
                 return 0;
         }

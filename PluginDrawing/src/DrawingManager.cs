@@ -72,7 +72,7 @@ namespace PluginDrawing
 
         public static void OnRestoreFromRelativeLocation()
         {
-            Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent;
+            Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrent;
 
             foreach (DrawingObject da in _objects)
             {
@@ -85,7 +85,7 @@ namespace PluginDrawing
         public static void OnStoreRelavicePositions()
         {
         	overlayEnabled = false;
-            Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent ;
+            Size size = PluginDrawing.UnsafeContext.Device.VideoFormatCurrent ;
             
             foreach (DrawingObject da in _objects)
             {

@@ -217,7 +217,7 @@ namespace PluginDrawing
             try
             {
                 // Returns 0 when there is no device or format. Any exception counts as no data.
-                sz = UnsafeContext.Device.VideoFormatCurrrent.Width;
+                sz = UnsafeContext.Device.VideoFormatCurrent.Width;
             }
             catch
             {
@@ -280,7 +280,7 @@ namespace PluginDrawing
 
             try
             {
-                sz = UnsafeContext.Device.VideoFormatCurrrent.Height;
+                sz = UnsafeContext.Device.VideoFormatCurrent.Height;
             }
             catch
             {

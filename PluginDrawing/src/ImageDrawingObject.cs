@@ -116,7 +116,7 @@ namespace PluginDrawing
             {
                 if (PluginDrawing.UnsafeContext.Device != null && PluginDrawing.UnsafeContext.Device.DeviceValid)
                 {
-                    Size videoSize = PluginDrawing.UnsafeContext.Device.VideoFormatCurrrent;
+                    Size videoSize = PluginDrawing.UnsafeContext.Device.VideoFormatCurrent;
                     int angle = (int)PluginDrawing.UnsafeContext.LiveViewAngle;
                     if (angle == 0 || angle == 180)
                         return new Size(videoSize.Width, videoSize.Height);

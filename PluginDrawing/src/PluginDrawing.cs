@@ -131,8 +131,8 @@ namespace PluginDrawing {
             switch (e.PropertyID) {
                 case ImageSource.PropertyID.VideoFormat:
                     DrawingManager.OnRestoreFromRelativeLocation();
-                    _deviceWidth = Context.Device.VideoFormatCurrrent.Width;
-                    _deviceHeight = Context.Device.VideoFormatCurrrent.Height;
+                    _deviceWidth = Context.Device.VideoFormatCurrent.Width;
+                    _deviceHeight = Context.Device.VideoFormatCurrent.Height;
 
                     _isReady = true;
                     break;
@@ -299,8 +299,8 @@ namespace PluginDrawing {
                 Context.Device.ImageReady += new EventHandler<ImageSource.ImageReadyEventArgs>(Device_ImageReady);
                 Context.Device.PropertyBeforeChange += new EventHandler<ImageSource.PropertyUpdateEventArgs>(Device_PropertyChange);
                 Context.Device.PropertyChanged += new EventHandler<ImageSource.PropertyUpdateEventArgs>(Device_PropertyChanged);
-                _deviceWidth = Context.Device.VideoFormatCurrrent.Width;
-                _deviceHeight = Context.Device.VideoFormatCurrrent.Height;
+                _deviceWidth = Context.Device.VideoFormatCurrent.Width;
+                _deviceHeight = Context.Device.VideoFormatCurrent.Height;
 
                 foreach (var s in LuaScriptManager.Items) {
                     LuaScriptManager.Update(s);

@@ -310,8 +310,8 @@ namespace PluginMeasurement
 
                         // The window is clipped to the frame, so near a border the buffer is
                         // smaller than 2×128.
-                        int endX = Math.Min(Context.Device.VideoFormatCurrrent.Width - 1, offsetX + width);
-                        int endY = Math.Min(Context.Device.VideoFormatCurrrent.Height - 1, offsetY + height);
+                        int endX = Math.Min(Context.Device.VideoFormatCurrent.Width - 1, offsetX + width);
+                        int endY = Math.Min(Context.Device.VideoFormatCurrent.Height - 1, offsetY + height);
 
                         // The buffer size is recomputed from the clipped bounds. Any size set
                         // earlier is only a starting value.
@@ -329,11 +329,11 @@ namespace PluginMeasurement
                                 byte* source = imageData.BytePtr;
                                 for (int y = 0; y < bufferHeight; ++y)
                                 {
-                                    if (startY + y <= Context.Device.VideoFormatCurrrent.Height - 1)
+                                    if (startY + y <= Context.Device.VideoFormatCurrent.Height - 1)
                                     {
                                         for (int x = 0; x < bufferWidth; ++x)
                                         {
-                                            if (startX + x <= Context.Device.VideoFormatCurrrent.Width - 1)
+                                            if (startX + x <= Context.Device.VideoFormatCurrent.Width - 1)
                                             {
                                                 // Copies the window row by row out of the cached
                                                 // frame. The source must be indexed with Stride, not
@@ -1407,7 +1407,7 @@ namespace PluginMeasurement
             {
                 if(Context.Device != null && Context.Device.DeviceValid)
                 {
-                    var size = Context.Device.VideoFormatCurrrent;
+                    var size = Context.Device.VideoFormatCurrent;
                     int angle = (int)Context.LiveViewAngle;
                     
                     if(angle == 0 || angle == 180)
