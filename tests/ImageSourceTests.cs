@@ -226,7 +226,7 @@ namespace Tests
 					brightness.Reset();
 					exposure.Reset();
 					auto.Reset();
-					dev.LoadDevieState(file);
+					dev.LoadDeviceState(file);
 
 					Assert.Equal("RGB32 (1280x960)", dev.VideoFormat);
 					Assert.Equal(40, brightness.Value);

@@ -683,7 +683,7 @@ namespace ImageSource
 
         /// <summary>
         /// Properties become elements named after their ID, with GUID attributes that
-        /// LoadDevieState uses for matching. Button elements and elements with a button interface
+        /// LoadDeviceState uses for matching. Button elements and elements with a button interface
         /// are skipped because they carry no state. Only each element's first interface is stored,
         /// as value text. An interface of another type is written with empty text.
         /// </summary>
@@ -729,7 +729,7 @@ namespace ImageSource
         /// value that fails to convert or is rejected by the device is ignored for that entry
         /// alone. A missing or malformed GUID attribute throws and stops the load.
         /// </summary>
-        public void LoadDevieState(string filename)
+        public void LoadDeviceState(string filename)
         {
             // Load the Xml document from a file  
             var doc = XDocument.Load(filename);
