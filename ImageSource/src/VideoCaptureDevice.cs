@@ -121,15 +121,15 @@ namespace ImageSource
                 if (_snapImage == true)
                 {
                     _snapImage = false;
-                    if (_lastSnapedImage != null) // free last image if necessary
+                    if (_lastSnappedImage != null) // free last image if necessary
                     {
-                        _lastSnapedImage.Dispose();
+                        _lastSnappedImage.Dispose();
                         // The previous bitmap holds unmanaged memory. Forcing a collection here
                         // releases it before the next full-size bitmap is allocated.
                         GC.Collect();
                         GC.WaitForPendingFinalizers();
                     }
-                    _lastSnapedImage = e.ImageDescriptor.CreateRGB32Bitmap();
+                    _lastSnappedImage = e.ImageDescriptor.CreateRGB32Bitmap();
                     _waitHandle.Set();
                 }
                 if (ImageReady != null)
@@ -227,8 +227,8 @@ namespace ImageSource
         private ImageSource _source; // wrapped device
         private volatile bool _snapImage = false;
         private ManualResetEventSlim _waitHandle = new ManualResetEventSlim();        
-        private Bitmap _lastSnapedImage = null;
-        private int _scanErrorCnt = 0;
+        private Bitmap _lastSnappedImage = null;
+        private int _snapErrorCnt = 0;
         ListValueInterface _pVideoformat;
         ListValueInterface _pFramerates;
         ListValueInterface _pVideonorm;
@@ -624,29 +624,29 @@ namespace ImageSource
             Bitmap image = null;
             try
             {
-                // After a timeout, _lastSnapedImage still holds the frame from an earlier snap, so
+                // After a timeout, _lastSnappedImage still holds the frame from an earlier snap, so
                 // a copy of that older image is returned. The result is null only if no snap has
                 // ever succeeded.
-                if (_lastSnapedImage != null)
+                if (_lastSnappedImage != null)
                 {
                     // A copy is handed out so the caller owns a bitmap that stays valid when
-                    // OnImageReady disposes and replaces _lastSnapedImage.
-                    image = new Bitmap(_lastSnapedImage);
+                    // OnImageReady disposes and replaces _lastSnappedImage.
+                    image = new Bitmap(_lastSnappedImage);
                 }
             }
             catch
             {
                 // A failed copy retries with a new snap. The counter allows three attempts in a
                 // row in total, and it resets once an image is obtained.
-                _scanErrorCnt++;
-                if (_scanErrorCnt < 3)
+                _snapErrorCnt++;
+                if (_snapErrorCnt < 3)
                 {
                     image = GetNextImage();
                 }
             }
             if (image != null)
             {
-                _scanErrorCnt = 0;
+                _snapErrorCnt = 0;
             }
             return image;
         }
@@ -663,11 +663,11 @@ namespace ImageSource
 
         #region IDisposable Members
 
-        private volatile bool _diposed = false;
+        private volatile bool _disposed = false;
 
         public void Dispose()
         {
-            if (!_diposed)
+            if (!_disposed)
             {
                 if (_source != null)
                 {
@@ -676,8 +676,8 @@ namespace ImageSource
                 // The no-images timer, the snap handle and the last snapped frame go with the source.
                 _timer?.Dispose();
                 _waitHandle.Dispose();
-                _lastSnapedImage?.Dispose();
-                _diposed = true;
+                _lastSnappedImage?.Dispose();
+                _disposed = true;
             }
         }
 
