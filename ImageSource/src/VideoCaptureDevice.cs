@@ -736,18 +736,18 @@ namespace ImageSource
             // Iterate over all XML elements and set the properties of the device accordingly 
             foreach (var elProperties in doc.Elements())
             {
-                var elProperty = elProperties.Elements();
-                foreach (var elProperty1 in elProperty)
+                var elPropertyList = elProperties.Elements();
+                foreach (var elProperty in elPropertyList)
                 {
-                    var name = elProperty1.Name.ToString();
-                    var propertyGuid = Guid.Parse(elProperty1.Attribute("Item").Value);
+                    var name = elProperty.Name.ToString();
+                    var propertyGuid = Guid.Parse(elProperty.Attribute("Item").Value);
 
-                    var elPropertyElement = elProperty1.Elements();
-                    foreach (var elPropertyElement1 in elPropertyElement)
+                    var elPropertyElementList = elProperty.Elements();
+                    foreach (var elPropertyElement in elPropertyElementList)
                     {
-                        var elementName = elPropertyElement1.Name.ToString();
-                        var elementGuid = Guid.Parse(elPropertyElement1.Attribute("Element").Value);
-                        var interfaceGuid = Guid.Parse(elPropertyElement1.Attribute("Interface").Value);
+                        var elementName = elPropertyElement.Name.ToString();
+                        var elementGuid = Guid.Parse(elPropertyElement.Attribute("Element").Value);
+                        var interfaceGuid = Guid.Parse(elPropertyElement.Attribute("Interface").Value);
 
                         // Get the property from the device with the same GUID than in the 
                         // Xml element 
@@ -775,25 +775,25 @@ namespace ImageSource
                                                     // Convert uses the current culture, so the file has
                                                     // to be read under the same number format it was
                                                     // written with.
-                                                    ifc.Value = Convert.ToDouble(elPropertyElement1.Value);
+                                                    ifc.Value = Convert.ToDouble(elPropertyElement.Value);
                                                     break;
                                                 } 
                                             case PropertyInterfaceID.Range:
                                                 {
                                                     var ifc = (RangeInterface)iface;
-                                                    ifc.Value = Convert.ToInt32(elPropertyElement1.Value);
+                                                    ifc.Value = Convert.ToInt32(elPropertyElement.Value);
                                                     break;
                                                 }
                                             case PropertyInterfaceID.Switch:
                                                 {
                                                     var ifc = (SwitchInterface)iface;
-                                                    ifc.Switch = Convert.ToBoolean(elPropertyElement1.Value);
+                                                    ifc.Switch = Convert.ToBoolean(elPropertyElement.Value);
                                                     break;
                                                 }
                                             case PropertyInterfaceID.MapStrings:
                                                 {
                                                     var ifc = (ListValueInterface)iface;
-                                                    ifc.Value = elPropertyElement1.Value;
+                                                    ifc.Value = elPropertyElement.Value;
                                                     break;
                                                 }
                                         }
