@@ -294,11 +294,10 @@ namespace ImageSource
 
         public void OnPropertyChanged(PropertyUpdateEventArgs e)
         {
-            var pID = e.PropertyID;
             // A new video format can change the available frame rates, norms and frame size, so
             // the cached interfaces and VideoFormatCurrent are rebuilt before subscribers are
             // told about the change.
-            if (pID == PropertyID.VideoFormat)
+            if (e.PropertyID == PropertyID.VideoFormat)
             {
                 PrepareDevice();
             }
