@@ -34,9 +34,9 @@ namespace ImageSource
             _eventContext.OnDevicePrepare();
 
 			// Properties are built from this control, so the device must be set before
-			// InitPorperties runs.
+			// InitProperties runs.
 			SetInternalDevice(name);
-            InitPorperties();
+            InitProperties();
 
             _eventContext.OnDevicePrepared();
         }
@@ -144,13 +144,13 @@ namespace ImageSource
 
             // Frames come through this filter's ImageAvailable event, not through the control's
             // own event.
-            var filterContaner = new FrameFilterContainer();
-            sink.FrameFilters.Add(_ic.FrameFilterCreate(filterContaner));
+            var filterContainer = new FrameFilterContainer();
+            sink.FrameFilters.Add(_ic.FrameFilterCreate(filterContainer));
 
-            filterContaner.ImageAvailable += new EventHandler<ImageReadyEventArgs>(_ic_ImageAvailable);
+            filterContainer.ImageAvailable += new EventHandler<ImageReadyEventArgs>(_ic_ImageAvailable);
         }
 
-        private void InitPorperties()
+        private void InitProperties()
         {
             _properties = ICPropertyFactory.CreateProperties(this);
             foreach (var ep in _properties)
@@ -159,7 +159,7 @@ namespace ImageSource
                 {
                     foreach (var pi in pe.Interfaces)
                     {
-                        pi.PropertyBeforeChange += new EventHandler<PropertyUpdateEventArgs>(itf_PropertyChange);
+                        pi.PropertyBeforeChange += new EventHandler<PropertyUpdateEventArgs>(itf_PropertyBeforeChange);
                         pi.PropertyChanged += new EventHandler<PropertyUpdateEventArgs>(itf_PropertyChanged);
                         pi.PropertyChanging += new EventHandler<PropertyUpdateEventArgs>(itf_PropertyChanging);
                         pi.PropertyInvalid += new EventHandler<PropertyUpdateEventArgs>(itf_PropertyInvalid);
@@ -183,7 +183,7 @@ namespace ImageSource
             _eventContext.OnPropertyChanged(e);
         }
 
-        private void itf_PropertyChange(object sender, PropertyUpdateEventArgs e)
+        private void itf_PropertyBeforeChange(object sender, PropertyUpdateEventArgs e)
         {
             _eventContext.OnPropertyBeforeChange(e);
         }
