@@ -24,7 +24,7 @@ namespace ImageSource
         /// Matched case-insensitively as a substring of the device name, so any device whose name
         /// contains "mc4" is left out of the list.
         /// </summary>
-        private List<string> IngonreList = new List<string>() { "mc4" };
+        private List<string> IgnoreList = new List<string>() { "mc4" };
 
         public ICImageSourceFactory()
             : base()
@@ -65,7 +65,7 @@ namespace ImageSource
                 {
                     try
                     {
-                        if (IngonreList.Any(s => device.Name.ToUpper().Contains(s.ToUpper())))
+                        if (IgnoreList.Any(s => device.Name.ToUpper().Contains(s.ToUpper())))
                             continue;
                         var serial = string.Empty;
                         // Selecting the device on the shared control is the only way here to read
