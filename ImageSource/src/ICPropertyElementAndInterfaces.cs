@@ -138,10 +138,10 @@ namespace ImageSource
     {
         public VCDRangeProperty VCDRangeInterface { get; private set; }
 
-        public ICRangeInterface(PropertyElement element, PropertyInterfaceID id, VCDRangeProperty vccdRangeItf)
-            : base(element, id, vccdRangeItf)
+        public ICRangeInterface(PropertyElement element, PropertyInterfaceID id, VCDRangeProperty vcdRangeItf)
+            : base(element, id, vcdRangeItf)
         {
-            this.VCDRangeInterface = vccdRangeItf;
+            this.VCDRangeInterface = vcdRangeItf;
             Update();
         }
 
@@ -223,7 +223,7 @@ namespace ImageSource
 
     public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluteValueInterface
     {
-        public VCDAbsoluteValueProperty VCDRAbsInterface
+        public VCDAbsoluteValueProperty VCDAbsInterface
         {
             get;
             private set;
@@ -231,7 +231,7 @@ namespace ImageSource
         public ICAbsoluteValueInterface(PropertyElement element, PropertyInterfaceID id, VCDAbsoluteValueProperty vcdAbsValItf)
             : base(element, id, vcdAbsValItf)
         {
-            this.VCDRAbsInterface = vcdAbsValItf;
+            this.VCDAbsInterface = vcdAbsValItf;
             Update();
         }
 
@@ -240,10 +240,10 @@ namespace ImageSource
             base.Update();
             try
             {
-                _value = VCDRAbsInterface.Value;
-                _min = VCDRAbsInterface.RangeMin;
-                _max = VCDRAbsInterface.RangeMax;
-                _default = VCDRAbsInterface.Default;
+                _value = VCDAbsInterface.Value;
+                _min = VCDAbsInterface.RangeMin;
+                _max = VCDAbsInterface.RangeMax;
+                _default = VCDAbsInterface.Default;
             }
             catch
             {
@@ -258,14 +258,14 @@ namespace ImageSource
 
         public string Unit
         {
-            get { return VCDRAbsInterface.DimType; }
+            get { return VCDAbsInterface.DimType; }
         }
 
         public AbsoluteValueDimFunction DimFunction
         {
             get
             {
-                switch (VCDRAbsInterface.DimFunction)
+                switch (VCDAbsInterface.DimFunction)
                 {
                     case AbsDimFunction.Linear:
                         return AbsoluteValueDimFunction.Linear;
@@ -292,7 +292,7 @@ namespace ImageSource
                         var arg = OnPropertyChange();
                         if (arg.Cancel)
                             return;
-                        VCDRAbsInterface.Value = value;
+                        VCDAbsInterface.Value = value;
                         _value = value;
                         OnPropertyChanged();
                     }
