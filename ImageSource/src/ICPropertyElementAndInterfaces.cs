@@ -44,9 +44,9 @@ namespace ImageSource
         /// </summary>
         private static string GetElementName(string key)
         {
-            var tmp = key.Replace('-', '_');
-            tmp = tmp.Replace(' ', '_');
-            return Localization.ResourceManager.GetString("PropertyElementIDStr_" + tmp);
+            var name = key.Replace('-', '_');
+            name = name.Replace(' ', '_');
+            return Localization.ResourceManager.GetString("PropertyElementIDStr_" + name);
         }
 
         public ICPropertyElement(Property property, BRARERIX.Imaging.VCDPropertyElement element)
@@ -72,17 +72,17 @@ namespace ImageSource
 
             // Creates one wrapper for each known interface the device element has. Unknown
             // interface kinds are dropped.
-            var ifas = ICPropertyFactory.InterfaceIDs.Where(keyValue => element.FindInterface(keyValue.Key) != null).
+            var interfaces = ICPropertyFactory.InterfaceIDs.Where(keyValue => element.FindInterface(keyValue.Key) != null).
                 Select(keyValue => (ICPropertyInterface)Activator.CreateInstance(IDMap[keyValue.Value], this, keyValue.Value, element.FindInterface(keyValue.Key))).
                 ToList();
 
             // Orders the interfaces by the numeric value of their ID enum, so the order is stable
             // whatever order the device reports them in.
-            ifas.Sort((a, b) => (int)Convert.ChangeType(a.ID, a.ID.GetTypeCode()) - (int)Convert.ChangeType(b.ID, b.ID.GetTypeCode()));
+            interfaces.Sort((a, b) => (int)Convert.ChangeType(a.ID, a.ID.GetTypeCode()) - (int)Convert.ChangeType(b.ID, b.ID.GetTypeCode()));
 
 
 
-            this.Interfaces = ifas;
+            this.Interfaces = interfaces;
         }
 
         public ICPropertyElement(Property property, PropertyElementID id, IEnumerable<PropertyInterface> interfaces, Guid guid)
