@@ -155,7 +155,7 @@ namespace ImageSource
                 // are kept unchanged.
                 if (_source.DeviceValid && _source.IC.VideoNormAvailable)
                 {
-                    _values = _source.IC.VideoNorms.Select<VideoNorm, string>(fps => fps.Name).ToList();
+                    _values = _source.IC.VideoNorms.Select<VideoNorm, string>(norm => norm.Name).ToList();
                     // The first reported norm becomes the default; Reset then applies it to the
                     // device right away.
                     _default = _source.IC.VideoNorms[0].Name;
