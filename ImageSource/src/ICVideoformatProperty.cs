@@ -207,7 +207,7 @@ namespace ImageSource
                     {
                         return new VideoFormat()
                         {
-                            BinninFactor = fmt.BinningFactorVertical,
+                            BinningFactor = fmt.BinningFactorVertical,
                             Width = fmt.Width,
                             Height = fmt.Height,
                             Name = fmt.FrameType.Name,

@@ -169,7 +169,7 @@ namespace ImageSource
         /// <summary>
         /// Binning factor
         /// </summary>
-        public int BinninFactor;
+        public int BinningFactor;
         /// <summary>
         /// Pixelformat
         /// </summary>
