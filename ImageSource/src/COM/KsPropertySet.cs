@@ -31,7 +31,7 @@ namespace ImageSource.COM
             // The size is the marshalled size of the struct, which can differ from its managed
             // size.
             int bufferSize = System.Runtime.InteropServices.Marshal.SizeOf(buffer);
-            object objBuffer = (object)buffer;
+            object objBuffer = buffer;
 
             int retBytes;
             ps.Get(ref guid, id, objBuffer, bufferSize, objBuffer, bufferSize, out retBytes);
@@ -47,7 +47,7 @@ namespace ImageSource.COM
         {
             TStruct buffer = default(TStruct);
             var bufferSize = System.Runtime.InteropServices.Marshal.SizeOf(buffer);
-            object objBuffer = (object)buffer;
+            object objBuffer = buffer;
 
             int retBytes;
             ps.Get(ref guid, id, objBuffer, bufferSize, objBuffer, bufferSize, out retBytes);
@@ -61,7 +61,7 @@ namespace ImageSource.COM
         public static void Set<TStruct>(IKSPropertySet ps, Guid guid, int id, TStruct buffer)
         {
             var bufferSize = System.Runtime.InteropServices.Marshal.SizeOf(buffer);
-            object objBuffer = (object)buffer;
+            object objBuffer = buffer;
             ps.Set(ref guid, id, objBuffer, bufferSize, objBuffer, bufferSize);
         }        
     }
