@@ -396,7 +396,7 @@ namespace ImageSource
                 _values = VCDMapStringsProperty.Strings.ToList();
                 // The default value is an index into Strings, read through the range view of the
                 // same property.
-                _default = VCDMapStringsProperty.Strings[((VCDRangeProperty)VCDMapStringsProperty).Default];
+                _default = VCDMapStringsProperty.Strings[VCDMapStringsProperty.Default];
                 _value = VCDMapStringsProperty.String;
             }
             catch (Exception ex)
