@@ -142,8 +142,7 @@ namespace ImageSource
                     {
                         // Reads UTF-16 up to the first zero character; a name that fills all 128
                         // bytes has no terminator within the buffer.
-                        string name = Marshal.PtrToStringUni((IntPtr)buf);
-                        return name;
+                        return Marshal.PtrToStringUni((IntPtr)buf);
                     }
                 }
             }
@@ -154,8 +153,7 @@ namespace ImageSource
                 {
                     fixed (byte* buf = _vendorNameBuffer)
                     {
-                        string name = Marshal.PtrToStringUni((IntPtr)buf);
-                        return name;
+                        return Marshal.PtrToStringUni((IntPtr)buf);
                     }
                 }
             }
