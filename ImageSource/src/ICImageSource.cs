@@ -153,9 +153,9 @@ namespace ImageSource
         private void InitProperties()
         {
             _properties = ICPropertyFactory.CreateProperties(this);
-            foreach (var ep in _properties)
+            foreach (var property in _properties)
             {
-                foreach (var pe in ep.Elements)
+                foreach (var pe in property.Elements)
                 {
                     foreach (var pi in pe.Interfaces)
                     {
