@@ -133,9 +133,9 @@ namespace ImageSource
                 // the enumeration finishes or is disposed.
                 lock (_deviceListLock)
                 {
-                    foreach (var k in _devices)
+                    foreach (var device in _devices)
                     {
-                        yield return k;
+                        yield return device;
                     }
                 }
             }
