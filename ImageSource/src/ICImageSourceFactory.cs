@@ -24,7 +24,7 @@ namespace ImageSource
         /// Matched case-insensitively as a substring of the device name, so any device whose name
         /// contains "mc4" is left out of the list.
         /// </summary>
-        private List<string> IngonreList = new List<string>() { "mc4" };
+        private List<string> IgnoreList = new List<string>() { "mc4" };
 
         public ICImageSourceFactory()
             : base()
@@ -41,14 +41,14 @@ namespace ImageSource
                 };
         }
 
-        public event EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        public event EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
 
         protected void OnDeviceListChanged()
         {
-            if (DeviceListChnaged != null)
+            if (DeviceListChanged != null)
             {
                 // Hands subscribers a copy, so a later rebuild does not change a list they hold.
-                DeviceListChnaged(this, new DeviceListChangedEventArgs() { DeviceList = _devices.ToList() });
+                DeviceListChanged(this, new DeviceListChangedEventArgs() { DeviceList = _devices.ToList() });
             }
         }
 
@@ -65,7 +65,7 @@ namespace ImageSource
                 {
                     try
                     {
-                        if (IngonreList.Any(s => device.Name.ToUpper().Contains(s.ToUpper())))
+                        if (IgnoreList.Any(s => device.Name.ToUpper().Contains(s.ToUpper())))
                             continue;
                         var serial = string.Empty;
                         // Selecting the device on the shared control is the only way here to read
@@ -133,9 +133,9 @@ namespace ImageSource
                 // the enumeration finishes or is disposed.
                 lock (_deviceListLock)
                 {
-                    foreach (var k in _devices)
+                    foreach (var device in _devices)
                     {
-                        yield return k;
+                        yield return device;
                     }
                 }
             }

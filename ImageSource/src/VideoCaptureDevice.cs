@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using Tracker.Util;
 using System.IO;
 
 namespace ImageSource
@@ -42,7 +41,7 @@ namespace ImageSource
                     {
                         foreach (var f in _factories)
                         {
-                            f.DeviceListChnaged += (s, e) => { OnDeviceListChanged(e, f); };
+                            f.DeviceListChanged += (s, e) => { OnDeviceListChanged(e, f); };
                         }
                     }
                 }
@@ -122,15 +121,15 @@ namespace ImageSource
                 if (_snapImage == true)
                 {
                     _snapImage = false;
-                    if (_lastSnapedImage != null) // free last image if necessary
+                    if (_lastSnappedImage != null) // free last image if necessary
                     {
-                        _lastSnapedImage.Dispose();
+                        _lastSnappedImage.Dispose();
                         // The previous bitmap holds unmanaged memory. Forcing a collection here
                         // releases it before the next full-size bitmap is allocated.
                         GC.Collect();
                         GC.WaitForPendingFinalizers();
                     }
-                    _lastSnapedImage = e.ImageDescriptor.CreateRGB32Bitmap();
+                    _lastSnappedImage = e.ImageDescriptor.CreateRGB32Bitmap();
                     _waitHandle.Set();
                 }
                 if (ImageReady != null)
@@ -228,8 +227,8 @@ namespace ImageSource
         private ImageSource _source; // wrapped device
         private volatile bool _snapImage = false;
         private ManualResetEventSlim _waitHandle = new ManualResetEventSlim();        
-        private Bitmap _lastSnapedImage = null;
-        private int _scanErrorCnt = 0;
+        private Bitmap _lastSnappedImage = null;
+        private int _snapErrorCnt = 0;
         ListValueInterface _pVideoformat;
         ListValueInterface _pFramerates;
         ListValueInterface _pVideonorm;
@@ -295,11 +294,10 @@ namespace ImageSource
 
         public void OnPropertyChanged(PropertyUpdateEventArgs e)
         {
-            var pID = e.PropertyID;
             // A new video format can change the available frame rates, norms and frame size, so
-            // the cached interfaces and VideoFormatCurrrent are rebuilt before subscribers are
+            // the cached interfaces and VideoFormatCurrent are rebuilt before subscribers are
             // told about the change.
-            if (pID == PropertyID.VideoFormat)
+            if (e.PropertyID == PropertyID.VideoFormat)
             {
                 PrepareDevice();
             }
@@ -376,7 +374,7 @@ namespace ImageSource
 
             if (_pVideoformat != null)
             {
-                //convert to videoFormatCurrrent
+                //convert to videoFormatCurrent
                 //set videoFormat (width,height)
                 var s = VideoFormat.Split(' ');
                 if(s.Length>1)
@@ -387,7 +385,7 @@ namespace ImageSource
                     s = s[1].Split('x');
                     if (s.Length > 1)
                     {
-                        VideoFormatCurrrent = new Size(Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
+                        VideoFormatCurrent = new Size(Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
                     }
                 }
             }
@@ -395,7 +393,7 @@ namespace ImageSource
             else if (_source is BitmapImageSource)
             {
                 var source = ((BitmapImageSource)_source);
-                VideoFormatCurrrent = new Size(source.Size.Width, source.Size.Height);
+                VideoFormatCurrent = new Size(source.Size.Width, source.Size.Height);
             }
         }
         #endregion
@@ -434,7 +432,7 @@ namespace ImageSource
             get { return _pVideoformat.Values; }
         }
 
-        public Size VideoFormatCurrrent { get; private set; }
+        public Size VideoFormatCurrent { get; private set; }
 
         public string VideoFormat
         {
@@ -625,29 +623,29 @@ namespace ImageSource
             Bitmap image = null;
             try
             {
-                // After a timeout, _lastSnapedImage still holds the frame from an earlier snap, so
+                // After a timeout, _lastSnappedImage still holds the frame from an earlier snap, so
                 // a copy of that older image is returned. The result is null only if no snap has
                 // ever succeeded.
-                if (_lastSnapedImage != null)
+                if (_lastSnappedImage != null)
                 {
                     // A copy is handed out so the caller owns a bitmap that stays valid when
-                    // OnImageReady disposes and replaces _lastSnapedImage.
-                    image = new Bitmap(_lastSnapedImage);
+                    // OnImageReady disposes and replaces _lastSnappedImage.
+                    image = new Bitmap(_lastSnappedImage);
                 }
             }
             catch
             {
                 // A failed copy retries with a new snap. The counter allows three attempts in a
                 // row in total, and it resets once an image is obtained.
-                _scanErrorCnt++;
-                if (_scanErrorCnt < 3)
+                _snapErrorCnt++;
+                if (_snapErrorCnt < 3)
                 {
                     image = GetNextImage();
                 }
             }
             if (image != null)
             {
-                _scanErrorCnt = 0;
+                _snapErrorCnt = 0;
             }
             return image;
         }
@@ -664,11 +662,11 @@ namespace ImageSource
 
         #region IDisposable Members
 
-        private volatile bool _diposed = false;
+        private volatile bool _disposed = false;
 
         public void Dispose()
         {
-            if (!_diposed)
+            if (!_disposed)
             {
                 if (_source != null)
                 {
@@ -677,14 +675,14 @@ namespace ImageSource
                 // The no-images timer, the snap handle and the last snapped frame go with the source.
                 _timer?.Dispose();
                 _waitHandle.Dispose();
-                _lastSnapedImage?.Dispose();
-                _diposed = true;
+                _lastSnappedImage?.Dispose();
+                _disposed = true;
             }
         }
 
         /// <summary>
         /// Properties become elements named after their ID, with GUID attributes that
-        /// LoadDevieState uses for matching. Button elements and elements with a button interface
+        /// LoadDeviceState uses for matching. Button elements and elements with a button interface
         /// are skipped because they carry no state. Only each element's first interface is stored,
         /// as value text. An interface of another type is written with empty text.
         /// </summary>
@@ -714,7 +712,7 @@ namespace ImageSource
                               new XAttribute("Interface", i.Guid.ToString()),         // Interface GUID
 
                               i is RangeInterface ? ((RangeInterface)i).Value.ToString() :              // The value of the RangeInterface
-                              i is AbsoluetValueInterface ? ((AbsoluetValueInterface)i).Value.ToString() :  // The value of the AbsoluteValueInterface
+                              i is AbsoluteValueInterface ? ((AbsoluteValueInterface)i).Value.ToString() :  // The value of the AbsoluteValueInterface
                               i is SwitchInterface ? ((SwitchInterface)i).Switch.ToString() :           // The value if the SwitchInterface
                               i is ListValueInterface ? ((ListValueInterface)i).Value.ToString() :		// The current String of the list
                               "")))                                                                 // No possible interface
@@ -730,25 +728,25 @@ namespace ImageSource
         /// value that fails to convert or is rejected by the device is ignored for that entry
         /// alone. A missing or malformed GUID attribute throws and stops the load.
         /// </summary>
-        public void LoadDevieState(string filename)
+        public void LoadDeviceState(string filename)
         {
             // Load the Xml document from a file  
             var doc = XDocument.Load(filename);
             // Iterate over all XML elements and set the properties of the device accordingly 
             foreach (var elProperties in doc.Elements())
             {
-                var elProperty = elProperties.Elements();
-                foreach (var elProperty1 in elProperty)
+                var elPropertyList = elProperties.Elements();
+                foreach (var elProperty in elPropertyList)
                 {
-                    var name = elProperty1.Name.ToString();
-                    var propertyGuid = Guid.Parse(elProperty1.Attribute("Item").Value);
+                    var name = elProperty.Name.ToString();
+                    var propertyGuid = Guid.Parse(elProperty.Attribute("Item").Value);
 
-                    var elPropertyElement = elProperty1.Elements();
-                    foreach (var elPropertyElement1 in elPropertyElement)
+                    var elPropertyElementList = elProperty.Elements();
+                    foreach (var elPropertyElement in elPropertyElementList)
                     {
-                        var elementName = elPropertyElement1.Name.ToString();
-                        var elementGuid = Guid.Parse(elPropertyElement1.Attribute("Element").Value);
-                        var interfaceGuid = Guid.Parse(elPropertyElement1.Attribute("Interface").Value);
+                        var elementName = elPropertyElement.Name.ToString();
+                        var elementGuid = Guid.Parse(elPropertyElement.Attribute("Element").Value);
+                        var interfaceGuid = Guid.Parse(elPropertyElement.Attribute("Interface").Value);
 
                         // Get the property from the device with the same GUID than in the 
                         // Xml element 
@@ -772,29 +770,29 @@ namespace ImageSource
                                         {
                                             case PropertyInterfaceID.AbsoluteValue:
                                                 {
-                                                    var ifc = (AbsoluetValueInterface)iface;
+                                                    var ifc = (AbsoluteValueInterface)iface;
                                                     // Convert uses the current culture, so the file has
                                                     // to be read under the same number format it was
                                                     // written with.
-                                                    ifc.Value = Convert.ToDouble(elPropertyElement1.Value);
+                                                    ifc.Value = Convert.ToDouble(elPropertyElement.Value);
                                                     break;
                                                 } 
                                             case PropertyInterfaceID.Range:
                                                 {
                                                     var ifc = (RangeInterface)iface;
-                                                    ifc.Value = Convert.ToInt32(elPropertyElement1.Value);
+                                                    ifc.Value = Convert.ToInt32(elPropertyElement.Value);
                                                     break;
                                                 }
                                             case PropertyInterfaceID.Switch:
                                                 {
                                                     var ifc = (SwitchInterface)iface;
-                                                    ifc.Switch = Convert.ToBoolean(elPropertyElement1.Value);
+                                                    ifc.Switch = Convert.ToBoolean(elPropertyElement.Value);
                                                     break;
                                                 }
                                             case PropertyInterfaceID.MapStrings:
                                                 {
                                                     var ifc = (ListValueInterface)iface;
-                                                    ifc.Value = elPropertyElement1.Value;
+                                                    ifc.Value = elPropertyElement.Value;
                                                     break;
                                                 }
                                         }

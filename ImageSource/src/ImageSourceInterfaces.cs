@@ -8,7 +8,7 @@ using System.Windows.Forms;
 // Ignore Visual Studio warnings
 #pragma warning disable 3021, 1591
 namespace ImageSource {
-    public interface AbsoluetValueInterface : PropertyInterface {
+    public interface AbsoluteValueInterface : PropertyInterface {
         System.Double Value { get; set; }
         System.Double Minimum { get; }
         System.Double Maximum { get; }
@@ -123,7 +123,7 @@ namespace ImageSource {
         /// Raised when capture devices appear or disappear; read Sources again afterwards rather
         /// than keeping an older enumeration.
         /// </summary>
-        event System.EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
+        event System.EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
         /// <summary>
         /// The name must be one of the strings listed in Sources; the context receives this
         /// source's image, device and property callbacks.

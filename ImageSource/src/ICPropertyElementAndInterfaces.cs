@@ -44,9 +44,9 @@ namespace ImageSource
         /// </summary>
         private static string GetElementName(string key)
         {
-            var tmp = key.Replace('-', '_');
-            tmp = tmp.Replace(' ', '_');
-            return Localization.ResourceManager.GetString("PropertyElementIDStr_" + tmp);
+            var name = key.Replace('-', '_');
+            name = name.Replace(' ', '_');
+            return Localization.ResourceManager.GetString("PropertyElementIDStr_" + name);
         }
 
         public ICPropertyElement(Property property, BRARERIX.Imaging.VCDPropertyElement element)
@@ -72,17 +72,17 @@ namespace ImageSource
 
             // Creates one wrapper for each known interface the device element has. Unknown
             // interface kinds are dropped.
-            var ifas = ICPropertyFactory.InterfaceIDs.Where(keyValue => element.FindInterface(keyValue.Key) != null).
+            var interfaces = ICPropertyFactory.InterfaceIDs.Where(keyValue => element.FindInterface(keyValue.Key) != null).
                 Select(keyValue => (ICPropertyInterface)Activator.CreateInstance(IDMap[keyValue.Value], this, keyValue.Value, element.FindInterface(keyValue.Key))).
                 ToList();
 
             // Orders the interfaces by the numeric value of their ID enum, so the order is stable
             // whatever order the device reports them in.
-            ifas.Sort((a, b) => (int)Convert.ChangeType(a.ID, a.ID.GetTypeCode()) - (int)Convert.ChangeType(b.ID, b.ID.GetTypeCode()));
+            interfaces.Sort((a, b) => (int)Convert.ChangeType(a.ID, a.ID.GetTypeCode()) - (int)Convert.ChangeType(b.ID, b.ID.GetTypeCode()));
 
 
 
-            this.Interfaces = ifas;
+            this.Interfaces = interfaces;
         }
 
         public ICPropertyElement(Property property, PropertyElementID id, IEnumerable<PropertyInterface> interfaces, Guid guid)
@@ -138,10 +138,10 @@ namespace ImageSource
     {
         public VCDRangeProperty VCDRangeInterface { get; private set; }
 
-        public ICRangeInterface(PropertyElement element, PropertyInterfaceID id, VCDRangeProperty vccdRangeItf)
-            : base(element, id, vccdRangeItf)
+        public ICRangeInterface(PropertyElement element, PropertyInterfaceID id, VCDRangeProperty vcdRangeItf)
+            : base(element, id, vcdRangeItf)
         {
-            this.VCDRangeInterface = vccdRangeItf;
+            this.VCDRangeInterface = vcdRangeItf;
             Update();
         }
 
@@ -221,9 +221,9 @@ namespace ImageSource
         #endregion
     }
 
-    public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluetValueInterface
+    public class ICAbsoluteValueInterface : ICVCDPropertyInterface, AbsoluteValueInterface
     {
-        public VCDAbsoluteValueProperty VCDRAbsInterface
+        public VCDAbsoluteValueProperty VCDAbsInterface
         {
             get;
             private set;
@@ -231,7 +231,7 @@ namespace ImageSource
         public ICAbsoluteValueInterface(PropertyElement element, PropertyInterfaceID id, VCDAbsoluteValueProperty vcdAbsValItf)
             : base(element, id, vcdAbsValItf)
         {
-            this.VCDRAbsInterface = vcdAbsValItf;
+            this.VCDAbsInterface = vcdAbsValItf;
             Update();
         }
 
@@ -240,10 +240,10 @@ namespace ImageSource
             base.Update();
             try
             {
-                _value = VCDRAbsInterface.Value;
-                _min = VCDRAbsInterface.RangeMin;
-                _max = VCDRAbsInterface.RangeMax;
-                _default = VCDRAbsInterface.Default;
+                _value = VCDAbsInterface.Value;
+                _min = VCDAbsInterface.RangeMin;
+                _max = VCDAbsInterface.RangeMax;
+                _default = VCDAbsInterface.Default;
             }
             catch
             {
@@ -258,14 +258,14 @@ namespace ImageSource
 
         public string Unit
         {
-            get { return VCDRAbsInterface.DimType; }
+            get { return VCDAbsInterface.DimType; }
         }
 
         public AbsoluteValueDimFunction DimFunction
         {
             get
             {
-                switch (VCDRAbsInterface.DimFunction)
+                switch (VCDAbsInterface.DimFunction)
                 {
                     case AbsDimFunction.Linear:
                         return AbsoluteValueDimFunction.Linear;
@@ -292,7 +292,7 @@ namespace ImageSource
                         var arg = OnPropertyChange();
                         if (arg.Cancel)
                             return;
-                        VCDRAbsInterface.Value = value;
+                        VCDAbsInterface.Value = value;
                         _value = value;
                         OnPropertyChanged();
                     }
@@ -396,7 +396,7 @@ namespace ImageSource
                 _values = VCDMapStringsProperty.Strings.ToList();
                 // The default value is an index into Strings, read through the range view of the
                 // same property.
-                _default = VCDMapStringsProperty.Strings[((VCDRangeProperty)VCDMapStringsProperty).Default];
+                _default = VCDMapStringsProperty.Strings[VCDMapStringsProperty.Default];
                 _value = VCDMapStringsProperty.String;
             }
             catch (Exception ex)
