@@ -14,7 +14,7 @@ namespace ScrollZoomWindow
     {
         public const float MaxZoom = 32f;
 
-        public event EventHandler DisplayPramsChanged;
+        public event EventHandler DisplayParamsChanged;
 
         private Size _imageSize;
         private Size _clientSize = new Size(1, 1);
@@ -141,7 +141,7 @@ namespace ScrollZoomWindow
             float maxX = Math.Max(0f, (data.Width * _zoom - _clientSize.Width) / 2f);
             float maxY = Math.Max(0f, (data.Height * _zoom - _clientSize.Height) / 2f);
             _origin = new PointF(Math.Max(-maxX, Math.Min(maxX, _origin.X)), Math.Max(-maxY, Math.Min(maxY, _origin.Y)));
-            DisplayPramsChanged?.Invoke(this, EventArgs.Empty);
+            DisplayParamsChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace ScrollZoomWindow
         public event EventHandler<OverlayUpdateEventArgs> OverlayUpdate;
         /// <summary>
         /// Raised by the VFlip and HFlip setters and whenever the controller raises
-        /// DisplayPramsChanged.
+        /// DisplayParamsChanged.
         /// </summary>
         public event EventHandler DisplayParamsChanged;
 
@@ -148,7 +148,7 @@ namespace ScrollZoomWindow
 
             _controller = new ScrollZoomController(this);
             _controller.ImageSize = new Size(256, 256);
-            _controller.DisplayPramsChanged += new EventHandler(_controller_DisplayPramsChanged);
+            _controller.DisplayParamsChanged += new EventHandler(_controller_DisplayParamsChanged);
 
             VFlip = false;
             HFlip = false;
@@ -196,7 +196,7 @@ namespace ScrollZoomWindow
             }
         }
 
-        void _controller_DisplayPramsChanged(object sender, EventArgs e)
+        void _controller_DisplayParamsChanged(object sender, EventArgs e)
         {
             OnDisplayParamsChanged();
         }
