@@ -215,8 +215,8 @@ namespace ScrollZoomWindow
 
         void control_ParentChanged(object sender, EventArgs e)
         {
-            MouseWheel -= new MouseEventHandler(parent_MouseWheel);
-            MouseWheel += new MouseEventHandler(parent_MouseWheel);
+            MouseWheel -= new MouseEventHandler(control_MouseWheel);
+            MouseWheel += new MouseEventHandler(control_MouseWheel);
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace ScrollZoomWindow
         /// by 1.2, a negative one by 1/1.2; a zero delta leaves the zoom unchanged but still raises
         /// ZoomChanged.
         /// </summary>
-        void parent_MouseWheel(object sender, MouseEventArgs e)
+        void control_MouseWheel(object sender, MouseEventArgs e)
         {
             Point containerPoint = e.Location;
 
