@@ -246,7 +246,7 @@ namespace ScrollZoomWindow
             Cursor.Position = PointToScreen(_controller.WindowPointFromDataPoint(dataPoint).Round());
             // Restores the zoom label to full alpha so the timer shows the new percentage and
             // fades it out.
-            UpdateZoomTexture();
+            ShowZoomInfo();
         }
 
         void control_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -636,7 +636,7 @@ namespace ScrollZoomWindow
         public void Init()
         {
             CreateRenderer();
-            UpdateZoomTexture();
+            ShowZoomInfo();
         }
 
         /// <summary>
@@ -834,7 +834,7 @@ namespace ScrollZoomWindow
             {
                 _controller.ZoomFactor = value;
 
-                UpdateZoomTexture();
+                ShowZoomInfo();
 
                 if (ZoomChanged != null)
                 {
@@ -1107,7 +1107,7 @@ namespace ScrollZoomWindow
         /// <summary>
         /// Setting alpha to 1 restarts the fade that the timer drives.
         /// </summary>
-        private void UpdateZoomTexture()
+        private void ShowZoomInfo()
         {
             _lblZoomInfo.Alpha = 1;
         }
