@@ -478,11 +478,11 @@ namespace ScrollZoomWindow
                     _loadingInfo.Visible = false;
                     _lblStateInfo.Visible = false;
 
-                    PointF origin = new PointF((float)Size.Width / 2, (float)Size.Height / 2);
+                    PointF center = new PointF((float)Size.Width / 2, (float)Size.Height / 2);
                     // Flips are drawn by negating the zoom on one axis; HFlip with zoom 1.5 draws
                     // with -1.5 horizontally and 1.5 vertically.
-                    float zoomFactor = HFlip ? ZoomFactor * -1 : ZoomFactor;
-                    float zoomFactory = VFlip ? ZoomFactor * -1 : ZoomFactor;
+                    float zoomFactorX = HFlip ? ZoomFactor * -1 : ZoomFactor;
+                    float zoomFactorY = VFlip ? ZoomFactor * -1 : ZoomFactor;
                     _renderer.Blending = Rendering.BlendMode.Overwrite;
                     // Below 2x zoom pixels are sampled nearest-neighbour, and from 2x up they are
                     // smoothed linearly.
@@ -494,7 +494,7 @@ namespace ScrollZoomWindow
 
                     // The frame is centred on the middle of the control, while the controller's
                     // drawing origin set just above carries the pan offset.
-                    _currentFrame.Render(_renderer, origin.X, origin.Y, Angle, zoomFactor, zoomFactory);
+                    _currentFrame.Render(_renderer, center.X, center.Y, Angle, zoomFactorX, zoomFactorY);
 
                     // call overlay event.
                     _renderer.Filter = Rendering.FilterMode.Point;
