@@ -649,7 +649,7 @@ namespace ScrollZoomWindow
         {
             Bitmap lutImg = new Bitmap(filename);
             byte[] lutData = new byte[16384];
-            int maxSize = 1024;
+            int sliceSize = 1024;
             int lineSize = 64;
 
             int xOffset = 0;
@@ -662,9 +662,9 @@ namespace ScrollZoomWindow
                     for (int col = 0; col < 16; ++col)
                     {
                         Color c = lutImg.GetPixel(xOffset + col, yOffset + row);
-                        lutData[(col * 4) + (row * lineSize) + (slice * maxSize)] = c.B;
-                        lutData[(col * 4) + (row * lineSize) + (slice * maxSize) + 1] = c.G;
-                        lutData[(col * 4) + (row * lineSize) + (slice * maxSize) + 2] = c.R;
+                        lutData[(col * 4) + (row * lineSize) + (slice * sliceSize)] = c.B;
+                        lutData[(col * 4) + (row * lineSize) + (slice * sliceSize) + 1] = c.G;
+                        lutData[(col * 4) + (row * lineSize) + (slice * sliceSize) + 2] = c.R;
                     }
                 }
 
