@@ -169,7 +169,7 @@ namespace ScrollZoomWindow
                     {
                         OnUpdateZoomInfo();
                         Redraw();
-                        _timer.Change(16, -1);
+                        _timer.Change(16, Timeout.Infinite);
                     }
                     catch (Exception ex)
                     {
@@ -192,7 +192,7 @@ namespace ScrollZoomWindow
                 // renderer on the render thread.
                 _initRenderer = true;
                 _renderThread.Start();
-                _timer.Change(16, -1);
+                _timer.Change(16, Timeout.Infinite);
             }
         }
 
