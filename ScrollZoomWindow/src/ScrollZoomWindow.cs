@@ -888,7 +888,7 @@ namespace ScrollZoomWindow
 		private void OnUpdateAutofocusProgress()
 		{
 			_progressAutoFocus.Value += 1;
-            _progressAutoFocus.Location = new Point((int)((float)Size.Width / 2 - (float)_progressAutoFocus.Size.Width / 2), (int)(float)Size.Height / 2 - 75);
+            _progressAutoFocus.Location = new Point((int)((float)Size.Width / 2 - (float)_progressAutoFocus.Size.Width / 2), Size.Height / 2 - 75);
 		}
 
 		/// <summary>
