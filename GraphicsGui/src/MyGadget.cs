@@ -122,17 +122,17 @@ namespace GraphicsGui
 
         internal void DrawBackground(IRenderer renderer)
         {
-            Size s = ClientRectangle.Size;
+            Size clientSize = ClientRectangle.Size;
             if (BackColor.A > 0)
             {
                 SetColor(renderer, BackColor);
-                renderer.DrawFilledRectangle(0f, 0f, s.Width, s.Height);
+                renderer.DrawFilledRectangle(0f, 0f, clientSize.Width, clientSize.Height);
             }
             if (BorderEnabled)
             {
                 SetColor(renderer, BorderColor);
                 renderer.LineWidth = BorderWidth;
-                renderer.DrawRectangle(new RectangleF(-BorderWidth / 2, -BorderWidth / 2, s.Width + BorderWidth, s.Height + BorderWidth));
+                renderer.DrawRectangle(new RectangleF(-BorderWidth / 2, -BorderWidth / 2, clientSize.Width + BorderWidth, clientSize.Height + BorderWidth));
                 renderer.LineWidth = 1f;
             }
         }
