@@ -31,9 +31,9 @@ namespace GraphicsGui
             renderer.DrawFilledRectangle(Padding.Left, Padding.Top, Size.Width * Value / 100f, Size.Height);
 
             IFont font = MyGui.GetFont(Font);
-            SizeF t = renderer.MeasureString(Text, font);
+            SizeF textSize = renderer.MeasureString(Text, font);
             SetColor(renderer, Color);
-            renderer.DrawText(Text, Padding.Left + (Size.Width - t.Width) / 2, Padding.Top + (Size.Height - t.Height) / 2, font);
+            renderer.DrawText(Text, Padding.Left + (Size.Width - textSize.Width) / 2, Padding.Top + (Size.Height - textSize.Height) / 2, font);
         }
     }
 }
