@@ -92,17 +92,17 @@ void transform_RGB32_to_YUV32_c0(uint8_t *dest_ptr, int dest_pitch, const uint8_
 /* YUV32 to RGB32; the alpha byte takes the pad byte. */
 void transform_YUV32_to_RGB32_c0(uint8_t *dest_ptr, int dest_pitch, const uint8_t *src_ptr, int src_pitch, int pixel_per_line, int lines)
 {
-	int32_t c[3];
+	int32_t bgr[3];
 	for (int y = 0; y < lines; y++)
 	{
 		const uint8_t *s = src_ptr + (intptr_t)(lines - 1 - y) * src_pitch;
 		uint8_t *d = dest_ptr + (intptr_t)y * dest_pitch;
 		for (int x = 0; x < pixel_per_line; x++, s += 4, d += 4)
 		{
-			yuv_to_rgb(s[1], s[0] - 128, s[2] - 128, 255, c);
-			d[0] = (uint8_t)c[0];
-			d[1] = (uint8_t)c[1];
-			d[2] = (uint8_t)c[2];
+			yuv_to_rgb(s[1], s[0] - 128, s[2] - 128, 255, bgr);
+			d[0] = (uint8_t)bgr[0];
+			d[1] = (uint8_t)bgr[1];
+			d[2] = (uint8_t)bgr[2];
 			d[3] = s[3];
 		}
 	}
@@ -128,17 +128,17 @@ void transform_RGB32_to_YUV8planar_c(img_descriptor dst, img_descriptor src)
 void transform_YUV8planar_to_RGB32_sse2(uint8_t *dest_ptr, int dest_pitch, const uint8_t *src_ptr, int pixel_per_line, int lines)
 {
 	intptr_t plane = (intptr_t)pixel_per_line * lines;
-	int32_t c[3];
+	int32_t bgr[3];
 	for (int y = 0; y < lines; y++)
 	{
 		const uint8_t *s = src_ptr + (intptr_t)y * pixel_per_line;
 		uint8_t *d = dest_ptr + (intptr_t)(lines - 1 - y) * dest_pitch;
 		for (int x = 0; x < pixel_per_line; x++, d += 4)
 		{
-			yuv_to_rgb(s[x], s[x + plane] - 128, s[x + 2 * plane] - 128, 255, c);
-			d[0] = (uint8_t)c[0];
-			d[1] = (uint8_t)c[1];
-			d[2] = (uint8_t)c[2];
+			yuv_to_rgb(s[x], s[x + plane] - 128, s[x + 2 * plane] - 128, 255, bgr);
+			d[0] = (uint8_t)bgr[0];
+			d[1] = (uint8_t)bgr[1];
+			d[2] = (uint8_t)bgr[2];
 			d[3] = 255;
 		}
 	}
@@ -151,26 +151,26 @@ static void yuv16planar_to_rgb(img_descriptor dst, img_descriptor src, int bpp)
 	uint32_t w = dst.dim_x < src.dim_x ? dst.dim_x : src.dim_x;
 	uint32_t h = dst.dim_y < src.dim_y ? dst.dim_y : src.dim_y;
 	intptr_t plane = (intptr_t)src.pitch * src.dim_y / 2;
-	int32_t c[3];
+	int32_t bgr[3];
 	for (uint32_t y = 0; y < h; y++)
 	{
 		const uint16_t *s = (const uint16_t *)(src.pData + (intptr_t)y * src.pitch);
 		uint8_t *d = dst.pData + (intptr_t)(h - 1 - y) * dst.pitch;
 		for (uint32_t x = 0; x < w; x++, d += bpp)
 		{
-			yuv_to_rgb(s[x], s[x + plane] - 32768, s[x + 2 * plane] - 32768, 65535, c);
+			yuv_to_rgb(s[x], s[x + plane] - 32768, s[x + 2 * plane] - 32768, 65535, bgr);
 			if (bpp == 8)
 			{
 				uint16_t *d16 = (uint16_t *)d;
-				d16[0] = (uint16_t)c[0];
-				d16[1] = (uint16_t)c[1];
-				d16[2] = (uint16_t)c[2];
+				d16[0] = (uint16_t)bgr[0];
+				d16[1] = (uint16_t)bgr[1];
+				d16[2] = (uint16_t)bgr[2];
 				d16[3] = 65535;
 				continue;
 			}
-			d[0] = (uint8_t)(c[0] >> 8);
-			d[1] = (uint8_t)(c[1] >> 8);
-			d[2] = (uint8_t)(c[2] >> 8);
+			d[0] = (uint8_t)(bgr[0] >> 8);
+			d[1] = (uint8_t)(bgr[1] >> 8);
+			d[2] = (uint8_t)(bgr[2] >> 8);
 			if (bpp == 4)
 				d[3] = 255;
 		}
