@@ -43,7 +43,7 @@ namespace ScrollZoomWindow
         public event EventHandler<OverlayUpdateEventArgs> OverlayUpdate;
         /// <summary>
         /// Raised by the VFlip and HFlip setters and whenever the controller raises
-        /// DisplayPramsChanged.
+        /// DisplayParamsChanged.
         /// </summary>
         public event EventHandler DisplayParamsChanged;
 
@@ -148,7 +148,7 @@ namespace ScrollZoomWindow
 
             _controller = new ScrollZoomController(this);
             _controller.ImageSize = new Size(256, 256);
-            _controller.DisplayPramsChanged += new EventHandler(_controller_DisplayPramsChanged);
+            _controller.DisplayParamsChanged += new EventHandler(_controller_DisplayParamsChanged);
 
             VFlip = false;
             HFlip = false;
@@ -169,7 +169,7 @@ namespace ScrollZoomWindow
                     {
                         OnUpdateZoomInfo();
                         Redraw();
-                        _timer.Change(16, -1);
+                        _timer.Change(16, Timeout.Infinite);
                     }
                     catch (Exception ex)
                     {
@@ -192,11 +192,11 @@ namespace ScrollZoomWindow
                 // renderer on the render thread.
                 _initRenderer = true;
                 _renderThread.Start();
-                _timer.Change(16, -1);
+                _timer.Change(16, Timeout.Infinite);
             }
         }
 
-        void _controller_DisplayPramsChanged(object sender, EventArgs e)
+        void _controller_DisplayParamsChanged(object sender, EventArgs e)
         {
             OnDisplayParamsChanged();
         }
@@ -215,8 +215,8 @@ namespace ScrollZoomWindow
 
         void control_ParentChanged(object sender, EventArgs e)
         {
-            MouseWheel -= new MouseEventHandler(parent_MouseWheel);
-            MouseWheel += new MouseEventHandler(parent_MouseWheel);
+            MouseWheel -= new MouseEventHandler(control_MouseWheel);
+            MouseWheel += new MouseEventHandler(control_MouseWheel);
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace ScrollZoomWindow
         /// by 1.2, a negative one by 1/1.2; a zero delta leaves the zoom unchanged but still raises
         /// ZoomChanged.
         /// </summary>
-        void parent_MouseWheel(object sender, MouseEventArgs e)
+        void control_MouseWheel(object sender, MouseEventArgs e)
         {
             Point containerPoint = e.Location;
 
@@ -246,7 +246,7 @@ namespace ScrollZoomWindow
             Cursor.Position = PointToScreen(_controller.WindowPointFromDataPoint(dataPoint).Round());
             // Restores the zoom label to full alpha so the timer shows the new percentage and
             // fades it out.
-            UpdateZoomTexture();
+            ShowZoomInfo();
         }
 
         void control_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -478,11 +478,11 @@ namespace ScrollZoomWindow
                     _loadingInfo.Visible = false;
                     _lblStateInfo.Visible = false;
 
-                    PointF origin = new PointF((float)Size.Width / 2, (float)Size.Height / 2);
+                    PointF center = new PointF((float)Size.Width / 2, (float)Size.Height / 2);
                     // Flips are drawn by negating the zoom on one axis; HFlip with zoom 1.5 draws
                     // with -1.5 horizontally and 1.5 vertically.
-                    float zoomFactor = HFlip ? ZoomFactor * -1 : ZoomFactor;
-                    float zoomFactory = VFlip ? ZoomFactor * -1 : ZoomFactor;
+                    float zoomFactorX = HFlip ? ZoomFactor * -1 : ZoomFactor;
+                    float zoomFactorY = VFlip ? ZoomFactor * -1 : ZoomFactor;
                     _renderer.Blending = Rendering.BlendMode.Overwrite;
                     // Below 2x zoom pixels are sampled nearest-neighbour, and from 2x up they are
                     // smoothed linearly.
@@ -494,7 +494,7 @@ namespace ScrollZoomWindow
 
                     // The frame is centred on the middle of the control, while the controller's
                     // drawing origin set just above carries the pan offset.
-                    _currentFrame.Render(_renderer, origin.X, origin.Y, Angle, zoomFactor, zoomFactory);
+                    _currentFrame.Render(_renderer, center.X, center.Y, Angle, zoomFactorX, zoomFactorY);
 
                     // call overlay event.
                     _renderer.Filter = Rendering.FilterMode.Point;
@@ -636,7 +636,7 @@ namespace ScrollZoomWindow
         public void Init()
         {
             CreateRenderer();
-            UpdateZoomTexture();
+            ShowZoomInfo();
         }
 
         /// <summary>
@@ -649,7 +649,7 @@ namespace ScrollZoomWindow
         {
             Bitmap lutImg = new Bitmap(filename);
             byte[] lutData = new byte[16384];
-            int maxSize = 1024;
+            int sliceSize = 1024;
             int lineSize = 64;
 
             int xOffset = 0;
@@ -662,9 +662,9 @@ namespace ScrollZoomWindow
                     for (int col = 0; col < 16; ++col)
                     {
                         Color c = lutImg.GetPixel(xOffset + col, yOffset + row);
-                        lutData[(col * 4) + (row * lineSize) + (slice * maxSize)] = c.B;
-                        lutData[(col * 4) + (row * lineSize) + (slice * maxSize) + 1] = c.G;
-                        lutData[(col * 4) + (row * lineSize) + (slice * maxSize) + 2] = c.R;
+                        lutData[(col * 4) + (row * lineSize) + (slice * sliceSize)] = c.B;
+                        lutData[(col * 4) + (row * lineSize) + (slice * sliceSize) + 1] = c.G;
+                        lutData[(col * 4) + (row * lineSize) + (slice * sliceSize) + 2] = c.R;
                     }
                 }
 
@@ -834,7 +834,7 @@ namespace ScrollZoomWindow
             {
                 _controller.ZoomFactor = value;
 
-                UpdateZoomTexture();
+                ShowZoomInfo();
 
                 if (ZoomChanged != null)
                 {
@@ -888,7 +888,7 @@ namespace ScrollZoomWindow
 		private void OnUpdateAutofocusProgress()
 		{
 			_progressAutoFocus.Value += 1;
-            _progressAutoFocus.Location = new Point((int)((float)Size.Width / 2 - (float)_progressAutoFocus.Size.Width / 2), (int)(float)Size.Height / 2 - 75);
+            _progressAutoFocus.Location = new Point((int)((float)Size.Width / 2 - (float)_progressAutoFocus.Size.Width / 2), Size.Height / 2 - 75);
 		}
 
 		/// <summary>
@@ -1107,7 +1107,7 @@ namespace ScrollZoomWindow
         /// <summary>
         /// Setting alpha to 1 restarts the fade that the timer drives.
         /// </summary>
-        private void UpdateZoomTexture()
+        private void ShowZoomInfo()
         {
             _lblZoomInfo.Alpha = 1;
         }
