@@ -132,7 +132,7 @@ namespace PluginMeasurement
                 float val = old / (float)UnitsNet.Length.From(1, Measurement.Config.SelectedConfiguration.Unit).As(sel_unit);
                 txtPixelPerUnit.Text = val.ToString();
                 // The unit is assigned only after the text is set. The TextChanged handler writes
-                // the factor back in the old unit, and line 122 then overwrites it with the
+                // the factor back in the old unit, and the DotsPerUnit line below then overwrites it with the
                 // converted value.
                 Measurement.Config.SelectedConfiguration.Unit = sel_unit;
                 Measurement.Config.SelectedConfiguration.DotsPerUnit = val;
